@@ -1,0 +1,8 @@
+namespace BelbeTro.Identity;
+
+/// <summary>
+/// Declares no members, so an instance carries no state or behaviour.
+/// </summary>
+public class Class1
+{
+}

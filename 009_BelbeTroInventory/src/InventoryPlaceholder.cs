@@ -1,0 +1,8 @@
+namespace BelbeTro.Inventory;
+
+/// <summary>
+/// This type is empty and has no members.
+/// </summary>
+public class InventoryPlaceholder
+{
+}
