@@ -78,6 +78,8 @@ public static class AuthorizationHostExtensions
                     || HttpMethods.IsPost(httpContext.Request.Method)
                     && path.EndsWith("/approve", StringComparison.OrdinalIgnoreCase);
             }));
+            options.AddPolicy("AcademicsRead", policy => policy.RequireRole("SuperAdmin", "Admin", "Teacher"));
+            options.AddPolicy("AcademicsManage", policy => policy.RequireRole("SuperAdmin", "Admin"));
             options.AddPolicy("Roles.Marks", policy => policy.RequireRole("SuperAdmin", "Admin", "Teacher", "Examiner"));
             options.AddPolicy("Roles.Examiner", policy => policy.RequireRole("SuperAdmin", "Admin", "Examiner"));
             options.AddPolicy("Roles.StudentAccess", policy => policy.RequireRole("SuperAdmin", "Admin", "Teacher", "Accountant"));

@@ -42,7 +42,7 @@ public static class EndpointAuth
     /// Throws UnauthorizedAccessException when neither claim is present or the value is not a whole
     /// number, so callers never get a default id of 0.
     /// </summary>
-    public static long CurrentUserId(HttpContext context)
+    public static long CurrentUserId(this HttpContext context)
     {
         // Read either the JWT subject claim or the mapped name identifier claim.
         string? raw = context.User.FindFirst("sub")?.Value

@@ -1,6 +1,7 @@
 using System.Security.Claims;
 using BelbeTro.Licensing.Application;
 using BelbeTro.Shared.Contracts;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -56,9 +57,15 @@ public static class SecurityPipelineExtensions
         app.Use(async (context, next) =>
         {
             string path = context.Request.Path.Value ?? string.Empty;
+            // A caller with no valid token on a route that requires sign-in is answered 401 by
+            // authorization further on, so no licence look-up is made for it.
+            Endpoint? endpoint = context.GetEndpoint();
+            bool signInRequired = context.User.Identity?.IsAuthenticated != true
+                && (endpoint?.Metadata.GetMetadata<IAuthorizeData>() is not null || endpoint?.Metadata.GetMetadata<AuthorizationPolicy>() is not null)
+                && endpoint.Metadata.GetMetadata<IAllowAnonymous>() is null;
             // Auth, licensing, branding, health and ready stay reachable without a licence check
             // so users can sign in, activate a licence and probes keep working.
-            if (EndpointAuth.IsTrialAccount(context.User) || !path.StartsWith(apiRoutePrefix, StringComparison.OrdinalIgnoreCase) ||
+            if (signInRequired || EndpointAuth.IsTrialAccount(context.User) || !path.StartsWith(apiRoutePrefix, StringComparison.OrdinalIgnoreCase) ||
                 path.StartsWith(apiRoutePrefix + "/auth", StringComparison.OrdinalIgnoreCase) ||
                 path.StartsWith(apiRoutePrefix + "/licensing", StringComparison.OrdinalIgnoreCase) ||
                 path.Equals(apiRoutePrefix + "/branding", StringComparison.OrdinalIgnoreCase) ||

@@ -1,4 +1,5 @@
 using BelbeTro.Academics.Domain;
+using BelbeTro.Shared.Contracts;
 
 namespace BelbeTro.Academics.Contracts;
 

@@ -14,7 +14,7 @@ public sealed record TeacherSubjectCrosstabTeacherResponse(
     int AssignedPeriodCount = 0,
     int FreePeriodCount = 0,
     string? FreePeriodSummary = null,
-    IReadOnlyCollection<TeacherFreeSlotResponse>? FreeSlots = null);
+    IReadOnlyCollection<FreePeriodSlotResponse>? FreeSlots = null);
 
 public sealed record TeacherSubjectCrosstabCellResponse(
     long StaffId,

@@ -50,7 +50,7 @@ private sealed record TeacherPeriodCrossoverTeacherRow(
 /// <summary>
 /// StaffId is nullable, so a slot can appear with no teacher placed in it.
 /// </summary>
-private sealed record TeacherPeriodCrossoverSlotRow(
+private sealed partial record TeacherPeriodCrossoverSlotRow(
     int DayOfWeek,
     int PeriodNumber,
     string StartTimeText,

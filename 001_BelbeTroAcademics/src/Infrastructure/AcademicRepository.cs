@@ -7,15 +7,15 @@ using Microsoft.Data.SqlClient;
 
 public sealed partial class AcademicRepository : DapperRepository, IAcademicRepository
 {
-    private sealed record TeacherRow(
+    internal sealed record TeacherRow(
         long StaffId,
         string TeacherName,
         long? PrimarySubjectId,
         string AvailabilityTime);
 
-    private sealed record YearRow(long AcademicYearId, string YearName, DateTime StartDate, DateTime EndDate);
+    internal sealed record YearRow(long AcademicYearId, string YearName, DateTime StartDate, DateTime EndDate);
 
-    private sealed record SectionRow(
+    internal sealed record SectionRow(
         long SectionId,
         long GradeLevelId,
         string GradeName,
@@ -23,7 +23,7 @@ public sealed partial class AcademicRepository : DapperRepository, IAcademicRepo
         long? DisciplineId,
         string DisciplineName);
 
-    private sealed record AllocationInsertRow(
+    internal sealed record AllocationInsertRow(
         long AcademicYearId,
         long CampusId,
         long GradeLevelId,
@@ -33,7 +33,7 @@ public sealed partial class AcademicRepository : DapperRepository, IAcademicRepo
         DateTime FromDate,
         DateTime ToDate);
 
-    private sealed record SlotUpdateRow(long SlotId, long SubjectId, long StaffId);
+    internal sealed record SlotUpdateRow(long SlotId, long SubjectId, long StaffId);
 
     internal static string AbbreviateSubject(string? subjectCode, string? subjectName)
     {

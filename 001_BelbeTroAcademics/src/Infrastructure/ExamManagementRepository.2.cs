@@ -6,7 +6,7 @@ using Microsoft.Data.SqlClient;
 
 namespace BelbeTro.Academics.Infrastructure;
 
-public sealed partial class ExamManagementRepository(AcademicsConnectionFactory connectionFactory) : DapperRepository(connectionFactory), IExamManagementRepository
+public sealed partial class ExamManagementRepository : DapperRepository, IExamManagementRepository
 {
     /// <summary>
     /// The checks run in the SQL batch before the UPDATE. A missing exam raises 51020, a published
@@ -41,94 +41,6 @@ WHERE ExamID = @ExamId;
 """, ScheduleParameters(examId, request), cancellationToken: cancellationToken)).ConfigureAwait(false);
         // Returns the id it was given; no new row is created.
         return new AcademicEntityCreatedResponse(examId, "Exam");
-    }
-
-    public async Task<IntelligentDatesheetResponse> PreviewIntelligentDatesheetAsync(IntelligentDatesheetRequest request, CancellationToken cancellationToken)
-    {
-        ValidateIntelligentDatesheet(request);
-        using var connection = await OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        return await BuildIntelligentDatesheetAsync(connection, request, cancellationToken).ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// Grades are built one at a time, and the batch is all or nothing: any grade with issues or
-    /// missing teachers leaves the whole run uninserted.
-    /// </summary>
-    public async Task<ExamWorkflowResponse> GenerateIntelligentDatesheetAsync(IntelligentDatesheetRequest request, CancellationToken cancellationToken)
-    {
-        ValidateIntelligentDatesheet(request);
-        var selectedGradeIds = SelectedGradeIds(request);
-        using var connection = await OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        using var transaction = connection.BeginTransaction();
-        try
-        {
-            var reservedSlots = new List<IntelligentOccupiedSlot>();
-            var allItems = new List<IntelligentDatesheetItemResponse>();
-            var issues = new List<string>();
-            var missingAssignments = new List<MissingTeacherAssignmentResponse>();
-            foreach (var gradeLevelId in selectedGradeIds)
-            {
-                // BuildIntelligentDatesheetAsync reads GradeLevelId, so each pass narrows the
-                // request to a single grade.
-                var gradeRequest = request with { GradeLevelId = gradeLevelId, GradeLevelIds = [gradeLevelId] };
-                var generated = await BuildIntelligentDatesheetAsync(connection, gradeRequest, cancellationToken, transaction, reservedSlots).ConfigureAwait(false);
-                missingAssignments.AddRange(generated.MissingAssignments);
-                issues.AddRange(generated.Issues);
-                if (generated.Issues.Count > 0 || generated.MissingAssignments.Count > 0)
-                {
-                    continue;
-                }
-                allItems.AddRange(generated.Items);
-                // Only grades that were built cleanly reserve their slots. This stops a teacher
-                // shared across grades from being booked twice in one run.
-                reservedSlots.AddRange(generated.Items.Select(item => new IntelligentOccupiedSlot(item.SectionId, item.SubjectId, item.TeacherStaffId, item.ExamDate.ToDateTime(TimeOnly.MinValue), item.StartTime.ToTimeSpan(), item.EndTime.ToTimeSpan(), request.ExamTermId)));
-            }
-            // Nothing has been inserted yet, but the transaction is still rolled back before
-            // returning a count of 0.
-            if (issues.Count > 0 || missingAssignments.Count > 0)
-            {
-                transaction.Rollback();
-                return new ExamWorkflowResponse(0, "NeedsCorrection", "No datesheet entries were generated because correction is required.");
-            }
-            try
-            {
-                foreach (var item in allItems)
-                {
-                    await connection.ExecuteAsync(new CommandDefinition("""
-INSERT INTO academic.Exam
-    (ExamTermID,GradeLevelID,CampusID,SectionID,SubjectID,TeacherStaffID,ExamName,ExamDate,StartTime,EndTime,MaxMarks,WeightagePercent,IsPublished,Status)
-VALUES
-    (@ExamTermId,@GradeLevelId,@CampusId,@SectionId,@SubjectId,@TeacherStaffId,@ExamName,@ExamDate,@StartTime,@EndTime,@MaxMarks,@WeightagePercent,0,N'Draft');
-""", new
-                    {
-                        request.ExamTermId,
-                        request.GradeLevelId,
-                        request.CampusId,
-                        item.SectionId,
-                        item.SubjectId,
-                        item.TeacherStaffId,
-                        item.ExamName,
-                        item.ExamDate,
-                        item.StartTime,
-                        item.EndTime,
-                        item.MaxMarks,
-                        item.WeightagePercent
-                    }, transaction, cancellationToken: cancellationToken));
-                }
-            }
-            catch (SqlException exception) when (exception.Number is 2601 or 2627 or 51000)
-            {
-                transaction.Rollback();
-                return new ExamWorkflowResponse(0, "NeedsCorrection", "No datesheet entries were generated because correction is required.");
-            }
-            transaction.Commit();
-            return new ExamWorkflowResponse(allItems.Count, "Draft", $"{allItems.Count} draft datesheet entries generated successfully.");
-        }
-        catch
-        {
-            transaction.Rollback();
-            throw;
-        }
     }
 
     /// <summary>

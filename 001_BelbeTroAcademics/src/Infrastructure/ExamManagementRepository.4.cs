@@ -4,7 +4,7 @@ using BelbeTro.Academics.Contracts;
 using BelbeTro.Shared.Infrastructure.Persistence;
 
 namespace BelbeTro.Academics.Infrastructure;
-public sealed partial class ExamManagementRepository(string connectionString) : DapperRepository(connectionString), IExamManagementRepository
+public sealed partial class ExamManagementRepository : DapperRepository, IExamManagementRepository
 {
     public async Task<IReadOnlyCollection<ExamEligibilityResponse>> GenerateAdmitCardsAsync(GenerateAdmitCardsRequest request, CancellationToken cancellationToken)
     {
@@ -156,14 +156,4 @@ ORDER BY se.StudentID,e.ExamDate,sub.SubjectName;", new { ExamTermId = examTermI
                      + "WHERE se.ExamID=@ExamId ORDER BY s.StudentCode;";
         return (await connection.QueryAsync<SubjectEligibilityStudentResponse>(new CommandDefinition(sql, new { ExamId = examId, UserId = userId, IsAdmin = isAdmin }, cancellationToken: cancellationToken)).ConfigureAwait(false)).ToArray();
     }
-
-    /// <summary>
-    /// Property names must match the column aliases, since Dapper maps columns by name.
-    /// </summary>
-    private sealed record AdmitCardInfo(long StudentId, string StudentCode, string StudentName, decimal AttendancePercent, decimal OutstandingFees, string EligibilityStatus, string CardNumber, string BarcodeValue, bool IsReissued);
-
-    /// <summary>
-    /// Only the date part of ExamDate reaches the response.
-    /// </summary>
-    private sealed record AdmitCardSubjectInfo(long StudentId, long ExamId, DateTime ExamDate, string SubjectName, bool IsEligible, string Reason, string? HallName, string? SeatRow, int? SeatColumn, string? SeatNumber);
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Dapper;
-using BelbeTro.Academics.Application.Contracts;
 using BelbeTro.Academics.Contracts;
 using BelbeTro.Shared.Infrastructure.Persistence;
 

@@ -1,21 +1,11 @@
 using Dapper;
-using BelbeTro.Academics.Application.Abstractions;
 using BelbeTro.Academics.Contracts;
-using BelbeTro.Academics.Domain.Exams;
 using BelbeTro.Shared.Infrastructure.Persistence;
-using BelbeTro.Shared.Infrastructure.Tenancy;
-using BelbeTro.Shared.Kernel;
 
 namespace BelbeTro.Academics.Infrastructure;
 
-public sealed partial class ExamManagementRepository(
-    IManagementSchoolConnectionFactory connectionFactory,
-    ITenantContextAccessor tenantContextAccessor) : DapperRepository(connectionFactory, tenantContextAccessor), IExamManagementRepository
+public sealed partial class ExamManagementRepository : DapperRepository, IExamManagementRepository
 {
-    /// <summary>
-    /// Subject row used for exam scheduling; SortOrder gives each subject's place in the order.
-    /// </summary>
-    private sealed record IntelligentSubjectInfo(long SubjectId, string SubjectName, decimal MaxMarks, int SortOrder);
     /// <summary>
     /// A null SectionId or ToDate is a valid value here; ToDate can be absent while FromDate is
     /// always set.

@@ -1,5 +1,4 @@
 using Dapper;
-using BelbeTro.Academics.Domain.Entities;
 using BelbeTro.Shared.Infrastructure.Persistence;
 
 namespace BelbeTro.Academics.Infrastructure;
@@ -48,7 +47,7 @@ public sealed partial class ExamManagementRepository : DapperRepository, IExamMa
     /// Each subject line repeats StudentId so lines can be matched back to their card row;
     /// AttendancePercent here is nullable, unlike on the card.
     /// </summary>
-    private sealed record PrintableResultSubjectRow(
+    private sealed partial record PrintableResultSubjectRow(
         long StudentId,
         long SubjectId,
         string SubjectName,

@@ -1,4 +1,3 @@
-using BelbeTro.Academics.Application.Abstractions;
 using BelbeTro.Shared.Infrastructure.Persistence;
 
 namespace BelbeTro.Academics.Infrastructure;

@@ -33,7 +33,7 @@ public sealed partial class ExamManagementRepository : DapperRepository, IExamMa
                     ? request.SectionIds
                     : Array.Empty<long>()
             };
-            var result = await BuildIntelligentDatesheetAsync(connection, gradeRequest, cancellationToken, occupiedSlots: occupied)
+            var result = await BuildIntelligentDatesheetAsync(connection, gradeRequest, cancellationToken, plannedOccupancy: occupied)
                 .ConfigureAwait(false);
             items.AddRange(result.Items);
             missing.AddRange(result.MissingAssignments);
@@ -43,7 +43,7 @@ public sealed partial class ExamManagementRepository : DapperRepository, IExamMa
             // and teachers already booked by earlier ones. The result can therefore depend on the
             // order of SelectedGradeIds.
             occupied.AddRange(result.Items.Select(item => new IntelligentOccupiedSlot(
-                item.ExamDate.ToDateTime(TimeOnly.MinValue), item.StartTime, item.EndTime, item.SectionId, item.TeacherStaffId)));
+                item.SectionId, item.SubjectId, item.TeacherStaffId, item.ExamDate.ToDateTime(TimeOnly.MinValue), item.StartTime.ToTimeSpan(), item.EndTime.ToTimeSpan(), request.ExamTermId)));
         }
 
         var distinctMissing = missing.Distinct().ToArray();

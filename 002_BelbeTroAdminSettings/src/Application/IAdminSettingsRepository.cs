@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using BelbeTro.AdminSettings.Contracts;
+using BelbeTro.Shared.Contracts;
 
 namespace BelbeTro.AdminSettings.Application;
 

@@ -1,4 +1,5 @@
 using BelbeTro.AdminSettings.Contracts;
+using BelbeTro.Shared.Contracts;
 
 namespace BelbeTro.AdminSettings.Application;
 

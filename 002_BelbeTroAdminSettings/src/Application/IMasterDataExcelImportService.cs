@@ -1,3 +1,5 @@
+using BelbeTro.AdminSettings.Contracts;
+
 namespace BelbeTro.AdminSettings.Application;
 
 /// <summary>

@@ -323,7 +323,7 @@ WHERE ar.AdmissionRequestID = @AdmissionRequestId
     /// ("Unknown", "N/A", "N/A"); missing or blank parts fall back the same way, so "Ana /  / 555"
     /// yields ("Ana", "N/A", "555"). Any parts after the third are ignored.
     /// </summary>
-    private static (string StudentName, string ParentName, string ParentPhone) ParseNotes(string? notes)
+    internal static (string StudentName, string ParentName, string ParentPhone) ParseNotes(string? notes)
     {
         if (string.IsNullOrWhiteSpace(notes))
         {

@@ -19,7 +19,7 @@ public sealed class AdmissionsService : IAdmissionsService
     public Task<AdmissionSummaryResponse> CreateDraftAsync(SubmitAdmissionRequest request, CancellationToken cancellationToken)
         => _repository.CreateDraftAsync(request, cancellationToken);
 
-    public Task<AdmissionSummaryResponse> UpdateDraftAsync(long admissionRequestId, SubmitAdmissionRequest request, CancellationToken cancellationToken)
+    public Task<AdmissionSummaryResponse?> UpdateDraftAsync(long admissionRequestId, SubmitAdmissionRequest request, CancellationToken cancellationToken)
         => _repository.UpdateDraftAsync(admissionRequestId, request, cancellationToken);
 
     public Task<bool> SetStatusAsync(long admissionRequestId, string status, CancellationToken cancellationToken)
@@ -54,6 +54,6 @@ public sealed class AdmissionsService : IAdmissionsService
         CancellationToken cancellationToken)
         => _repository.GetRequestsAsync(campusId, campusName, status, search, skip, take, userId, isSuperAdmin, cancellationToken);
 
-    public Task<AdmissionDetailResponse> GetRequestByIdAsync(long admissionRequestId, long userId, bool isSuperAdmin, CancellationToken cancellationToken)
+    public Task<AdmissionDetailResponse?> GetRequestByIdAsync(long admissionRequestId, long userId, bool isSuperAdmin, CancellationToken cancellationToken)
         => _repository.GetRequestByIdAsync(admissionRequestId, userId, isSuperAdmin, cancellationToken);
 }

@@ -8,7 +8,7 @@ public interface IAdmissionsRepository
         SubmitAdmissionRequest request,
         CancellationToken cancellationToken);
 
-    Task<AdmissionSummaryResponse> UpdateDraftAsync(
+    Task<AdmissionSummaryResponse?> UpdateDraftAsync(
         long admissionRequestId,
         SubmitAdmissionRequest request,
         CancellationToken cancellationToken);

@@ -9,7 +9,7 @@ namespace BelbeTro.Admissions.Application;
 public interface IAdmissionsService
 {
     Task<AdmissionSummaryResponse> CreateDraftAsync(SubmitAdmissionRequest request, CancellationToken cancellationToken);
-    Task<AdmissionSummaryResponse> UpdateDraftAsync(long admissionRequestId, SubmitAdmissionRequest request, CancellationToken cancellationToken);
+    Task<AdmissionSummaryResponse?> UpdateDraftAsync(long admissionRequestId, SubmitAdmissionRequest request, CancellationToken cancellationToken);
     /// <summary>
     /// Returns whether the status change took effect rather than throwing when it does not.
     /// </summary>

@@ -1,7 +1,5 @@
 using System;
 
-using BelbeTro.Admissions.Domain;
-
 namespace BelbeTro.Admissions.Contracts;
 
 /// <summary>

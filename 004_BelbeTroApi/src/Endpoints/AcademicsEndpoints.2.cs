@@ -1,13 +1,10 @@
 using System.Security.Claims;
 using BelbeTro.Academics.Contracts;
 using BelbeTro.Academics.Application;
-using BelbeTro.Api.Hubs;
 using BelbeTro.Api.Services;
 using BelbeTro.Communication.Application;
 using BelbeTro.Communication.Contracts;
-using BelbeTro.Communication.Services.App;
 using BelbeTro.Identity.Application;
-using BelbeTro.Identity.Services;
 using BelbeTro.Shared.Contracts;
 using Microsoft.AspNetCore.Http.Json;
 using Microsoft.AspNetCore.Http.Features;

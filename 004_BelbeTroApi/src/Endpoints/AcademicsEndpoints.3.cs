@@ -8,12 +8,12 @@ namespace BelbeTro.Api.Endpoints;
 public static partial class AcademicsEndpoints
 {
     /// <summary>
-    /// Registers every exam route on one builder. Read routes require "AcademicsRead" and mutating
-    /// routes "AcademicsManage", except the preview.
+    /// Registers the exam setup, hall and schedule routes on the exams group. Read routes require
+    /// "AcademicsRead" and mutating routes "AcademicsManage", except the preview.
     /// </summary>
-    public static IEndpointRouteBuilder MapAcademicsEndpoints(this IEndpointRouteBuilder endpoints)
+    private static IEndpointRouteBuilder MapExamSetupRoutes(IEndpointRouteBuilder endpoints)
     {
-        endpoints.MapGet("/api/academics/exams/overview", async (
+        endpoints.MapGet("/overview", async (
             [FromQuery] long? campusId,
             [FromQuery] long? gradeLevelId,
             [FromQuery] long? examTermId,
@@ -31,7 +31,7 @@ public static partial class AcademicsEndpoints
 
         // Creating a term checks only 51013. Any other database error raised while creating
         // propagates.
-        endpoints.MapPost("/api/academics/exams/terms", async ([FromBody] CreateExamTermRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPost("/terms", async ([FromBody] CreateExamTermRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -50,7 +50,7 @@ public static partial class AcademicsEndpoints
 
         // The ":long" constraint means a non-numeric id never reaches this handler. Routing
         // answers 404 instead.
-        endpoints.MapPut("/api/academics/exams/terms/{examTermId:long}", async (long examTermId, [FromBody] CreateExamTermRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPut("/terms/{examTermId:long}", async (long examTermId, [FromBody] CreateExamTermRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -65,7 +65,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<ExamMutationResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapDelete("/api/academics/exams/terms/{examTermId:long}", async (long examTermId, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapDelete("/terms/{examTermId:long}", async (long examTermId, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -80,7 +80,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<ExamMutationResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapPost("/api/academics/exams/exams", async ([FromBody] CreateExamRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPost("/", async ([FromBody] CreateExamRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             var data = await service.CreateExamAsync(request, cancellationToken);
             return Results.Ok(new ApiEnvelope<AcademicEntityCreatedResponse>(data, "Exam created.", true));
@@ -88,7 +88,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<AcademicEntityCreatedResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapPut("/api/academics/exams/exams/{examId:long}", async (long examId, [FromBody] CreateExamRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPut("/{examId:long}", async (long examId, [FromBody] CreateExamRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -103,7 +103,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<ExamMutationResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapDelete("/api/academics/exams/exams/{examId:long}", async (long examId, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapDelete("/{examId:long}", async (long examId, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -118,7 +118,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<ExamMutationResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapGet("/api/academics/exams/grade-scales", async ([FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapGet("/grade-scales", async ([FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             var data = await service.GetExamGradeScalesAsync(cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<ExamGradeScaleResponse>>(data, "Exam grade scales loaded.", true));
@@ -126,7 +126,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsRead")
             .Produces<ApiEnvelope<IReadOnlyCollection<ExamGradeScaleResponse>>>(StatusCodes.Status200OK);
 
-        endpoints.MapGet("/api/academics/exams/grade-schemes", async ([FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapGet("/grade-schemes", async ([FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             var data = await service.GetExamGradeSchemesAsync(cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<ExamGradeSchemeResponse>>(data, "Exam grade schemes loaded.", true));
@@ -134,7 +134,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsRead")
             .Produces<ApiEnvelope<IReadOnlyCollection<ExamGradeSchemeResponse>>>(StatusCodes.Status200OK);
 
-        endpoints.MapPost("/api/academics/exams/grade-schemes", async ([FromBody] CreateExamGradeSchemeRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPost("/grade-schemes", async ([FromBody] CreateExamGradeSchemeRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -151,15 +151,15 @@ public static partial class AcademicsEndpoints
 
         // The PUT replaces the whole set of bands for the scheme, unlike the per-band routes
         // below, which change one band at a time.
-        endpoints.MapPut("/api/academics/exams/grade-schemes/{gradeSchemeId:long}/grade-bands", async (long gradeSchemeId, [FromBody] ReplaceExamGradeScaleRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPut("/grade-schemes/{gradeSchemeId:long}/bands", async (long gradeSchemeId, [FromBody] ReplaceExamGradeScaleRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
-            var data = await service.ReplaceExamGradeScaleRulesAsync(gradeSchemeId, request, cancellationToken);
+            var data = await service.ReplaceExamGradeScaleAsync(request with { GradeSchemeId = gradeSchemeId }, cancellationToken);
             return Results.Ok(new ApiEnvelope<ExamMutationResponse>(data, "Grade bands replaced.", true));
         })
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<ExamMutationResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapPost("/api/academics/exams/grade-bands", async ([FromBody] CreateExamGradeScaleRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPost("/grade-scales", async ([FromBody] CreateExamGradeScaleRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             var data = await service.CreateExamGradeScaleAsync(request, cancellationToken);
             return Results.Ok(new ApiEnvelope<AcademicEntityCreatedResponse>(data, "Exam grade band created.", true));
@@ -167,7 +167,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<AcademicEntityCreatedResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapPut("/api/academics/exams/grade-bands/{gradeScaleId:long}", async (long gradeScaleId, [FromBody] CreateExamGradeScaleRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPut("/grade-scales/{gradeScaleId:long}", async (long gradeScaleId, [FromBody] CreateExamGradeScaleRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             var data = await service.UpdateExamGradeScaleAsync(gradeScaleId, request, cancellationToken);
             return Results.Ok(new ApiEnvelope<ExamMutationResponse>(data, "Exam grade band updated.", true));
@@ -175,7 +175,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<ExamMutationResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapDelete("/api/academics/exams/grade-bands/{gradeScaleId:long}", async (long gradeScaleId, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapDelete("/grade-scales/{gradeScaleId:long}", async (long gradeScaleId, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -193,7 +193,7 @@ public static partial class AcademicsEndpoints
         // Marks, exam create and grade-band create, update and band replacement have no catch, so
         // any SQL or argument error they raise goes to the host's exception handling rather than
         // becoming an envelope response.
-        endpoints.MapPost("/api/academics/exams/marks", async ([FromBody] CreateExamMarkRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
+        endpoints.MapPost("/marks", async ([FromBody] CreateExamMarkRequest request, [FromServices] IAcademicService service, CancellationToken cancellationToken) =>
         {
             var data = await service.CreateExamMarkAsync(request, cancellationToken);
             return Results.Ok(new ApiEnvelope<AcademicEntityCreatedResponse>(data, "Exam mark saved.", true));
@@ -201,7 +201,7 @@ public static partial class AcademicsEndpoints
             .RequireAuthorization("AcademicsManage")
             .Produces<ApiEnvelope<AcademicEntityCreatedResponse>>(StatusCodes.Status200OK);
 
-        endpoints.MapGet("/api/exams/dashboard", async (
+        endpoints.MapGet("/dashboard", async (
             HttpContext context,
             [FromServices] IExamManagementService service,
             CancellationToken cancellationToken) =>
@@ -213,7 +213,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsRead");
 
-        endpoints.MapGet("/api/exams/reporting", async (
+        endpoints.MapGet("/reports/data", async (
             [FromQuery] long? examTermId,
             [FromQuery] long? campusId,
             HttpContext context,
@@ -227,7 +227,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsRead");
 
-        endpoints.MapGet("/api/exams/halls", async (
+        endpoints.MapGet("/halls", async (
             [FromQuery] long? campusId,
             HttpContext context,
             [FromServices] IExamManagementService service,
@@ -238,7 +238,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsRead");
 
-        endpoints.MapPost("/api/exams/halls", async (
+        endpoints.MapPost("/halls", async (
             [FromBody] SaveExamHallRequest request,
             [FromServices] IExamManagementService service,
             CancellationToken cancellationToken) =>
@@ -255,7 +255,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsManage");
 
-        endpoints.MapPut("/api/exams/halls/{examHallId:long}", async (
+        endpoints.MapPut("/halls/{examHallId:long}", async (
             long examHallId,
             [FromBody] SaveExamHallRequest request,
             [FromServices] IExamManagementService service,
@@ -268,9 +268,9 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsManage");
 
-        // Retirement is exposed as a POST action but calls DeleteHallAsync. The success message
-        // comes from the service, so wording changes belong there.
-        endpoints.MapPost("/api/exams/halls/{examHallId:long}/retire", async (
+        // Deleting a hall calls DeleteHallAsync. The success message comes from the service, so
+        // wording changes belong there.
+        endpoints.MapDelete("/halls/{examHallId:long}", async (
             long examHallId,
             [FromServices] IExamManagementService service,
             CancellationToken cancellationToken) =>
@@ -287,7 +287,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsManage");
 
-        endpoints.MapGet("/api/exams/schedule", async (
+        endpoints.MapGet("/schedule", async (
             [FromQuery] long? examTermId,
             [FromQuery] long? campusId,
             [FromQuery] long? gradeLevelId,
@@ -303,7 +303,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsRead");
 
-        endpoints.MapPost("/api/exams/schedule", async (
+        endpoints.MapPost("/schedule", async (
             [FromBody] CreateExamScheduleRequest request,
             [FromServices] IExamManagementService service,
             CancellationToken cancellationToken) =>
@@ -327,7 +327,7 @@ public static partial class AcademicsEndpoints
         // Preview is a POST only because it takes a body. It writes nothing, so it needs only read
         // permission. It returns 200 even when CanGenerate is false, so clients must check that
         // flag rather than the status code.
-        endpoints.MapPost("/api/exams/schedule/preview", async (
+        endpoints.MapPost("/schedule/intelligent/preview", async (
             [FromBody] IntelligentDatesheetRequest request,
             [FromServices] IExamManagementService service,
             CancellationToken cancellationToken) =>
@@ -346,7 +346,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsRead");
 
-        endpoints.MapPost("/api/exams/schedule/generate", async (
+        endpoints.MapPost("/schedule/intelligent/generate", async (
             [FromBody] IntelligentDatesheetRequest request,
             [FromServices] IExamManagementService service,
             CancellationToken cancellationToken) =>
@@ -367,7 +367,7 @@ public static partial class AcademicsEndpoints
         })
             .RequireAuthorization("AcademicsManage");
 
-        endpoints.MapPost("/api/exams/schedule/publish", async (
+        endpoints.MapPost("/schedule/publish", async (
             [FromBody] DatesheetScopeRequest request,
             [FromServices] IExamManagementService service,
             CancellationToken cancellationToken) =>

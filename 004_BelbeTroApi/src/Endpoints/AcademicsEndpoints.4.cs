@@ -2,39 +2,22 @@ using BelbeTro.Academics.Application;
 using BelbeTro.Academics.Contracts;
 using BelbeTro.Shared.Authorization;
 using BelbeTro.Shared.Contracts;
-using BelbeTro.Shared.Http;
 using Microsoft.AspNetCore.Mvc;
 
 namespace BelbeTro.Api.Endpoints;
 
 public static partial class AcademicsEndpoints
 {
-    public static IEndpointRouteBuilder MapAcademicsEndpoints(this IEndpointRouteBuilder app)
+    /// <summary>
+    /// Registers the datesheet, mark, eligibility, seating and report-card routes on the exams
+    /// group. Each route also needs its academics.examinations permission.
+    /// </summary>
+    private static IEndpointRouteBuilder MapExaminationWorkflowRoutes(RouteGroupBuilder group)
     {
-        var group = app.MapGroup("/api/v1/academics")
-            .WithTags("Academics")
-            .RequireAuthorization();
+        var app = group;
+        group.WithTags("Academics");
 
-        group.MapPost("/examinations/datesheets", async (CreateDatesheetRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
-        {
-            try
-            {
-                var result = await service.CreateDatesheetAsync(request, cancellationToken);
-                return Results.Ok(new ApiEnvelope<ExamWorkflowResponse>(result, result.Message));
-            }
-            catch (ArgumentException exception) { return Results.BadRequest(new ApiEnvelope<string>("validation_error", exception.Message, false)); }
-        })
-      .RequirePermission("academics", "examinations", "create")
-      .WithName("CreateDatesheet")
-      .WithSummary("Create exam datesheet");
-
-        group.MapGet("/examinations/datesheets", async (long examTermId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
-        {
-            var result = await service.GetDatesheetsAsync(examTermId, cancellationToken);
-            return Results.Ok(new ApiEnvelope<IReadOnlyCollection<ExamDatesheetResponse>>(result, "Datesheets loaded."));
-        }).RequirePermission("academics", "examinations", "view").WithName("GetExamDatesheets").WithSummary("List exam datesheets");
-
-        group.MapPost("/examinations/datesheets/delete-draft", async (DatesheetScopeRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPost("/schedule/draft/delete", async (DatesheetScopeRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -45,27 +28,11 @@ public static partial class AcademicsEndpoints
             catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number is 51020 or 51021 or 51022) { return Results.Conflict(new ApiEnvelope<string>("schedule_conflict", exception.Message, false)); }
         })
         .RequirePermission("academics", "examinations", "delete")
+        .RequireAuthorization("Roles.Admin")
         .WithName("DeleteExamDatesheetDraft")
         .WithSummary("Delete draft datesheet");
 
-        group.MapPost("/examinations/schedules", async (CreateExamScheduleRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
-        {
-            try
-            {
-                var result = await service.ScheduleExamAsync(request, cancellationToken);
-                return Results.Ok(new ApiEnvelope<AcademicEntityCreatedResponse>(result, "Exam scheduled.", true));
-            }
-            catch (ArgumentException exception) { return Results.BadRequest(new ApiEnvelope<string>("validation_error", exception.Message, false)); }
-            catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number is 51000 or 51020 or 51021 or 51022)
-            {
-                return Results.Conflict(new ApiEnvelope<string>("schedule_conflict", exception.Message, false));
-            }
-        })
-      .RequirePermission("academics", "examinations", "create")
-      .WithName("ScheduleExam")
-      .WithSummary("Create scheduled exam");
-
-        group.MapPost("/examinations/subject-teacher-assignments", async (SaveSubjectTeacherAssignmentRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPost("/subject-teacher-assignments", async (SaveSubjectTeacherAssignmentRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -75,10 +42,11 @@ public static partial class AcademicsEndpoints
             catch (ArgumentException exception) { return Results.BadRequest(new ApiEnvelope<string>("validation_error", exception.Message, false)); }
         })
         .RequirePermission("academics", "examinations", "create")
+        .RequireAuthorization("Roles.Admin")
         .WithName("SaveSubjectTeacherAssignment")
         .WithSummary("Create or update subject teacher assignment");
 
-        group.MapPut("/examinations/{examId:long}/schedule", async (long examId, CreateExamScheduleRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPut("/schedule/{examId:long}", async (long examId, CreateExamScheduleRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -95,7 +63,7 @@ public static partial class AcademicsEndpoints
         .WithName("UpdateExamSchedule")
         .WithSummary("Update scheduled exam");
 
-        group.MapPost("/examinations/{examId:long}/schedule/delete", async (long examId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapDelete("/schedule/{examId:long}", async (long examId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -105,10 +73,11 @@ public static partial class AcademicsEndpoints
             catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number is 51020 or 51021 or 51022) { return Results.Conflict(new ApiEnvelope<string>("schedule_conflict", exception.Message, false)); }
         })
         .RequirePermission("academics", "examinations", "delete")
+        .RequireAuthorization("Roles.Admin")
         .WithName("DeleteExamSchedule")
         .WithSummary("Delete scheduled exam");
 
-        group.MapPost("/examinations/{examId:long}/publish", async (long examId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPut("/schedule/{examId:long}/publish", async (long examId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -118,19 +87,21 @@ public static partial class AcademicsEndpoints
             catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number == 51021) { return Results.Conflict(new ApiEnvelope<string>("schedule_conflict", exception.Message, false)); }
         })
         .RequirePermission("academics", "examinations", "publish")
+        .RequireAuthorization("Roles.Admin")
         .WithName("PublishExamSchedule")
         .WithSummary("Publish scheduled exam");
 
-        group.MapGet("/examinations/mark-entry", async (HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapGet("/marks/available-exams", async (HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             var result = await service.GetMarkEntryExamsAsync(EndpointAuth.CurrentUserId(context), context.User.IsInRole("SuperAdmin"), cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<ExamScheduleResponse>>(result, "Available mark-entry exams loaded."));
         })
         .RequirePermission("academics", "examinations", "view")
+        .RequireAuthorization("Roles.Marks")
         .WithName("GetMarkEntryExams")
         .WithSummary("List exams available for mark entry");
 
-        group.MapGet("/examinations/{examId:long}/marks", async (long examId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapGet("/{examId:long}/marks", async (long examId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -142,10 +113,11 @@ public static partial class AcademicsEndpoints
             catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number == 51020) { return Results.Forbid(); }
         })
       .RequirePermission("academics", "examinations", "update")
+      .RequireAuthorization("Roles.Marks")
       .WithName("GetExamMarkRoster")
       .WithSummary("Load mark roster");
 
-        group.MapPost("/examinations/{examId:long}/marks", async (long examId, SaveExamMarksRequest request, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPut("/{examId:long}/marks", async (long examId, SaveExamMarksRequest request, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -161,7 +133,7 @@ public static partial class AcademicsEndpoints
       .WithName("SaveExamMarks")
       .WithSummary("Save exam marks");
 
-        group.MapPost("/examinations/{examId:long}/lock-marks", async (long examId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPost("/{examId:long}/marks/lock", async (long examId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -176,7 +148,7 @@ public static partial class AcademicsEndpoints
       .WithName("LockExamMarks")
       .WithSummary("Lock exam marks");
 
-        group.MapPost("/examinations/{examId:long}/approve-results", async (long examId, long? approvedByStaffId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPost("/{examId:long}/approve", async (long examId, long? approvedByStaffId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -186,22 +158,23 @@ public static partial class AcademicsEndpoints
             catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number == 51003) { return Results.Conflict(new ApiEnvelope<string>("marks_not_submitted", exception.Message, false)); }
         })
       .RequirePermission("academics", "examinations", "approve")
+      .RequireAuthorization("Roles.Examiner")
       .WithName("ApproveExamResults")
       .WithSummary("Approve exam results");
 
-        group.MapGet("/examinations/eligibility", async (long examTermId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapGet("/terms/{examTermId:long}/eligibility", async (long examTermId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             var result = await service.GetEligibilityAsync(examTermId, cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<ExamEligibilityResponse>>(result, "Exam eligibility loaded."));
         }).RequirePermission("academics", "examinations", "view").WithName("GetExamEligibility").WithSummary("List exam eligibility");
 
-        group.MapGet("/examinations/{examTermId:long}/subject-eligibility", async (long examTermId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapGet("/terms/{examTermId:long}/subject-eligibility-rules", async (long examTermId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             var result = await service.GetSubjectEligibilityRulesAsync(examTermId, EndpointAuth.CurrentUserId(context), context.User.IsInRole("SuperAdmin") || context.User.IsInRole("Admin"), cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<SubjectEligibilityRuleResponse>>(result, "Subject eligibility rules loaded."));
         }).RequirePermission("academics", "examinations", "view").WithName("GetSubjectEligibilityRules").WithSummary("Load subject eligibility rules");
 
-        group.MapPost("/examinations/{examId:long}/subject-eligibility-rules", async (long examId, SaveSubjectEligibilityRuleRequest request, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPut("/{examId:long}/subject-eligibility-rule", async (long examId, SaveSubjectEligibilityRuleRequest request, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -215,7 +188,7 @@ public static partial class AcademicsEndpoints
         .WithName("SaveSubjectEligibilityRule")
         .WithSummary("Save an exam-level subject eligibility rule");
 
-        group.MapGet("/examinations/{examId:long}/subject-eligibility-students", async (long examId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapGet("/{examId:long}/subject-eligibility/students", async (long examId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -228,7 +201,7 @@ public static partial class AcademicsEndpoints
         .WithName("GetSubjectEligibilityStudents")
         .WithSummary("Load eligible students for a scheduled exam");
 
-        group.MapPost("/examinations/{examId:long}/subject-eligibility/{studentId:long}", async (long examId, long studentId, UpdateSubjectEligibilityRequest request, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPut("/{examId:long}/subject-eligibility/students/{studentId:long}", async (long examId, long studentId, UpdateSubjectEligibilityRequest request, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -242,7 +215,7 @@ public static partial class AcademicsEndpoints
         .WithName("UpdateSubjectEligibility")
         .WithSummary("Issue or restrict subject eligibility approval");
 
-        group.MapPost("/examinations/{examTermId:long}/students/{studentId:long}/reissue-admit-card", async (long examTermId, long studentId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPost("/terms/{examTermId:long}/students/{studentId:long}/admit-card/reissue", async (long examTermId, long studentId, HttpContext context, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -255,7 +228,7 @@ public static partial class AcademicsEndpoints
         .WithName("ReissueAdmitCard")
         .WithSummary("Reissue an admit card after approval recovery");
 
-        group.MapPost("/examinations/{examTermId:long}/eligibility/evaluate", async (long examTermId, GenerateAdmitCardsRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPost("/terms/{examTermId:long}/admit-cards/generate", async (long examTermId, GenerateAdmitCardsRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -265,16 +238,17 @@ public static partial class AcademicsEndpoints
             catch (ArgumentException exception) { return Results.BadRequest(new ApiEnvelope<string>("validation_error", exception.Message, false)); }
         })
         .RequirePermission("academics", "examinations", "publish")
+        .RequireAuthorization("Roles.Admin")
         .WithName("EvaluateExamEligibility")
         .WithSummary("Generate eligibility and admit cards");
 
-        group.MapGet("/examinations/{examId:long}/seating", async (long examId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapGet("/{examId:long}/seating", async (long examId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             var result = await service.GetSeatingPlanAsync(examId, cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<ExamSeatResponse>>(result, "Seating plan loaded."));
         }).RequirePermission("academics", "examinations", "view").WithName("GetSeatingPlan").WithSummary("List seating plan");
 
-        group.MapPost("/examinations/seating/generate", async (GenerateSeatingPlanRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapPost("/seating/generate", async (GenerateSeatingPlanRequest request, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             try
             {
@@ -285,16 +259,17 @@ public static partial class AcademicsEndpoints
             catch (InvalidOperationException exception) { return Results.Conflict(new ApiEnvelope<string>("capacity_error", exception.Message, false)); }
         })
       .RequirePermission("academics", "examinations", "create")
+      .RequireAuthorization("Roles.Admin")
       .WithName("GenerateSeatingPlan")
       .WithSummary("Generate seating plan");
 
-        group.MapGet("/examinations/report-cards", async (long examTermId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
+        group.MapGet("/terms/{examTermId:long}/report-cards", async (long examTermId, [FromServices] IExamManagementService service, CancellationToken cancellationToken) =>
         {
             var result = await service.GetReportCardsAsync(examTermId, cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<ExamReportCardResponse>>(result, "Report cards loaded."));
         }).RequirePermission("academics", "examinations", "view").WithName("GetReportCards").WithSummary("List report cards");
 
-        group.MapGet("/examinations/report-cards/printable", async (
+        group.MapGet("/terms/{examTermId:long}/report-cards/print", async (
             long examTermId,
             long? campusId,
             long? gradeLevelId,

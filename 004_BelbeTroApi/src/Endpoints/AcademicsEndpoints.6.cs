@@ -1,6 +1,5 @@
 using BelbeTro.Academics.Application;
 using BelbeTro.Academics.Contracts;
-using BelbeTro.Api.Infrastructure;
 using BelbeTro.Shared.Contracts;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -63,7 +62,7 @@ public static partial class AcademicsEndpoints
             }
         }
 
-        internal async Task<IResult> GetPrintableIdentityCardStudents(long? campusId, long? gradeLevelId, long? sectionId, string search, int? take, [FromServices] IIdentityCardService service, CancellationToken cancellationToken)
+        internal async Task<IResult> GetPrintableIdentityCardStudents(long? campusId, long? gradeLevelId, long? sectionId, string? search, int? take, [FromServices] IIdentityCardService service, CancellationToken cancellationToken)
         {
             // When the caller gives no take, 80 students are requested.
             var students = await service.GetPrintableStudentsAsync(campusId, gradeLevelId, sectionId, search, take.GetValueOrDefault(80), cancellationToken);

@@ -89,7 +89,7 @@ public static partial class AcademicsEndpoints
             }
         }
 
-        internal async Task<IResult> GetLessonPlans(long? campusId, long? gradeLevelId, long? subjectId, string status, DateTime? fromDate, DateTime? toDate, int take, HttpContext context, [FromServices] ILessonPlannerService service, CancellationToken cancellationToken)
+        internal async Task<IResult> GetLessonPlans(long? campusId, long? gradeLevelId, long? subjectId, string? status, DateTime? fromDate, DateTime? toDate, int take, HttpContext context, [FromServices] ILessonPlannerService service, CancellationToken cancellationToken)
         {
             try
             {

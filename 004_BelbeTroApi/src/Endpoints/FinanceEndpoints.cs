@@ -774,6 +774,12 @@ public static class FinanceEndpoints
             return Results.Ok(new ApiEnvelope<FinanceEntityCreatedResponse>(result, "Expense category created.", true));
         }).RequireAuthorization("Finance.Expense.Manage");
 
+        group.MapPost("/expenses", async (CreateExpenseTransactionRequest request, [FromServices] IFinanceService service, CancellationToken cancellationToken) =>
+        {
+            var result = await service.CreateExpenseTransactionAsync(request, cancellationToken);
+            return Results.Ok(new ApiEnvelope<FinanceEntityCreatedResponse>(result, "Expense recorded.", true));
+        }).RequireAuthorization("Finance.Expense.Manage");
+
         // The original builder is returned, not the group. Calls chained after this map at the
         // root, outside the finance prefix and its sign-in rule.
         return app;

@@ -22,16 +22,16 @@ namespace BelbeTro.Api.Services
         /// The lookup takes both the order id and an email, so a status read needs more than the
         /// order id alone.
         /// </summary>
-        Task<MarketplacePurchaseStatusResponse> GetPurchaseStatusAsync(
+        Task<MarketplacePurchaseStatusResponse?> GetPurchaseStatusAsync(
             Guid orderId,
             string email,
             CancellationToken cancellationToken);
 
         /// <summary>
         /// A null result means the token resolved to no download. Otherwise the tuple carries the
-        /// bytes with the media type and file name to send with them.
+        /// bytes with the file name and content type to send with them.
         /// </summary>
-        Task<(byte[] Content, string MediaType, string FileName)?> GetDownloadAsync(
+        Task<(byte[] Content, string FileName, string ContentType)?> GetDownloadAsync(
             string downloadToken,
             CancellationToken cancellationToken);
 
@@ -51,13 +51,13 @@ namespace BelbeTro.Api.Services
         /// A null result means no shared installer can be opened. Length is returned alongside the
         /// stream so a response can state the size up front.
         /// </summary>
-        Task<(System.IO.Stream Stream, string FileName, string MediaType, long Length)?> OpenSharedInstallerAsync(CancellationToken cancellationToken);
+        Task<(System.IO.Stream Stream, string FileName, string ContentType, long Length)?> OpenSharedInstallerAsync(CancellationToken cancellationToken);
 
         Task<MarketplaceSharedInstallerInfo> GetSharedCloudPackInfoAsync(CancellationToken cancellationToken);
         /// <summary>
         /// Returns the same shape as OpenSharedInstallerAsync, and null likewise means nothing can
         /// be opened.
         /// </summary>
-        Task<(System.IO.Stream Stream, string FileName, string MediaType, long Length)?> OpenSharedCloudPackAsync(CancellationToken cancellationToken);
+        Task<(System.IO.Stream Stream, string FileName, string ContentType, long Length)?> OpenSharedCloudPackAsync(CancellationToken cancellationToken);
     }
 }

@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Dapper;
-using BelbeTro.Api.Contracts;
 using BelbeTro.Licensing.Application;
 using BelbeTro.Licensing.Contracts;
 using BelbeTro.Shared.Infrastructure.Persistence;
@@ -155,7 +154,7 @@ public sealed class MarketplaceService : IMarketplaceService
         // The package code combines the UTC time to the second with 4 random hex characters. Two
         // checkouts in the same second still get different codes, e.g. MKT-20250101120000-3FA9.
         var packageCode = $"MKT-{DateTime.UtcNow:yyyyMMddHHmmss}-{RandomNumberGenerator.GetHexString(4)}";
-        var assignmentId = await _licensing.SavePackageAsync(new SaveSalePackageRequest(
+        var salePackageId = await _licensing.SavePackageAsync(new SaveSalePackageRequest(
             AssignmentId: null,
             PackageCode: packageCode,
             PackageName: customName,
@@ -171,17 +170,17 @@ public sealed class MarketplaceService : IMarketplaceService
             .ToArray();
 
         var checkout = await _stripeBilling.CreateMarketplaceSubscriptionCheckoutAsync(new CreateMarketplaceSubscriptionCheckoutRequest(
-            AssignmentId: assignmentId,
+            SalePackageId: salePackageId,
             SchoolName: request.SchoolName,
             ContactName: request.ContactName,
-            ContactEmail: request.Email,
-            ContactPhone: request.Phone,
+            Email: request.Email,
+            Phone: request.Phone,
             DeliveryMode: delivery,
             LineItems: subscriptionLines,
-            ApproximateMonthlyAmountUsd: quote.TotalMonthlyUsd,
+            TotalMonthlyUsd: quote.TotalMonthlyUsd,
             ComponentKeys: quote.ResolvedComponentKeys,
-            ReturnPathOverride: $"/modules/purchases?checkout=success&order_id={{order_id}}&email={Uri.EscapeDataString(request.Email.Trim())}",
-            CancelPathOverride: "/modules?checkout=cancelled"), cancellationToken).ConfigureAwait(false);
+            SuccessPath: $"/modules/purchases?checkout=success&order_id={{order_id}}&email={Uri.EscapeDataString(request.Email.Trim())}",
+            CancelPath: "/modules?checkout=cancelled"), cancellationToken).ConfigureAwait(false);
 
         return checkout;
     }

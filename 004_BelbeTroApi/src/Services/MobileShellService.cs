@@ -261,12 +261,12 @@ public sealed class MobileShellService : IMobileShellService
                         FROM finance.FeeInvoice invoice
                         WHERE invoice.StudentID = child.StudentID
                           AND invoice.BalanceAmount > 0
-                          AND invoice.Status NOT IN (N'Cancelled', N'WrittenOff')), 0) OutstandingFees,
+                          AND invoice.Status NOT IN (N'Cancelled', N'Bad Debt')), 0) OutstandingFees,
                    (SELECT COUNT(1)
                     FROM finance.FeeInvoice invoice
                     WHERE invoice.StudentID = child.StudentID
                       AND invoice.BalanceAmount > 0
-                      AND invoice.Status NOT IN (N'Cancelled', N'WrittenOff')) OpenInvoiceCount
+                      AND invoice.Status NOT IN (N'Cancelled', N'Bad Debt')) OpenInvoiceCount
             FROM security.AppUser u
             JOIN core.Parent parent ON parent.PersonID = u.PersonID AND parent.IsActive = 1
             JOIN core.ParentStudent link ON link.ParentID = parent.ParentID AND link.IsActive = 1
@@ -381,7 +381,7 @@ public sealed class MobileShellService : IMobileShellService
                 : "No linked students were found for fee viewing.");
         }
 
-        // Only Cancelled invoices are hidden, so WrittenOff ones appear in this list. The totals
+        // Only Cancelled invoices are hidden, so Bad Debt ones appear in this list. The totals
         // at the end therefore count any positive balance they carry. The home screen's
         // OutstandingFees excludes them. Open invoices come first, then the most recent due date;
         // invoices without a due date sort last within each group.

@@ -1,14 +1,13 @@
 using System.Security.Cryptography;
 using Dapper;
 using BelbeTro.Communication.Contracts;
-using BelbeTro.Shared.Contracts.Exceptions;
 using BelbeTro.Shared.Infrastructure.Persistence;
 using Microsoft.Data.SqlClient;
 
 namespace BelbeTro.Communication.Infrastructure;
 
-public sealed partial class CommunicationRepository(string connectionString)
-    : DapperRepository(connectionString), ICommunicationRepository
+public sealed partial class CommunicationRepository
+    : DapperRepository, ICommunicationRepository
 {
     private sealed record ParentEngagementSubjectRow(
         long StudentId,

@@ -12,7 +12,7 @@ namespace BelbeTro.Finance.Application;
 /// read-back succeeds.
 /// </summary>
 public sealed class AccountingRepository(IBelbeTroDbConnectionFactory connectionFactory)
-    : DapperRepository(connectionFactory), IAccountingRepository
+    : DapperRepository(connectionFactory), IAccountingRepository, IAccountingService
 {
     public async Task<AccountingReportSnapshotResponse> GetAccountingReportSnapshotAsync(long? campusId, CancellationToken cancellationToken)
     {
@@ -674,6 +674,17 @@ ORDER BY EntryDate, StudentLedgerEntryID;
     /// The row shapes below are filled by Dapper by column name. Property names must match the
     /// SELECT column names or aliases, ignoring case.
     /// </summary>
+    private sealed class AccountingPeriodRow
+    {
+        public long AccountingPeriodId { get; init; }
+        public string PeriodName { get; init; } = string.Empty;
+        public DateTime StartDate { get; init; }
+        public DateTime EndDate { get; init; }
+        public string Status { get; init; } = string.Empty;
+        public DateTime? ClosedAt { get; init; }
+        public string? ClosedBy { get; init; }
+    }
+
     private sealed class JournalHeaderRecord
     {
         public long JournalEntryId { get; init; }

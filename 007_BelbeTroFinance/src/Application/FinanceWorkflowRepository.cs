@@ -40,7 +40,7 @@ SELECT COUNT(1) FROM security.UserCampusAccess WHERE UserID = @UserId AND IsActi
 SELECT COALESCE(SUM(invoice.TotalAmount - invoice.PaidAmount), 0)
 FROM finance.FeeInvoice invoice
 INNER JOIN security.UserCampusAccess access ON access.CampusID = invoice.CampusID AND access.UserID = @UserId AND access.IsActive = 1
-WHERE invoice.Status NOT IN (N'Paid', N'Cancelled', N'BadDebt');
+WHERE invoice.Status NOT IN (N'Paid', N'Cancelled', N'Bad Debt');
 SELECT COALESCE(SUM(expense.Amount), 0)
 FROM finance.ExpenseTransaction expense
 INNER JOIN security.UserCampusAccess access ON access.CampusID = expense.CampusID AND access.UserID = @UserId AND access.IsActive = 1

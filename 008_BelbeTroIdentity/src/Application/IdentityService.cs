@@ -1,5 +1,4 @@
 using BelbeTro.Identity.Contracts;
-using BelbeTro.Shared.Infrastructure.Auth;
 
 namespace BelbeTro.Identity.Application;
 

@@ -1,5 +1,3 @@
-using BelbeTro.Shared.Infrastructure.Resources;
-
 namespace BelbeTro.Inventory.Application;
 
 /// <summary>

@@ -132,7 +132,7 @@ public sealed class InventoryOperationsService : IInventoryOperationsService
         // then. A fee-bill payment also needs a student id, because without one the charge has no
         // student to bill.
         if (request.PaymentMethod.Equals("FeeBill", StringComparison.OrdinalIgnoreCase) &&
-            (request.BuyerType != "Student" || !request.StudentId.HasValue))
+            (!request.BuyerType.Equals("Student", StringComparison.OrdinalIgnoreCase) || !request.StudentId.HasValue))
         {
             throw new InvalidOperationException("Fee Bill payment requires a student buyer.");
         }

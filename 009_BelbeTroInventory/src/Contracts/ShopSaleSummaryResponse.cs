@@ -1,5 +1,3 @@
-using BelbeTro.Shared.Infrastructure.Validation;
-
 namespace BelbeTro.Inventory.Contracts;
 
 /// <summary>

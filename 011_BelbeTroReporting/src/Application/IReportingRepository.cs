@@ -15,7 +15,7 @@ public interface IReportingRepository
     /// Student and teacher dashboards take no isSuperAdmin flag, so they are always scoped to
     /// userId.
     /// </summary>
-    Task<StudentDashboardResponse> GetStudentDashboardAsync(long userId, CancellationToken cancellationToken);
+    Task<StudentDashboardResponse?> GetStudentDashboardAsync(long userId, CancellationToken cancellationToken);
 
-    Task<TeacherDashboardResponse> GetTeacherDashboardAsync(long userId, CancellationToken cancellationToken);
+    Task<TeacherDashboardResponse?> GetTeacherDashboardAsync(long userId, CancellationToken cancellationToken);
 }

@@ -14,7 +14,7 @@ public interface IReportingService
     /// </summary>
     Task<ManagementDashboardResponse> GetManagementDashboardAsync(long userId, bool isSuperAdmin, CancellationToken cancellationToken);
 
-    Task<StudentDashboardResponse> GetStudentDashboardAsync(long userId, CancellationToken cancellationToken);
+    Task<StudentDashboardResponse?> GetStudentDashboardAsync(long userId, CancellationToken cancellationToken);
 
-    Task<TeacherDashboardResponse> GetTeacherDashboardAsync(long userId, CancellationToken cancellationToken);
+    Task<TeacherDashboardResponse?> GetTeacherDashboardAsync(long userId, CancellationToken cancellationToken);
 }

@@ -28,9 +28,9 @@ public sealed class ReportingService : IReportingService
     public Task<ManagementDashboardResponse> GetManagementDashboardAsync(long userId, bool isSuperAdmin, CancellationToken cancellationToken)
         => _repository.GetManagementDashboardAsync(userId, isSuperAdmin, cancellationToken);
 
-    public Task<StudentDashboardResponse> GetStudentDashboardAsync(long userId, CancellationToken cancellationToken)
+    public Task<StudentDashboardResponse?> GetStudentDashboardAsync(long userId, CancellationToken cancellationToken)
         => _repository.GetStudentDashboardAsync(userId, cancellationToken);
 
-    public Task<TeacherDashboardResponse> GetTeacherDashboardAsync(long userId, CancellationToken cancellationToken)
+    public Task<TeacherDashboardResponse?> GetTeacherDashboardAsync(long userId, CancellationToken cancellationToken)
         => _repository.GetTeacherDashboardAsync(userId, cancellationToken);
 }

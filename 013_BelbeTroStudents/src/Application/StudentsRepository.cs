@@ -662,13 +662,13 @@ public sealed class StudentsRepository(IBelbeTroDbConnectionFactory connectionFa
     [SuppressMessage(
         "Security", "CA1812:Avoid uninstantiated internal classes",
         Justification = "Instantiated by Dapper query materialization.")]
-    private sealed record StudentCodeContext(
+    internal sealed record StudentCodeContext(
         string CampusCode, string GradeName, string? SectionName, string YearName);
 
     [SuppressMessage(
         "Security", "CA1812:Avoid uninstantiated internal classes",
         Justification = "Instantiated by System.Text.Json deserialization.")]
-    private sealed record StudentCodeGenerationConfiguration(
+    internal sealed record StudentCodeGenerationConfiguration(
         string ScopeMode,
         string Format,
         string Prefix,

@@ -50,7 +50,7 @@ public sealed class StudentsService : IStudentsService
     /// userId and isSuperAdmin are only forwarded; scoping the result to the requesting user, or
     /// lifting that scope for a super administrator, happens in the repository.
     /// </summary>
-    public Task<StudentEditResponse> GetStudentForEditAsync(
+    public Task<StudentEditResponse?> GetStudentForEditAsync(
         long studentId,
         long userId,
         bool isSuperAdmin,
@@ -116,7 +116,7 @@ public sealed class StudentsService : IStudentsService
         return _repository.GetStudentsAsync(userId, isSuperAdmin, cancellationToken);
     }
 
-    public Task<StudentAdmissionFormResponse> GetStudentAdmissionFormAsync(
+    public Task<StudentAdmissionFormResponse?> GetStudentAdmissionFormAsync(
         long studentId,
         long userId,
         bool isSuperAdmin,

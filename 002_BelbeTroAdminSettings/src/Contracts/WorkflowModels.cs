@@ -1,4 +1,4 @@
-namespace BelbeTro.AdminSettings.Application;
+namespace BelbeTro.AdminSettings.Contracts;
 
 public sealed record MasterDataExcelTemplateResponse(
     string EntityKey,
@@ -16,6 +16,6 @@ public sealed record MasterDataExcelImportResponse(
     int ImportedRows,
     int FailedRows,
     string Message,
-    string RejectedFileName,
-    string RejectedContentType,
-    byte[] RejectedContent);
+    string? RejectedFileName,
+    string? RejectedContentType,
+    byte[]? RejectedContent);

@@ -1,0 +1,65 @@
+// Stand-in for the Stripe billing service (Stripe Checkout Sessions and webhooks), which cannot be
+// reached here. It implements 004's IStripeBillingService and is compiled into the API project.
+// It answers unpaid: a checkout it creates is never paid, and no webhook marks an order paid; only
+// a test's own MarkPaid call does.
+using System.Collections.Concurrent;
+using BelbeTro.Api.Services;
+using Microsoft.Extensions.Configuration;
+
+namespace BelbeTro.Stubs.Stripe;
+
+public sealed class StandInStripeBillingService : IStripeBillingService
+{
+    private readonly ConcurrentDictionary<Guid, bool> _orders = new();
+    private readonly IConfiguration _configuration;
+
+    public StandInStripeBillingService(IConfiguration configuration)
+    {
+        _configuration = configuration;
+    }
+
+    public Task<CreateStripeCheckoutResponse> CreateCheckoutAsync(CreateStripeCheckoutRequest request, CancellationToken cancellationToken)
+        => Task.FromResult(Open(request.Email, request.CancelPath));
+
+    public Task<CreateStripeCheckoutResponse> CreateMarketplaceSubscriptionCheckoutAsync(CreateMarketplaceSubscriptionCheckoutRequest request, CancellationToken cancellationToken)
+        => Task.FromResult(Open(request.Email, request.CancelPath));
+
+    /// <summary>
+    /// The stand-in holds no webhook secret, so no signature verifies and no event is applied.
+    /// </summary>
+    public Task HandleWebhookAsync(string payload, string signature, CancellationToken cancellationToken)
+        => throw new global::Stripe.StripeException("The billing stand-in verifies no webhook signature; no order was marked paid.");
+
+    public Task RepairCheckoutFulfillmentAsync(Guid orderId, CancellationToken cancellationToken)
+        => IsPaid(orderId)
+            ? Task.CompletedTask
+            : throw new InvalidOperationException($"Order {orderId:D} has not been paid.");
+
+    /// <summary>For tests only: marks an order this stand-in created as paid.</summary>
+    public void MarkPaid(Guid orderId)
+    {
+        if (_orders.ContainsKey(orderId))
+        {
+            _orders[orderId] = true;
+        }
+    }
+
+    public bool IsPaid(Guid orderId) => _orders.TryGetValue(orderId, out bool paid) && paid;
+
+    /// <summary>
+    /// Records an unpaid order and sends the buyer straight to the cancel page, since no payment
+    /// page exists.
+    /// </summary>
+    private CreateStripeCheckoutResponse Open(string email, string? cancelPath)
+    {
+        if (string.IsNullOrWhiteSpace(email))
+        {
+            throw new InvalidOperationException("A contact email is required for checkout.");
+        }
+        Guid orderId = Guid.NewGuid();
+        _orders[orderId] = false;
+        string baseUrl = (_configuration["Stripe:ApplicationUrl"] ?? string.Empty).TrimEnd('/');
+        string path = string.IsNullOrWhiteSpace(cancelPath) ? "/?checkout=cancelled" : cancelPath;
+        return new CreateStripeCheckoutResponse(orderId, baseUrl + path);
+    }
+}

@@ -1,0 +1,44 @@
+using BelbeTro.Academics.Contracts;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+
+namespace BelbeTro.Academics.Tests;
+
+public class DocumentImportTests
+{
+    [Fact]
+    public void Parse_reads_questions_options_and_answers_and_counts_missing_answers()
+    {
+        var result = OnlineAssessmentDocumentImporter.Parse("paper.txt",
+            "1. What is 2 + 2?\nA) 3\nB) 4\nAnswer: B\n2. Capital of France?\nA) Paris\nB) Rome\n3. Only one option\nA) Alone");
+
+        Assert.Equal(2, result.QuestionCount);
+        var first = result.Questions.First();
+        Assert.Equal("What is 2 + 2?", first.Content);
+        Assert.Equal(["3", "4"], first.Options.Select(option => option.Content));
+        Assert.True(first.Options.Single(option => option.Content == "4").IsCorrect);
+        Assert.Equal(1, result.MissingAnswerCount);
+    }
+
+    [Fact]
+    public void Import_reads_a_word_document_and_refuses_other_files()
+    {
+        using var stream = new MemoryStream();
+        using (var document = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+        {
+            var body = new Body();
+            foreach (var line in new[] { "1. Largest planet? C", "A) Mars", "B) Venus", "C) Jupiter" })
+            {
+                body.Append(new Paragraph(new Run(new Text(line))));
+            }
+            document.AddMainDocumentPart().Document = new Document(body);
+        }
+
+        var result = OnlineAssessmentDocumentImporter.Import(new OnlineAssessmentDocumentRequest("paper.docx", "application/vnd.openxmlformats-officedocument.wordprocessingml.document", stream.ToArray()));
+
+        Assert.Equal("C", Assert.Single(result.Questions).Answer);
+        Assert.Throws<ArgumentException>(() => OnlineAssessmentDocumentImporter.Import(new OnlineAssessmentDocumentRequest("paper.doc", "application/msword", [1, 2, 3])));
+        Assert.Throws<ArgumentException>(() => OnlineAssessmentDocumentImporter.Import(new OnlineAssessmentDocumentRequest("paper.pdf", "application/pdf", [])));
+    }
+}
