@@ -124,18 +124,7 @@ app.UseAuthentication();
 app.UseBelbeTroTrialAndLicenseGates(ApiRoutePrefix);
 app.UseRateLimiter();
 app.UseAuthorization();
-app.MapPlatformEndpoints(ApiRoutePrefix);
-app.MapAcademicsEndpoints(ApiRoutePrefix);
-app.MapAdmissionsStudentsEndpoints(ApiRoutePrefix);
-app.MapAdminSettingsEndpoints(ApiRoutePrefix);
-app.MapAttendanceEndpoints(ApiRoutePrefix);
-app.MapLicensingBillingMobileEndpoints(ApiRoutePrefix);
-app.MapFinanceEndpoints(ApiRoutePrefix);
-app.MapCommunicationEndpoints(ApiRoutePrefix);
-app.MapInventoryEndpoints(ApiRoutePrefix);
-app.MapReportingEndpoints(ApiRoutePrefix);
-app.MapIdentityEndpoints(ApiRoutePrefix);
-app.MapSecurityAdminEndpoints(ApiRoutePrefix);
+app.MapBelbeTroModuleEndpoints(ApiRoutePrefix);
 
 app.Run();
 

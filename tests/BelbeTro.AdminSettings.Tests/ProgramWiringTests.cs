@@ -7,10 +7,6 @@ namespace BelbeTro.AdminSettings.Tests;
 public sealed class ProgramWiringTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
 {
     [Fact]
-    public void Admin_settings_and_platform_routes_resolve_their_services()
-        => TestHost.AssertRouteServicesResolve(factory, "/api/v1/branding", "/api/v1/navigation", "/api/v1/schema", "/api/v1/settings", "/api/v1/master-data", "/api/v1/voice-commands");
-
-    [Fact]
     public async Task Voice_command_goes_to_the_fallback_interpreter_and_blank_text_is_rejected()
     {
         using var client = TestHost.CreateClient(factory, "Admin");

@@ -70,7 +70,7 @@ public sealed class ServerPipelineTests(WebApplicationFactory<Program> factory) 
         }
 
         Assert.Empty(failures);
-        Assert.Contains("GET /api/v1/health", routes);
+        Assert.Contains("GET /api/v1/exams/marks/available-exams", routes);
         Assert.Empty(routes.GroupBy(route => route).Where(group => group.Count() > 1).Select(group => group.Key));
     }
 

@@ -5,10 +5,6 @@ namespace BelbeTro.Attendance.Tests;
 
 public sealed class AttendanceRouteTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
 {
-    [Fact]
-    public void Attendance_routes_resolve_their_services()
-        => TestHost.AssertRouteServicesResolve(factory, "/api/v1/attendance");
-
     [Theory]
     [InlineData(-1, "2026-01-01", "2026-01-31", "Campus selection is invalid.")]
     [InlineData(1, "2026-01-31", "2026-01-01", "End date cannot be before start date.")]

@@ -1,11 +1,7 @@
 using System.Net.Http.Headers;
-using System.Reflection;
 using System.Security.Claims;
 using System.Text;
-using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.Routing;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 
@@ -30,18 +26,5 @@ internal static class TestHost
         });
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
         return client;
-    }
-
-    public static void AssertRouteServicesResolve(WebApplicationFactory<Program> factory, params string[] routePrefixes)
-    {
-        var endpoints = factory.Services.GetRequiredService<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
-            .Where(endpoint => routePrefixes.Any(prefix => endpoint.RoutePattern.RawText!.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
-            .ToArray();
-        Assert.NotEmpty(endpoints);
-        using var scope = factory.Services.CreateScope();
-        foreach (var parameter in endpoints.SelectMany(endpoint => endpoint.Metadata.GetMetadata<MethodInfo>()!.GetParameters()).Where(p => p.IsDefined(typeof(FromServicesAttribute))))
-        {
-            Assert.NotNull(scope.ServiceProvider.GetRequiredService(parameter.ParameterType));
-        }
     }
 }

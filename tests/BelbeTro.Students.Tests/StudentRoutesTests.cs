@@ -1,12 +1,8 @@
 using System.Net;
 using System.Net.Http.Headers;
-using System.Reflection;
 using System.Security.Claims;
 using System.Text;
-using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.Routing;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 
@@ -14,21 +10,6 @@ namespace BelbeTro.Students.Tests;
 
 public sealed class StudentRoutesTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
 {
-    [Fact]
-    public void Admission_and_student_routes_resolve_their_services()
-    {
-        string[] prefixes = ["/api/v1/admissions", "/api/v1/students/{studentId", "/api/v1/lookups/students", "/api/v1/student-admin"];
-        var endpoints = factory.Services.GetRequiredService<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
-            .Where(endpoint => prefixes.Any(prefix => endpoint.RoutePattern.RawText!.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
-            .ToArray();
-        Assert.Equal(24, endpoints.Length);
-        using var scope = factory.Services.CreateScope();
-        foreach (var parameter in endpoints.SelectMany(endpoint => endpoint.Metadata.GetMetadata<MethodInfo>()!.GetParameters()).Where(p => p.IsDefined(typeof(FromServicesAttribute))))
-        {
-            Assert.NotNull(scope.ServiceProvider.GetRequiredService(parameter.ParameterType));
-        }
-    }
-
     [Fact]
     public async Task Student_admin_delete_checks_key_and_id_before_the_database()
     {
