@@ -1,28 +1,5 @@
 using System.Net.Http.Json;
 using System.Text.Json;
-using BelbeTro.Contracts.Administration;
-using BelbeTro.Contracts.Assessment;
-using BelbeTro.Contracts.Auth;
-using BelbeTro.Contracts.Attendance;
-using BelbeTro.Contracts.Exams;
-using BelbeTro.Contracts.FeeStructures;
-using BelbeTro.Contracts.Finance;
-using BelbeTro.Contracts.Fees;
-using BelbeTro.Contracts.Students;
-using BelbeTro.Contracts.Calendar;
-using BelbeTro.Contracts.Classrooms;
-using BelbeTro.Contracts.Curriculum;
-using BelbeTro.Contracts.Grades;
-using BelbeTro.Contracts.Leave;
-using BelbeTro.Contracts.MasterData;
-using BelbeTro.Contracts.Subjects;
-using BelbeTro.Contracts.Performance;
-using BelbeTro.Contracts.Support;
-using BelbeTro.Contracts.Transport;
-using BelbeTro.Contracts.TeacherLoad;
-using BelbeTro.Contracts.Teachers;
-using BelbeTro.Contracts.TimetableEngine;
-using BelbeTro.Domain.Enums;
 
 namespace BelbeTro.Web.Client;
 

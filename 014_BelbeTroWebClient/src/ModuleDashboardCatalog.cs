@@ -220,15 +220,15 @@ public static class ModuleDashboardCatalog
                 : module.Icon);
 
         links.Add(new ModuleDashboardLink(
-            CategoryTitle: component.MenuName.Trim(),
-            CategoryIcon: string.IsNullOrWhiteSpace(component.Icon) ? "bi-folder2" : component.Icon,
-            CategorySortOrder: component.SortOrder,
+            Component: component.MenuName.Trim(),
+            ComponentIcon: string.IsNullOrWhiteSpace(component.Icon) ? "bi-folder2" : component.Icon,
+            ComponentSortOrder: component.SortOrder,
             Title: module.MenuName.Trim(),
             Description: enrichment.Description,
             Route: normalized,
             Icon: icon,
             Accent: enrichment.Accent,
-            ModuleSortOrder: module.SortOrder));
+            SortOrder: module.SortOrder));
     }
 
     /// <summary>

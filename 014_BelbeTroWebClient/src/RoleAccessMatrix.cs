@@ -834,7 +834,7 @@ public static class RoleAccessMatrix
     /// A null roles sequence becomes an empty set, and matching is case-insensitive. allowedRoles
     /// must not be null.
     /// </summary>
-    public static bool HasAnyRole(IEnumerable<string> roles, IEnumerable<string> allowedRoles)
+    public static bool HasAnyRole(IEnumerable<string> roles, params IEnumerable<string> allowedRoles)
     {
         // The set is rebuilt on every call, and CanAccessRoute may call this several times for one
         // route.
@@ -846,7 +846,7 @@ public static class RoleAccessMatrix
     /// A null permissions sequence means no permissions, so the result is false.
     /// requiredPermissions must not be null.
     /// </summary>
-    public static bool HasAnyPermission(IEnumerable<string>? permissions, IEnumerable<string> requiredPermissions)
+    public static bool HasAnyPermission(IEnumerable<string>? permissions, params IEnumerable<string> requiredPermissions)
     {
         var permissionSet = new HashSet<string>(permissions ?? Array.Empty<string>(), StringComparer.OrdinalIgnoreCase);
         return requiredPermissions.Any(permissionSet.Contains);

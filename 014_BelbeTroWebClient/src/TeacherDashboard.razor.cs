@@ -1,5 +1,4 @@
 using BelbeTro.Web.Client.Api;
-using BelbeTro.Web.Client.Models.Dashboards;
 using Microsoft.AspNetCore.Components;
 
 namespace BelbeTro.Web.Client;

@@ -1,6 +1,6 @@
-using TrialJourneyApi = BelbeTro.API.Models.DTO.TrialProgramsDTO.TrialJourneyResponse;
-using TrialJourneyStepResponse = BelbeTro.API.Models.DTO.TrialProgramsDTO.TrialJourneyStepResponse;
-using TrialJourneyWorkItemResponse = BelbeTro.API.Models.DTO.TrialProgramsDTO.TrialJourneyWorkItemResponse;
+using TrialJourneyApi = BelbeTro.Identity.Trials.TrialJourneyResponse;
+using TrialJourneyStepResponse = BelbeTro.Identity.Trials.TrialJourneyStepResponse;
+using TrialJourneyWorkItemResponse = BelbeTro.Identity.Trials.TrialJourneyWorkItemResponse;
 
 namespace BelbeTro.Web.Client;
 

@@ -4,7 +4,6 @@ namespace BelbeTro.Web.Client.Pages
     using System.Globalization;
     using System.Linq;
     using System.Net.Http.Json;
-    using BelbeTro.Contracts;
     using Microsoft.AspNetCore.Components;
     using Microsoft.AspNetCore.Components.Web;
     using Microsoft.JSInterop;

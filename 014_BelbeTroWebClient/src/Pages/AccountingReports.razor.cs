@@ -1,6 +1,4 @@
-using BelbeTro.Domain;
 using BelbeTro.Shared;
-using BelbeTro.Shared.Accounting;
 using BelbeTro.Web.Client.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -1,4 +1,3 @@
-using BelbeTro.ApiService.ClientApps.BelbeTro;
 using BelbeTro.Web.Client;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

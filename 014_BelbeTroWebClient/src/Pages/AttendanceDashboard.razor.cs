@@ -1,4 +1,3 @@
-using BelbeTro.Contracts.Attendance;
 using Microsoft.AspNetCore.Components;
 
 namespace BelbeTro.Web.Client.Pages;

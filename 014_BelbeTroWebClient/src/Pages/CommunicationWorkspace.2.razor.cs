@@ -1,5 +1,4 @@
 using System.Globalization;
-using BelbeTro.Web.Client.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

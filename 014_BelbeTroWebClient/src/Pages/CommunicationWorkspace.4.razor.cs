@@ -1,5 +1,4 @@
 using BelbeTro.Web.Client.Components;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 

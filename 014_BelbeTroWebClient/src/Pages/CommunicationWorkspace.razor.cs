@@ -1,7 +1,5 @@
 using System.Net.Http.Headers;
 using BelbeTro.Web.Client;
-using BelbeTro.Web.Client.Dtos;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 
 namespace BelbeTro.Web.Client.Pages

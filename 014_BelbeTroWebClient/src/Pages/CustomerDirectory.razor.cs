@@ -375,9 +375,9 @@ public class CustomerDirectory : ComponentBase
         busy = false;
         // A missing id means the save failed. The dialog stays open so the entered values are kept
         // for another attempt.
-        if (result.Id is null) { Show(false, result.Error ?? "Customer could not be saved."); return; }
+        if (result.CustomerId is null) { Show(false, result.ErrorMessage ?? "Customer could not be saved."); return; }
         // Keeping the returned id lets the saved customer show as selected after the list reloads.
-        customerId = result.Id;
+        customerId = result.CustomerId;
         Show(true, "Customer identity saved.");
         showCustomerEditor = false;
         // The whole directory reloads so the count and list match the server.
@@ -391,7 +391,7 @@ public class CustomerDirectory : ComponentBase
         busy = true;
         var result = await ApiClient.DeleteSaleCustomerAsync(id);
         busy = false;
-        Show(result.Success, result.Success ? "Customer deleted." : result.Error ?? "Customer could not be deleted.");
+        Show(result.Success, result.Success ? "Customer deleted." : result.ErrorMessage ?? "Customer could not be deleted.");
         // Clears the form when the deleted customer was the one last edited or saved, so a later
         // save cannot target a removed id.
         if (result.Success && customerId == id) NewCustomer();

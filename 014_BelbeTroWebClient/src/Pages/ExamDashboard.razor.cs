@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using BelbeTro.Web.Client.Models;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;

@@ -4,14 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
-using GradeLevelApiItem = BelbeTro.Domain.DTOs.GradeLevelApiItem;
-using SectionApiItem = BelbeTro.Domain.DTOs.SectionApiItem;
-using StudentApiItem = BelbeTro.Domain.DTOs.StudentApiItem;
-using StudentApiListResult = BelbeTro.Domain.DTOs.StudentApiListResult;
-using FamilyAccountApiItem = BelbeTro.Domain.DTOs.FamilyAccountApiItem;
-using FamilyAccountApiListResult = BelbeTro.Domain.DTOs.FamilyAccountApiListResult;
-using BelbeTro.Domain.Dtos;
-using BelbeTro.Domain.DTOs;
 
 namespace BelbeTro.Web.Client.Pages;
 

@@ -1,7 +1,4 @@
 using System.Text.Json;
-using BelbeTro.Web.Client.Services;
-using BelbeTro.Web.Client.Shared;
-using BelbeTro.Web.Client.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 

@@ -1,15 +1,11 @@
 using System.Net.Http;
 using System.Net.Http.Json;
 
-using CsvHelper;
-using CsvHelper.Configuration;
-
 using global::Microsoft.AspNetCore.Components;
 using global::Microsoft.AspNetCore.Components.Web;
 
 namespace BelbeTro.Web.Client.Pages;
 
-[Route("/fees/reports")]
 public partial class FeeReports : ComponentBase
 {
     /// <summary>

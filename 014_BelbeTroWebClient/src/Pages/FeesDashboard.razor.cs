@@ -1,5 +1,3 @@
-using BelbeTro.Shared.CustomAttributes;
-using BelbeTro.Web.Client.Clients;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 

@@ -1,10 +1,5 @@
 using System.Globalization;
 using BelbeTro.Web.Client.Components;
-using BelbeTro.Web.Client.Services;
-using BelbeTro.Web.Client.Shared;
-using BelbeTro.Web.Client.Shared.Grid;
-using BelbeTro.Web.Shared;
-using BelbeTro.Web.Shared.Fees;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 

@@ -1,5 +1,3 @@
-using BelbeTro.Web.Client.Services;
-using BelbeTro.Web.Client.Security;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;

@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using BelbeTro.Shared.Responses;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 

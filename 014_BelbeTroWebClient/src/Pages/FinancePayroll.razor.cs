@@ -1,4 +1,3 @@
-using BelbeTro.Application.Features.Finance;
 using Microsoft.AspNetCore.Components;
 
 namespace BelbeTro.Web.Client.Pages;

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
-using BelbeTro.Web.Client.Models;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -1244,7 +1242,7 @@ public class Home : ComponentBase, IDisposable
     private IEnumerable<StudentDashboardTimetableResponse> DaySlots(int day) =>
         studentDashboard?.Timetable
             .Where(slot => slot.DayOfWeek == day)
-            .OrderBy(slot => slot.PeriodNumber) ?? Array.Empty<StudentDashboardTimetableResponse>();
+            .OrderBy(slot => slot.PeriodNumber).AsEnumerable() ?? Array.Empty<StudentDashboardTimetableResponse>();
 
     /// <summary>
     /// Returns the English enum name. For example, 1 gives "Monday". It is not localized.

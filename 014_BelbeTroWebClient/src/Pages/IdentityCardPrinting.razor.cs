@@ -1,5 +1,4 @@
 using BelbeTro.Web.Client.Components;
-using BelbeTro.Web.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BelbeTro.Web.Client;
 using BelbeTro.Web.Client.Layout;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -4,10 +4,6 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.WebAssembly;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using BelbeTro.Web.Client;
-using BelbeTro.Web.Client.Auth;
-using BelbeTro.Web.Client.Models;
-using BelbeTro.Web.Client.Models.Guide;
-using BelbeTro.Web.Client.Services;
 using BelbeTro.Web.Client.Layout;
 using BelbeTro.Web.Client.Pages;
 

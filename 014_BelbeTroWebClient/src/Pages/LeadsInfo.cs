@@ -1,4 +1,3 @@
-using BelbeTro.Web.Client.Authentication;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
@@ -349,7 +348,7 @@ public class LeadsInfo : ComponentBase
         busyLeadId = null;
         // Success is judged only by a non-null response. On failure the API's error text is shown,
         // or a generic message if there is none.
-        succeeded = result.Response is not null;
+        succeeded = result.Lead is not null;
         message = succeeded
             ? $"{lead.SchoolName}'s trial was extended by {days} days."
             : result.ErrorMessage ?? "Trial could not be extended.";

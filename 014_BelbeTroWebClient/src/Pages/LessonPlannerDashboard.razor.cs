@@ -1,6 +1,3 @@
-using BelbeTro.Web.Client.Models;
-using BelbeTro.Web.Client.Security;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

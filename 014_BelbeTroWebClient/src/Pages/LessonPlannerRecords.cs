@@ -5,8 +5,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
-using BelbeTro.Common.Contracts;
-using BelbeTro.Services;
 
 namespace BelbeTro.Web.Client.Pages
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 
 namespace BelbeTro.Web.Client.Pages;

@@ -1,5 +1,4 @@
 using BelbeTro.Web.Client.Layout;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
@@ -71,7 +70,7 @@ public class ModuleDownloads : ComponentBase
         builder.AddAttribute(29, "style", "max-width:800px;margin:0 auto 2rem;");
         builder.AddAttribute(30, "id", "windows");
         builder.AddMarkupContent(31, "<h2>Windows Setup</h2>");
-        // Four states: still loading, a null result, a result marked unavailable (its Instructions
+        // Four states: still loading, a null result, a result marked unavailable (its Message
         // shown as an error), and available with details.
         if (loading)
         {
@@ -81,18 +80,18 @@ public class ModuleDownloads : ComponentBase
         {
             builder.AddMarkupContent(33, "<p class=\"status-msg error\">Could not reach the installer API.</p>");
         }
-        else if (!installer.Available)
+        else if (!installer.IsAvailable)
         {
             builder.OpenElement(34, "p");
             builder.AddAttribute(35, "class", "status-msg error");
-            // When unavailable, Instructions carries the reason text from the API.
-            builder.AddContent(36, installer.Instructions);
+            // When unavailable, Message carries the reason text from the API.
+            builder.AddContent(36, installer.Message);
             builder.CloseElement();
         }
         else
         {
             builder.OpenElement(37, "p");
-            builder.AddContent(38, installer.Instructions);
+            builder.AddContent(38, installer.Message);
             builder.CloseElement();
             builder.AddMarkupContent(39, "\n            ");
 
@@ -114,7 +113,7 @@ public class ModuleDownloads : ComponentBase
             builder.CloseElement();
             // Size and publish time are optional. Their list items are left out rather than shown
             // empty.
-            if (installer.SizeBytes is long installerSize)
+            if (installer.FileSizeBytes is long installerSize)
             {
                 builder.OpenElement(51, "li");
                 builder.AddContent(52, "Size: ");
@@ -124,7 +123,7 @@ public class ModuleDownloads : ComponentBase
                 builder.CloseElement();
             }
 
-            if (installer.ModifiedAtUtc is DateTime installerPublished)
+            if (installer.UploadedAt is DateTime installerPublished)
             {
                 builder.OpenElement(55, "li");
                 builder.AddContent(56, "Published: ");
@@ -173,11 +172,11 @@ public class ModuleDownloads : ComponentBase
             // show while the other fails.
             builder.AddMarkupContent(72, "<p class=\"status-msg error\">Could not reach the cloud-pack API.</p>");
         }
-        else if (!cloudPack.Available)
+        else if (!cloudPack.IsAvailable)
         {
             builder.OpenElement(73, "p");
             builder.AddAttribute(74, "class", "status-msg error");
-            builder.AddContent(75, cloudPack.Instructions);
+            builder.AddContent(75, cloudPack.Message);
             builder.CloseElement();
             builder.AddMarkupContent(76, "\n            ");
             // Publishing hint shown only while the pack is unavailable.
@@ -186,7 +185,7 @@ public class ModuleDownloads : ComponentBase
         else
         {
             builder.OpenElement(78, "p");
-            builder.AddContent(79, cloudPack.Instructions);
+            builder.AddContent(79, cloudPack.Message);
             builder.CloseElement();
             builder.AddMarkupContent(80, "\n            ");
 
@@ -205,7 +204,7 @@ public class ModuleDownloads : ComponentBase
             builder.AddContent(91, cloudPack.FileName);
             builder.CloseElement();
             builder.CloseElement();
-            if (cloudPack.SizeBytes is long packSize)
+            if (cloudPack.FileSizeBytes is long packSize)
             {
                 builder.OpenElement(92, "li");
                 builder.AddContent(93, "Size: ");
@@ -215,7 +214,7 @@ public class ModuleDownloads : ComponentBase
                 builder.CloseElement();
             }
 
-            if (cloudPack.ModifiedAtUtc is DateTime packPublished)
+            if (cloudPack.UploadedAt is DateTime packPublished)
             {
                 builder.OpenElement(96, "li");
                 builder.AddContent(97, "Published: ");

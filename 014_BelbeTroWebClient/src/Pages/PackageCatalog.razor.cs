@@ -449,12 +449,12 @@ public class PackageCatalog : ComponentBase
     /// the next save update that same package. The success text depends on the last validation
     /// result, which is not re-run here, so an invalid selection is still saved, as a draft.
     /// </summary>
-    private async Task SavePackageAsync() { busy = true; var saveResult = await ApiClient.SaveSalePackageAsync(new SaveSalePackageRequest(editingPackageId, packageCode, packageName, packageDescription, selectedKeys.ToArray())); busy = false; if (saveResult.SalePackageId is not { } savedId) { Show(false, saveResult.Error ?? "Package could not be saved."); return; } editingPackageId = savedId; Show(true, validation?.IsValid == true ? "Package saved." : "Draft saved. Resolve dependency remarks before assignment."); await RefreshAsync(); }
+    private async Task SavePackageAsync() { busy = true; var saveResult = await ApiClient.SaveSalePackageAsync(new SaveSalePackageRequest(editingPackageId, packageCode, packageName, packageDescription, selectedKeys.ToArray())); busy = false; if (saveResult.SalePackageId is not { } savedId) { Show(false, saveResult.ErrorMessage ?? "Package could not be saved."); return; } editingPackageId = savedId; Show(true, validation?.IsValid == true ? "Package saved." : "Draft saved. Resolve dependency remarks before assignment."); await RefreshAsync(); }
     /// <summary>
     /// The list is refreshed whether or not the delete succeeded. If the deleted package was open
     /// in the editor, the form is reset so a later save does not target the removed id.
     /// </summary>
-    private async Task DeletePackageAsync(long salePackageId) { busy = true; var deleteResult = await ApiClient.DeleteSalePackageAsync(salePackageId); busy = false; Show(deleteResult.Succeeded, deleteResult.Succeeded ? "Package deleted." : deleteResult.Error ?? "Package could not be deleted."); if (deleteResult.Succeeded && editingPackageId == salePackageId) NewPackage(); await RefreshAsync(); }
+    private async Task DeletePackageAsync(long salePackageId) { busy = true; var deleteResult = await ApiClient.DeleteSalePackageAsync(salePackageId); busy = false; Show(deleteResult.Success, deleteResult.Success ? "Package deleted." : deleteResult.ErrorMessage ?? "Package could not be deleted."); if (deleteResult.Success && editingPackageId == salePackageId) NewPackage(); await RefreshAsync(); }
     /// <summary>
     /// Reloads packages and components only. The current selection and validation are kept.
     /// </summary>

@@ -26,7 +26,7 @@ public class Pricing : Microsoft.AspNetCore.Components.ComponentBase
         ));
         __builder.CloseComponent();
 __builder .AddMarkupContent(3, "\n");
-        __builder.OpenComponent<BelbeTro.Web.Client.Pages.SeoHead>(4);
+        __builder.OpenComponent<BelbeTro.Web.Client.SeoHead>(4);
 __builder .AddComponentParameter(5, "Title", "School ERP Pricing | AlviMex");
 __builder .AddComponentParameter(6, "Description", "Compare AlviMex school management software pricing. Core, Standard and Premium school ERP plans with monthly PKR and USD rates by registered-student capacity.");
 __builder .AddComponentParameter(7, "Keywords", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>("school management software pricing, school ERP price, school software subscription Pakistan, AlviMex pricing, school management system cost"));

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using BelbeTro.Web.Client.Services;
 
 namespace BelbeTro.Web.Client.Pages;
 

@@ -9,8 +9,6 @@ namespace BelbeTro.Web.Client.Pages
     using global::Microsoft.AspNetCore.Components;
     using global::Microsoft.JSInterop;
 #nullable restore
-using BelbeTro.Web.Client.Domain;
-using BelbeTro.Web.Client.Services;
 #nullable disable
     [global::Microsoft.AspNetCore.Components.RouteAttribute("/exams/result-cards")]
     public class ResultCardPrinting : global::Microsoft.AspNetCore.Components.ComponentBase

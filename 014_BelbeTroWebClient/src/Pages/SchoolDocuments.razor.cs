@@ -1,12 +1,9 @@
 using System.Globalization;
-using BelbeTro.Web.Client.Services;
-using BelbeTro.Web.Shared.Models.Staff;
-using BelbeTro.Web.Shared.Models.Students.Documents;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using static BelbeTro.Web.Client.Services.RoleAccessMatrix;
+using static BelbeTro.Web.Client.RoleAccessMatrix;
 
 namespace BelbeTro.Web.Client.Pages
 {

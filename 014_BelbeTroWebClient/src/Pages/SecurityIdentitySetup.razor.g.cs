@@ -99,14 +99,12 @@ using BelbeTro.Web.Client.Components;
 #nullable disable
 #nullable restore
 #line 13 "C:\Users\developer\api\belbetro\BelbeTro.Web\BelbeTro.Web.Client\_Imports.razor"
-using BelbeTro.Web.Client.Shared;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 14 "C:\Users\developer\api\belbetro\BelbeTro.Web\BelbeTro.Web.Client\_Imports.razor"
-using BelbeTro.Web.Client.Contracts;
 
 #line default
 #line hidden

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using BelbeTro.ApiClient.Exams;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;

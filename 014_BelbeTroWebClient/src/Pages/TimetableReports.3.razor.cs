@@ -1,4 +1,3 @@
-using BelbeTro.Contracts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 

@@ -1,4 +1,3 @@
-using BelbeTro.Web.Client.Controls;
 using Microsoft.AspNetCore.Components;
 
 namespace BelbeTro.Web.Client.Pages;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
-using BelbeTro.Web.Client.Services;
 using Microsoft.AspNetCore.Components;
 
 namespace BelbeTro.Web.Client.Pages

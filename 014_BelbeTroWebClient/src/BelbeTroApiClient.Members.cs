@@ -1,0 +1,817 @@
+using System.Net.Http.Json;
+
+namespace BelbeTro.Web.Client;
+
+/// <summary>
+/// Calls the Api/* facades and pages make that no other piece declares, each against the server
+/// route that serves it. A non-nullable single result throws InvalidOperationException with the
+/// server's message when the call fails; lists come back empty and nullable results null.
+/// </summary>
+public sealed partial class BelbeTroApiClient
+{
+    public async Task<ExamDashboardResponse> GetExamDashboardAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/exams/dashboard");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The exam dashboard could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<ExamDashboardResponse>(response)
+               ?? throw new InvalidOperationException("The exam dashboard response was empty.");
+    }
+
+    public async Task<ExamReportSnapshotResponse> GetExamReportSnapshotAsync(long? examTermId = null, long? campusId = null)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/exams/reports/data", ("examTermId", examTermId), ("schoolId", campusId)));
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The exam report could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<ExamReportSnapshotResponse>(response)
+               ?? throw new InvalidOperationException("The exam report response was empty.");
+    }
+
+    public async Task<IReadOnlyCollection<ExamScheduleResponse>> GetExamScheduleAsync(long? examTermId = null, long? campusId = null, long? gradeLevelId = null, long? sectionId = null)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/exams/schedule", ("examTermId", examTermId), ("schoolId", campusId), ("gradeLevelId", gradeLevelId), ("sectionId", sectionId)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<ExamScheduleResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<ExamMarkRosterResponse> GetExamMarkRosterAsync(long examId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/exams/{examId}/marks");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The mark roster could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<ExamMarkRosterResponse>(response)
+               ?? throw new InvalidOperationException("The mark roster response was empty.");
+    }
+
+    public async Task<(ExamWorkflowResponse? Response, string Message)> SaveExamMarksWithStatusAsync(long examId, SaveExamMarksRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/exams/{examId}/marks", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<ExamWorkflowResponse>(response), null);
+    }
+
+    public async Task<IReadOnlyCollection<ExamReportCardResponse>> GetExamReportCardsAsync(long examTermId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/exams/terms/{examTermId}/report-cards");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<ExamReportCardResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<ExamAnalyticsResponse> GetExamAnalyticsAsync(long examTermId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/exams/terms/{examTermId}/analytics");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The exam analytics could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<ExamAnalyticsResponse>(response)
+               ?? throw new InvalidOperationException("The exam analytics response was empty.");
+    }
+
+    public async Task<TimetableResponse> GetTimetableAsync(long campusId, long gradeLevelId, long? sectionId)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/timetables/current", ("schoolId", campusId), ("classId", gradeLevelId), ("sectionId", sectionId)));
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The timetable could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<TimetableResponse>(response)
+               ?? throw new InvalidOperationException("The timetable response was empty.");
+    }
+
+    public async Task<IReadOnlyCollection<TimetableReportRowResponse>> GetTimetableReportRowsAsync(long? campusId = null, long? academicYearId = null)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/timetables/reports/data", ("schoolId", campusId), ("academicSessionId", academicYearId)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<TimetableReportRowResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<StudyMaterialResponse>> GetStudyMaterialsAsync(long? campusId, long? gradeLevelId, long? sectionId, long? subjectId, int take = 10)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/study-materials", ("schoolId", campusId), ("classId", gradeLevelId), ("sectionId", sectionId), ("subjectId", subjectId), ("take", take)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<StudyMaterialResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<bool> CreateStudyMaterialAsync(CreateStudyMaterialRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/study-materials", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<IReadOnlyCollection<RecipientGroupResponse>> GetStudyMaterialRecipientGroupsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/study-materials/recipient-groups");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<RecipientGroupResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<LessonPlanDashboardResponse> GetLessonPlannerDashboardAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/lesson-plans/dashboard");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The lesson planner dashboard could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<LessonPlanDashboardResponse>(response)
+               ?? throw new InvalidOperationException("The lesson planner dashboard response was empty.");
+    }
+
+    public async Task<IReadOnlyCollection<LessonPlanSummaryResponse>> GetLessonPlansAsync(long? campusId, long? gradeLevelId, long? subjectId, string? status, DateTime? fromDate, DateTime? toDate, int take = 50)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/lesson-plans", ("schoolId", campusId), ("gradeLevelId", gradeLevelId), ("subjectId", subjectId), ("status", status), ("fromDate", fromDate?.ToString("O")), ("toDate", toDate?.ToString("O")), ("take", take)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LessonPlanSummaryResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<LessonPlanDetailResponse> GetLessonPlanAsync(long lessonPlanId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/lesson-plans/{lessonPlanId}");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The lesson plan could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<LessonPlanDetailResponse>(response)
+               ?? throw new InvalidOperationException("The lesson plan response was empty.");
+    }
+
+    public async Task<(LessonPlanSaveResponse? Response, string Message)> SaveLessonPlanAsync(SaveLessonPlanRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/lesson-plans", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<LessonPlanSaveResponse>(response), null);
+    }
+
+    public async Task<(bool Success, string Message)> DeleteLessonPlanAsync(long lessonPlanId)
+    {
+        var response = await SendAsync(HttpMethod.Delete, $"api/v1/lesson-plans/{lessonPlanId}");
+        return response.IsSuccessStatusCode
+            ? (true, null)
+            : (false, await ReadErrorMessageAsync(response));
+    }
+
+    public async Task<IReadOnlyCollection<OnlineAssessmentSummaryResponse>> GetOnlineAssessmentsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/online-assessments");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<OnlineAssessmentSummaryResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<OnlineAssessmentDetailResponse> GetOnlineAssessmentAsync(long assessmentId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/online-assessments/{assessmentId}");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The online assessment could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<OnlineAssessmentDetailResponse>(response)
+               ?? throw new InvalidOperationException("The online assessment response was empty.");
+    }
+
+    public async Task<(OnlineAssessmentSaveResponse? Response, string Message)> SaveOnlineAssessmentAsync(SaveOnlineAssessmentRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/online-assessments", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<OnlineAssessmentSaveResponse>(response), null);
+    }
+
+    public async Task<OnlineAssessmentAnalyticsResponse> GetOnlineAssessmentAnalyticsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/online-assessments/analytics");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The assessment analytics could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<OnlineAssessmentAnalyticsResponse>(response)
+               ?? throw new InvalidOperationException("The assessment analytics response was empty.");
+    }
+
+    public async Task<IReadOnlyCollection<IdentityCardTemplateResponse>> GetIdentityCardTemplatesAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/identity-cards/templates");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<IdentityCardTemplateResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<AttendanceSectionFilterOptionResponse>> GetAttendanceMarkingOptionsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/attendance/marking-options");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<AttendanceSectionFilterOptionResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<AttendanceDashboardSummaryResponse> GetAttendanceDashboardSummaryAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/attendance/dashboard-summary");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The attendance summary could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<AttendanceDashboardSummaryResponse>(response)
+               ?? throw new InvalidOperationException("The attendance summary response was empty.");
+    }
+
+    public async Task<AttendanceCrosstabResponse> GetAttendanceCrosstabAsync(long campusId, DateOnly startDate, DateOnly endDate)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/attendance/crosstab", ("campusId", campusId), ("startDate", startDate.ToString("yyyy-MM-dd")), ("endDate", endDate.ToString("yyyy-MM-dd"))));
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The attendance crosstab could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<AttendanceCrosstabResponse>(response)
+               ?? throw new InvalidOperationException("The attendance crosstab response was empty.");
+    }
+
+    public async Task<IReadOnlyCollection<AbsenceTypeResponse>> GetAbsenceTypesAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/attendance/absence-types");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<AbsenceTypeResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<bool> CreateAbsenceTypeAsync(CreateAbsenceTypeRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/attendance/absence-types", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<SectionAttendanceResponse> GetSectionAttendanceAsync(long campusId, long gradeLevelId, long sectionId, DateOnly attendanceDate)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl($"api/v1/attendance/sections/{sectionId}/marking", ("campusId", campusId), ("gradeLevelId", gradeLevelId), ("attendanceDate", attendanceDate.ToString("yyyy-MM-dd"))));
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The section attendance could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<SectionAttendanceResponse>(response)
+               ?? throw new InvalidOperationException("The section attendance response was empty.");
+    }
+
+    public async Task<SaveSectionAttendanceResponse> SaveSectionAttendanceAsync(long sectionId, SaveSectionAttendanceRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/attendance/sections/{sectionId}/marking", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The attendance save could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<SaveSectionAttendanceResponse>(response)
+               ?? throw new InvalidOperationException("The attendance save response was empty.");
+    }
+
+    public async Task<(SaveSectionAttendanceResponse? Response, string Message)> SaveSectionAttendanceWithStatusAsync(long sectionId, SaveSectionAttendanceRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/attendance/sections/{sectionId}/marking", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<SaveSectionAttendanceResponse>(response), null);
+    }
+
+    public async Task<IReadOnlyCollection<LeaveRequestResponse>> GetLeaveRequestsAsync(int take = 100)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/leave/requests", ("take", take)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LeaveRequestResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<LeaveTypeResponse>> GetLeaveTypesAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/leave/types");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LeaveTypeResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<LeaveTypeResponse>> GetLeaveTypeSettingsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/communication-admin/leave-types");
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LeaveTypeResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<StaffLeaveEntitlementResponse>> GetStaffLeaveEntitlementsAsync(int year)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/communication-admin/staff-leave-entitlements", ("year", year)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<StaffLeaveEntitlementResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<bool> CreateLeaveRequestAsync(CreateLeaveRequestRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/leave/requests", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<(StaffLeaveEntitlementResponse? Response, string Message)> SaveStaffLeaveEntitlementAsync(SaveStaffLeaveEntitlementRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, "api/v1/communication-admin/staff-leave-entitlements", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<StaffLeaveEntitlementResponse>(response), null);
+    }
+
+    public async Task<IReadOnlyCollection<NoticeboardPostResponse>> GetNoticesAsync(int take = 10, bool management = false, bool background = false)
+    {
+        var response = background ? await SendBackgroundAsync(HttpMethod.Get, BuildUrl("api/v1/notices", ("take", take), ("management", management))) : await SendAsync(HttpMethod.Get, BuildUrl("api/v1/notices", ("take", take), ("management", management)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<NoticeboardPostResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<bool> MarkNoticeSeenAsync(long noticeId)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/notices/{noticeId}/seen", new { });
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<NoticeAudienceOptionsResponse> GetNoticeAudienceOptionsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/notices/options");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The notice audience options could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<NoticeAudienceOptionsResponse>(response)
+               ?? throw new InvalidOperationException("The notice audience options response was empty.");
+    }
+
+    public async Task<bool> CreateNoticeboardPostAsync(CreateNoticeboardPostRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/notices", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<CommunicationReportSnapshotResponse> GetCommunicationReportSnapshotAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/communication/reports/data");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The communication report could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<CommunicationReportSnapshotResponse>(response)
+               ?? throw new InvalidOperationException("The communication report response was empty.");
+    }
+
+    public async Task<ParentEngagementDashboardResponse> GetParentEngagementDashboardAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/parent-engagement/dashboard");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The parent engagement dashboard could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<ParentEngagementDashboardResponse>(response)
+               ?? throw new InvalidOperationException("The parent engagement dashboard response was empty.");
+    }
+
+    public async Task<(bool Success, string Message)> SendParentEngagementMessageAsync(SendParentEngagementMessageRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/parent-engagement/messages", request);
+        return response.IsSuccessStatusCode
+            ? (true, null)
+            : (false, await ReadErrorMessageAsync(response));
+    }
+
+    public async Task<(bool Success, string Message)> QueueParentTeacherWhatsAppAsync(QueueParentTeacherWhatsAppRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/parent-engagement/whatsapp", request);
+        return response.IsSuccessStatusCode
+            ? (true, null)
+            : (false, await ReadErrorMessageAsync(response));
+    }
+
+    public async Task<(FeeInvoiceBadDebtResponse? Response, string Message)> WriteOffFeeInvoiceAsBadDebtAsync(long invoiceId, string reason)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/finance/invoices/{invoiceId}/bad-debt", new WriteOffFeeInvoiceRequest(reason));
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<FeeInvoiceBadDebtResponse>(response), null);
+    }
+
+    public async Task<PayrollDashboardResponse> GetPayrollDashboardAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/finance/payroll/dashboard");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The payroll dashboard could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<PayrollDashboardResponse>(response)
+               ?? throw new InvalidOperationException("The payroll dashboard response was empty.");
+    }
+
+    public async Task<IReadOnlyCollection<PayrollRunSummaryResponse>> GetPayrollRunsAsync(long? campusId = null, int take = 50)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/runs", ("campusId", campusId), ("take", take)));
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<PayrollRunSummaryResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<PayrollRunDetailResponse> GetPayrollRunAsync(long payrollRunId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/finance/payroll/runs/{payrollRunId}");
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The payroll run could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<PayrollRunDetailResponse>(response)
+               ?? throw new InvalidOperationException("The payroll run response was empty.");
+    }
+
+    public async Task<BulkFeeInvoiceGenerationResponse> GenerateMonthlyFeeInvoicesAsync(GenerateMonthlyFeeInvoicesRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/finance/invoices/generate-monthly", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The monthly billing could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<BulkFeeInvoiceGenerationResponse>(response)
+               ?? throw new InvalidOperationException("The monthly billing response was empty.");
+    }
+
+    public async Task<FeePaymentResponse> CreateFeePaymentDetailedAsync(CreateFeePaymentRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/finance/payments", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The fee payment could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<FeePaymentResponse>(response)
+               ?? throw new InvalidOperationException("The fee payment response was empty.");
+    }
+
+    public async Task<InventoryModuleDashboardResponse?> GetInventoryOperationsDashboardAsync(string module)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/{module}-management/dashboard");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<InventoryModuleDashboardResponse>(response)
+            : null;
+    }
+
+    public async Task<PurchaseOperationOptionsResponse?> GetPurchaseOperationOptionsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/purchase-management/options");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<PurchaseOperationOptionsResponse>(response)
+            : null;
+    }
+
+    public async Task<InventoryOperationOptionsResponse?> GetInventoryOperationOptionsAsync(string module)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/{module}-management/options");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<InventoryOperationOptionsResponse>(response)
+            : null;
+    }
+
+    public async Task<IReadOnlyCollection<InventoryStockPositionResponse>?> GetInventoryStockPositionsAsync(string module, int take = 1000)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl($"api/v1/{module}-management/stock", ("take", take)));
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<InventoryStockPositionResponse>>(response, Array.Empty<InventoryStockPositionResponse>())
+            : null;
+    }
+
+    public async Task<(RegisterProductWithOpeningStockResponse? Response, string? Error)> RegisterMasterDataProductAsync(RegisterProductWithOpeningStockRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/shop-management/products", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<RegisterProductWithOpeningStockResponse>(response), null);
+    }
+
+    public async Task<IReadOnlyCollection<PurchaseOrderSummaryResponse>?> GetManagedPurchaseOrdersAsync(int take = 100)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/purchase-management/orders", ("take", take)));
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<PurchaseOrderSummaryResponse>>(response, Array.Empty<PurchaseOrderSummaryResponse>())
+            : null;
+    }
+
+    public async Task<PurchaseReportSnapshotResponse?> GetPurchaseReportSnapshotAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/purchase-management/reports/data");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<PurchaseReportSnapshotResponse>(response)
+            : null;
+    }
+
+    public async Task<(PurchaseOrderSummaryResponse? Order, string? Error)> CreateManagedPurchaseOrderAsync(CreateManagedPurchaseOrderRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/purchase-management/orders", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<PurchaseOrderSummaryResponse>(response), null);
+    }
+
+    public async Task<(PurchaseOrderSummaryResponse? Order, string? Error)> UpdateManagedPurchaseOrderAsync(long purchaseOrderId, CreateManagedPurchaseOrderRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/purchase-management/orders/{purchaseOrderId}", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<PurchaseOrderSummaryResponse>(response), null);
+    }
+
+    public async Task<(DeletePurchaseOrderResponse? Response, string? Error)> DeleteManagedPurchaseOrderAsync(long purchaseOrderId)
+    {
+        var response = await SendAsync(HttpMethod.Delete, $"api/v1/purchase-management/orders/{purchaseOrderId}");
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<DeletePurchaseOrderResponse>(response), null);
+    }
+
+    public async Task<(SubmitPurchaseOrderResponse? Response, string? Error)> SubmitManagedPurchaseOrderAsync(long purchaseOrderId)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/purchase-management/orders/{purchaseOrderId}/submit", new { });
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<SubmitPurchaseOrderResponse>(response), null);
+    }
+
+    public async Task<(PurchaseOrderSummaryResponse? Order, string? Error)> ReceiveManagedPurchaseOrderAsync(long purchaseOrderId, ReceivePurchaseOrderRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/purchase-management/orders/{purchaseOrderId}/receive", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<PurchaseOrderSummaryResponse>(response), null);
+    }
+
+    public async Task<IReadOnlyCollection<ShopSaleSummaryResponse>?> GetManagedShopSalesAsync(int take = 100)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/shop-management/sales", ("take", take)));
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<ShopSaleSummaryResponse>>(response, Array.Empty<ShopSaleSummaryResponse>())
+            : null;
+    }
+
+    public async Task<(ShopSaleSummaryResponse? Sale, string? Error)> CreateManagedShopSaleAsync(CreateManagedShopSaleRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/shop-management/sales", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<ShopSaleSummaryResponse>(response), null);
+    }
+
+    public async Task<ShopReportSnapshotResponse?> GetShopReportSnapshotAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/shop-management/reports/data");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<ShopReportSnapshotResponse>(response)
+            : null;
+    }
+
+    public async Task<IReadOnlyCollection<StoreRequisitionSummaryResponse>?> GetManagedStoreRequisitionsAsync(int take = 100)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/store-management/requisitions", ("take", take)));
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StoreRequisitionSummaryResponse>>(response, Array.Empty<StoreRequisitionSummaryResponse>())
+            : null;
+    }
+
+    public async Task<StoreReportSnapshotResponse?> GetStoreReportSnapshotAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/store-management/reports/data");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<StoreReportSnapshotResponse>(response)
+            : null;
+    }
+
+    public async Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> CreateManagedStoreRequisitionAsync(CreateStoreRequisitionRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/store-management/requisitions", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<StoreRequisitionSummaryResponse>(response), null);
+    }
+
+    public async Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> UpdateManagedStoreRequisitionAsync(long requisitionId, CreateStoreRequisitionRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/store-management/requisitions/{requisitionId}", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<StoreRequisitionSummaryResponse>(response), null);
+    }
+
+    public async Task<(DeleteStoreRequisitionResponse? Response, string? Error)> DeleteManagedStoreRequisitionAsync(long requisitionId)
+    {
+        var response = await SendAsync(HttpMethod.Delete, $"api/v1/store-management/requisitions/{requisitionId}");
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<DeleteStoreRequisitionResponse>(response), null);
+    }
+
+    public async Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> IssueManagedStoreRequisitionAsync(long requisitionId)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/store-management/requisitions/{requisitionId}/issue", new { });
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<StoreRequisitionSummaryResponse>(response), null);
+    }
+
+    public async Task<ManagementDashboardResponse?> GetManagementDashboardAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/reporting/management-dashboard");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<ManagementDashboardResponse>(response)
+            : null;
+    }
+
+    public async Task<StudentDashboardResponse?> GetStudentDashboardAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/students/self/dashboard");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<StudentDashboardResponse>(response)
+            : null;
+    }
+
+    public async Task<TeacherDashboardResponse?> GetTeacherDashboardAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/teachers/self/dashboard");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<TeacherDashboardResponse>(response)
+            : null;
+    }
+
+    public async Task<IReadOnlyCollection<ParentRowResponse>?> GetParentsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/student-admin/parents");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<ParentRowResponse>>(response, Array.Empty<ParentRowResponse>())
+            : null;
+    }
+
+    public async Task<bool> CreateParentAsync(CreateParentRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/student-admin/parents", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<IReadOnlyCollection<StudentOnboardingRowResponse>?> GetStudentsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/student-admin/students");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StudentOnboardingRowResponse>>(response, Array.Empty<StudentOnboardingRowResponse>())
+            : null;
+    }
+
+    public async Task<StudentEditResponse?> GetStudentForEditAsync(long studentId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/student-admin/students/{studentId}/edit");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<StudentEditResponse>(response)
+            : null;
+    }
+
+    public async Task<StudentAdmissionFormResponse?> GetStudentAdmissionFormAsync(long studentId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/student-admin/students/{studentId}/admission-form");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<StudentAdmissionFormResponse>(response)
+            : null;
+    }
+
+    public async Task<bool> CreateStudentOnboardingAsync(StudentOnboardingRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/student-admin/onboarding", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<(StudentOnboardingResponse? Response, string? Error)> CreateStudentOnboardingResultAsync(StudentOnboardingRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/student-admin/onboarding", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<StudentOnboardingResponse>(response), null);
+    }
+
+    public async Task<IReadOnlyCollection<StudentInquiryRowResponse>?> GetStudentInquiriesAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/student-admin/inquiries");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StudentInquiryRowResponse>>(response, Array.Empty<StudentInquiryRowResponse>())
+            : null;
+    }
+
+    public async Task<bool> CreateStudentInquiryAsync(CreateStudentInquiryRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/student-admin/inquiries", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<bool> UpdateStudentInquiryAsync(long inquiryId, CreateStudentInquiryRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/student-admin/inquiries/{inquiryId}", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<IReadOnlyCollection<StudentPromotionRowResponse>?> GetStudentPromotionsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/student-admin/promotions");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StudentPromotionRowResponse>>(response, Array.Empty<StudentPromotionRowResponse>())
+            : null;
+    }
+
+    public async Task<bool> CreateStudentPromotionAsync(CreateStudentPromotionRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/student-admin/promotions", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<IReadOnlyCollection<StudentTransferRowResponse>?> GetStudentTransfersAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/student-admin/transfers");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StudentTransferRowResponse>>(response, Array.Empty<StudentTransferRowResponse>())
+            : null;
+    }
+
+    public async Task<bool> CreateStudentTransferAsync(CreateStudentTransferRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/student-admin/transfers", request);
+        return response.IsSuccessStatusCode;
+    }
+
+    public async Task<bool> DeleteStudentAdminEntityAsync(string entityKey, long entityId)
+    {
+        var response = await SendAsync(HttpMethod.Delete, $"api/v1/student-admin/{Uri.EscapeDataString(entityKey)}/{entityId}");
+        return response.IsSuccessStatusCode;
+    }
+}
