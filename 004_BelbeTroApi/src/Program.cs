@@ -116,10 +116,18 @@ builder.Services.AddCors(options => options.AddDefaultPolicy(policy => policy
     .WithOrigins(builder.Configuration.GetSection("Cors:AllowedOrigins").Get<string[]>() ?? [])
     .AllowAnyHeader()
     .AllowAnyMethod()));
+builder.Services.AddProblemDetails();
 
 var app = builder.Build();
 
 app.UseCors();
+// Failures are answered inside the pipeline, so the client's origin still gets its CORS headers
+// (in Development the developer exception page answers them).
+if (!app.Environment.IsDevelopment())
+{
+    app.UseExceptionHandler();
+}
+
 app.UseAuthentication();
 app.UseBelbeTroTrialAndLicenseGates(ApiRoutePrefix);
 app.UseRateLimiter();

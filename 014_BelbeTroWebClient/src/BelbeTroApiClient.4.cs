@@ -98,6 +98,95 @@ public sealed partial class BelbeTroApiClient
     }
 
     /// <summary>
+    /// Written to the StudentCode.Generation setting as JSON, the form the getter reads back.
+    /// </summary>
+    public async Task<bool> SaveStudentCodeGenerationConfigurationAsync(StudentCodeGenerationConfiguration configuration)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/settings", new UpsertSystemSettingRequest(
+            "StudentCode.Generation",
+            JsonSerializer.Serialize(configuration, JsonOptions),
+            "Json",
+            "Global",
+            null,
+            false));
+        return response.IsSuccessStatusCode;
+    }
+
+    /// <summary>
+    /// The server has no catalog route of its own, so the catalog lives in the
+    /// Application.FormCatalog setting, stored as JSON like the sidebar menu. A missing, empty or
+    /// unreadable setting gives the built-in default catalog.
+    /// </summary>
+    public async Task<IReadOnlyList<ApplicationFormCatalogEntry>> GetApplicationFormCatalogAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/settings/Application.FormCatalog");
+        if (!response.IsSuccessStatusCode)
+        {
+            return ApplicationFormCatalog.CreateDefault();
+        }
+
+        var setting = await ReadEnvelopeAsync<SystemSettingResponse>(response);
+        if (string.IsNullOrWhiteSpace(setting?.SettingValue))
+        {
+            return ApplicationFormCatalog.CreateDefault();
+        }
+
+        try
+        {
+            return JsonSerializer.Deserialize<List<ApplicationFormCatalogEntry>>(setting.SettingValue, JsonOptions)
+                   ?? ApplicationFormCatalog.CreateDefault();
+        }
+        catch (JsonException)
+        {
+            return ApplicationFormCatalog.CreateDefault();
+        }
+    }
+
+    public async Task<bool> SaveApplicationFormCatalogAsync(IReadOnlyCollection<ApplicationFormCatalogEntry> entries)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/settings", new UpsertSystemSettingRequest(
+            "Application.FormCatalog",
+            JsonSerializer.Serialize(entries, JsonOptions),
+            "Json",
+            "Global",
+            null,
+            false));
+        return response.IsSuccessStatusCode;
+    }
+
+    /// <summary>
+    /// Uploads the workbook as the single file of a multipart form. A failed status gives null;
+    /// rows the server rejected come back in the response with Succeeded false.
+    /// </summary>
+    public async Task<MasterDataExcelImportResponse?> ImportMasterDataExcelAsync(string entityKey, string fileName, byte[] content)
+    {
+        await EnsureSessionAsync();
+        var response = await SendWithRetryAsync(() =>
+        {
+            var request = CreateRequest(HttpMethod.Post, $"api/v1/master-data/excel/{entityKey}/import");
+            var file = new ByteArrayContent(content);
+            file.Headers.ContentType = new MediaTypeHeaderValue("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+            request.Content = new MultipartFormDataContent { { file, "file", fileName } };
+            return request;
+        });
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<MasterDataExcelImportResponse>(response)
+            : null;
+    }
+
+    /// <summary>
+    /// The staff register from master data; empty when the call fails.
+    /// </summary>
+    public async Task<IReadOnlyCollection<StaffMemberResponse>> GetStaffMembersAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/master-data/staff");
+        var result = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StaffMemberResponse>>(response, [])
+            : null;
+        return result ?? [];
+    }
+
+    /// <summary>
     /// Posts directly on _httpClient instead of going through SendAsync. It therefore never calls
     /// EnsureSessionAsync or SendWithRetryAsync and sends no Authorization header. Returns null for
     /// a failed status or an envelope without Data.

@@ -177,6 +177,89 @@ public sealed partial class BelbeTroApiClient
     }
 
     /// <summary>
+    /// The server allocates the amount to the student's open invoices. Response is null whenever
+    /// Error is set.
+    /// </summary>
+    public Task<(FeePaymentResponse? Response, string? Error)> CreateAutoFeePaymentAsync(CreateAutoFeePaymentRequest request) =>
+        SendWithStatusAsync<FeePaymentResponse>(HttpMethod.Post, "api/v1/finance/payments/auto-allocate", request);
+
+    public async Task<IReadOnlyCollection<ApprovalRequestResponse>> GetApprovalInboxAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/finance/approvals/inbox");
+        var result = await ReadEnvelopeAsync<IReadOnlyCollection<ApprovalRequestResponse>>(response, []);
+        return result ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<ApprovalRequestResponse>> GetApprovalHistoryAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/finance/approvals/history");
+        var result = await ReadEnvelopeAsync<IReadOnlyCollection<ApprovalRequestResponse>>(response, []);
+        return result ?? [];
+    }
+
+    /// <summary>
+    /// Null when the request is not found or not visible to the caller.
+    /// </summary>
+    public async Task<ApprovalRequestHistoryResponse?> GetApprovalRequestAsync(long requestId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/finance/approvals/{requestId}");
+        return response.IsSuccessStatusCode ? await ReadEnvelopeAsync<ApprovalRequestHistoryResponse>(response) : null;
+    }
+
+    public Task<(ApprovalDecisionResponse? Response, string? Error)> DecideApprovalAsync(long requestId, ApprovalDecisionRequest request) =>
+        SendWithStatusAsync<ApprovalDecisionResponse>(HttpMethod.Put, $"api/v1/finance/approvals/{requestId}/decision", request);
+
+    public Task<(PayrollDashboardResponse? Response, string? Error)> GetPayrollDashboardResultAsync() =>
+        SendWithStatusAsync<PayrollDashboardResponse>(HttpMethod.Get, "api/v1/finance/payroll/dashboard");
+
+    public async Task<(IReadOnlyCollection<PayrollRunSummaryResponse> Runs, string? Error)> GetPayrollRunsResultAsync(long? campusId = null, int take = 50)
+    {
+        var (runs, error) = await SendWithStatusAsync<IReadOnlyCollection<PayrollRunSummaryResponse>>(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/runs", ("campusId", campusId), ("take", take)));
+        return (runs ?? [], error);
+    }
+
+    public async Task<(IReadOnlyCollection<PayrollComponentResponse> Components, string? Error)> GetPayrollComponentsResultAsync(bool includeInactive = true)
+    {
+        var (components, error) = await SendWithStatusAsync<IReadOnlyCollection<PayrollComponentResponse>>(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/components", ("includeInactive", includeInactive)));
+        return (components ?? [], error);
+    }
+
+    public async Task<IReadOnlyCollection<PayrollComponentResponse>> GetPayrollComponentsAsync(bool includeInactive = true)
+    {
+        var (components, _) = await GetPayrollComponentsResultAsync(includeInactive);
+        return components;
+    }
+
+    /// <summary>
+    /// A null or non-positive component id creates a component; any other id updates that one.
+    /// </summary>
+    public Task<(PayrollComponentResponse? Response, string? Error)> SavePayrollComponentAsync(long? componentId, SavePayrollComponentRequest request) =>
+        componentId is > 0
+            ? SendWithStatusAsync<PayrollComponentResponse>(HttpMethod.Put, $"api/v1/finance/payroll/components/{componentId}", request)
+            : SendWithStatusAsync<PayrollComponentResponse>(HttpMethod.Post, "api/v1/finance/payroll/components", request);
+
+    public Task<(PayrollRunSummaryResponse? Response, string? Error)> CreatePayrollRunAsync(CreatePayrollRunRequest request) =>
+        SendWithStatusAsync<PayrollRunSummaryResponse>(HttpMethod.Post, "api/v1/finance/payroll/runs", request);
+
+    public Task<(PayrollRunDetailResponse? Response, string? Error)> CalculatePayrollRunAsync(long payrollRunId) =>
+        SendWithStatusAsync<PayrollRunDetailResponse>(HttpMethod.Post, $"api/v1/finance/payroll/runs/{payrollRunId}/calculate", new { });
+
+    public Task<(ApprovalRequestResponse? Response, string? Error)> SubmitPayrollRunAsync(long payrollRunId) =>
+        SendWithStatusAsync<ApprovalRequestResponse>(HttpMethod.Post, $"api/v1/finance/payroll/runs/{payrollRunId}/submit", new { });
+
+    public async Task<PayrollReportSnapshotResponse> GetPayrollReportSnapshotAsync(long? campusId = null)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/reports/data", ("campusId", campusId)));
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The payroll reporting data could not be loaded.");
+        }
+
+        return await ReadEnvelopeAsync<PayrollReportSnapshotResponse>(response)
+               ?? throw new InvalidOperationException("The payroll reporting data response was empty.");
+    }
+
+    /// <summary>
     /// These create calls report only true or false through PostMasterDataAsync. Unlike the
     /// tuple-returning methods, they give the caller no error text.
     /// </summary>
@@ -388,7 +471,7 @@ public sealed partial class BelbeTroApiClient
         return result ?? [];
     }
 
-    public async Task<(RecipientGroupResponse? Data, string? Error)> SaveRecipientGroupAsync(long? recipientGroupId, SaveRecipientGroupRequest request)
+    public async Task<(RecipientGroupResponse? Group, string? Error)> SaveRecipientGroupAsync(long? recipientGroupId, SaveRecipientGroupRequest request)
     {
         var url = recipientGroupId is null ? "api/v1/communication/recipient-groups" : $"api/v1/communication/recipient-groups/{recipientGroupId}";
         var response = await SendAsync(
@@ -406,7 +489,7 @@ public sealed partial class BelbeTroApiClient
         return (null, errorMessage);
     }
 
-    public async Task<(RecipientGroupMemberResponse? Data, string? Error)> AddRecipientGroupContactAsync(long recipientGroupId, AddRecipientGroupContactRequest request)
+    public async Task<(RecipientGroupMemberResponse? Member, string? Error)> AddRecipientGroupContactAsync(long recipientGroupId, AddRecipientGroupContactRequest request)
     {
         var response = await SendAsync(
             HttpMethod.Post,
@@ -576,7 +659,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<CampusResponse>> GetCampusesAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/master-data/campuses");
-        var result = await ReadEnvelopeAsync<IReadOnlyCollection<CampusResponse>>(response, []);
+        var result = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<CampusResponse>>(response, [])
+            : null;
         return result ?? [];
     }
 }

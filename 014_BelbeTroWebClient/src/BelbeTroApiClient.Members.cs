@@ -23,7 +23,7 @@ public sealed partial class BelbeTroApiClient
 
     public async Task<ExamReportSnapshotResponse> GetExamReportSnapshotAsync(long? examTermId = null, long? campusId = null)
     {
-        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/exams/reports/data", ("examTermId", examTermId), ("schoolId", campusId)));
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/exams/reports/data", ("examTermId", examTermId), ("campusId", campusId)));
         if (!response.IsSuccessStatusCode)
         {
             throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The exam report could not be loaded.");
@@ -35,8 +35,10 @@ public sealed partial class BelbeTroApiClient
 
     public async Task<IReadOnlyCollection<ExamScheduleResponse>> GetExamScheduleAsync(long? examTermId = null, long? campusId = null, long? gradeLevelId = null, long? sectionId = null)
     {
-        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/exams/schedule", ("examTermId", examTermId), ("schoolId", campusId), ("gradeLevelId", gradeLevelId), ("sectionId", sectionId)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<ExamScheduleResponse>>(response, []);
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/exams/schedule", ("examTermId", examTermId), ("campusId", campusId), ("gradeLevelId", gradeLevelId), ("sectionId", sectionId)));
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<ExamScheduleResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -66,7 +68,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<ExamReportCardResponse>> GetExamReportCardsAsync(long examTermId)
     {
         var response = await SendAsync(HttpMethod.Get, $"api/v1/exams/terms/{examTermId}/report-cards");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<ExamReportCardResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<ExamReportCardResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -84,7 +88,7 @@ public sealed partial class BelbeTroApiClient
 
     public async Task<TimetableResponse> GetTimetableAsync(long campusId, long gradeLevelId, long? sectionId)
     {
-        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/timetables/current", ("schoolId", campusId), ("classId", gradeLevelId), ("sectionId", sectionId)));
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/timetables/current", ("campusId", campusId), ("gradeLevelId", gradeLevelId), ("sectionId", sectionId)));
         if (!response.IsSuccessStatusCode)
         {
             throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The timetable could not be loaded.");
@@ -96,15 +100,19 @@ public sealed partial class BelbeTroApiClient
 
     public async Task<IReadOnlyCollection<TimetableReportRowResponse>> GetTimetableReportRowsAsync(long? campusId = null, long? academicYearId = null)
     {
-        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/timetables/reports/data", ("schoolId", campusId), ("academicSessionId", academicYearId)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<TimetableReportRowResponse>>(response, []);
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/timetables/reports/data", ("campusId", campusId), ("academicYearId", academicYearId)));
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<TimetableReportRowResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
     public async Task<IReadOnlyCollection<StudyMaterialResponse>> GetStudyMaterialsAsync(long? campusId, long? gradeLevelId, long? sectionId, long? subjectId, int take = 10)
     {
-        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/study-materials", ("schoolId", campusId), ("classId", gradeLevelId), ("sectionId", sectionId), ("subjectId", subjectId), ("take", take)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<StudyMaterialResponse>>(response, []);
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/study-materials", ("campusId", campusId), ("gradeLevelId", gradeLevelId), ("sectionId", sectionId), ("subjectId", subjectId), ("take", take)));
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StudyMaterialResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -117,7 +125,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<RecipientGroupResponse>> GetStudyMaterialRecipientGroupsAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/study-materials/recipient-groups");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<RecipientGroupResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<RecipientGroupResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -133,10 +143,12 @@ public sealed partial class BelbeTroApiClient
                ?? throw new InvalidOperationException("The lesson planner dashboard response was empty.");
     }
 
-    public async Task<IReadOnlyCollection<LessonPlanSummaryResponse>> GetLessonPlansAsync(long? campusId, long? gradeLevelId, long? subjectId, string? status, DateTime? fromDate, DateTime? toDate, int take = 50)
+    public async Task<IReadOnlyCollection<LessonPlanSummaryResponse>> GetLessonPlansAsync(long? campusId = null, long? gradeLevelId = null, long? subjectId = null, string? status = null, DateTime? fromDate = null, DateTime? toDate = null, int take = 50)
     {
-        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/lesson-plans", ("schoolId", campusId), ("gradeLevelId", gradeLevelId), ("subjectId", subjectId), ("status", status), ("fromDate", fromDate?.ToString("O")), ("toDate", toDate?.ToString("O")), ("take", take)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LessonPlanSummaryResponse>>(response, []);
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/lesson-plans", ("campusId", campusId), ("gradeLevelId", gradeLevelId), ("subjectId", subjectId), ("status", status), ("fromDate", fromDate?.ToString("O")), ("toDate", toDate?.ToString("O")), ("take", take)));
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<LessonPlanSummaryResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -174,7 +186,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<OnlineAssessmentSummaryResponse>> GetOnlineAssessmentsAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/online-assessments");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<OnlineAssessmentSummaryResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<OnlineAssessmentSummaryResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -216,27 +230,30 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<IdentityCardTemplateResponse>> GetIdentityCardTemplatesAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/identity-cards/templates");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<IdentityCardTemplateResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<IdentityCardTemplateResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
     public async Task<IReadOnlyCollection<AttendanceSectionFilterOptionResponse>> GetAttendanceMarkingOptionsAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/attendance/marking-options");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<AttendanceSectionFilterOptionResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<AttendanceSectionFilterOptionResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
-    public async Task<AttendanceDashboardSummaryResponse> GetAttendanceDashboardSummaryAsync()
+    /// <summary>
+    /// Null when the call fails, so the dashboard falls back to zeroed periods.
+    /// </summary>
+    public async Task<AttendanceDashboardSummaryResponse?> GetAttendanceDashboardSummaryAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/attendance/dashboard-summary");
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The attendance summary could not be loaded.");
-        }
-
-        return await ReadEnvelopeAsync<AttendanceDashboardSummaryResponse>(response)
-               ?? throw new InvalidOperationException("The attendance summary response was empty.");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<AttendanceDashboardSummaryResponse>(response)
+            : null;
     }
 
     public async Task<AttendanceCrosstabResponse> GetAttendanceCrosstabAsync(long campusId, DateOnly startDate, DateOnly endDate)
@@ -254,7 +271,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<AbsenceTypeResponse>> GetAbsenceTypesAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/attendance/absence-types");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<AbsenceTypeResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<AbsenceTypeResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -302,28 +321,36 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<LeaveRequestResponse>> GetLeaveRequestsAsync(int take = 100)
     {
         var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/leave/requests", ("take", take)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LeaveRequestResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<LeaveRequestResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
     public async Task<IReadOnlyCollection<LeaveTypeResponse>> GetLeaveTypesAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/leave/types");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LeaveTypeResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<LeaveTypeResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
     public async Task<IReadOnlyCollection<LeaveTypeResponse>> GetLeaveTypeSettingsAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/communication-admin/leave-types");
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<LeaveTypeResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<LeaveTypeResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
     public async Task<IReadOnlyCollection<StaffLeaveEntitlementResponse>> GetStaffLeaveEntitlementsAsync(int year)
     {
         var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/communication-admin/staff-leave-entitlements", ("year", year)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<StaffLeaveEntitlementResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<StaffLeaveEntitlementResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -347,7 +374,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<NoticeboardPostResponse>> GetNoticesAsync(int take = 10, bool management = false, bool background = false)
     {
         var response = background ? await SendBackgroundAsync(HttpMethod.Get, BuildUrl("api/v1/notices", ("take", take), ("management", management))) : await SendAsync(HttpMethod.Get, BuildUrl("api/v1/notices", ("take", take), ("management", management)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<NoticeboardPostResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<NoticeboardPostResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -441,7 +470,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<PayrollRunSummaryResponse>> GetPayrollRunsAsync(long? campusId = null, int take = 50)
     {
         var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/runs", ("campusId", campusId), ("take", take)));
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<PayrollRunSummaryResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<PayrollRunSummaryResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 
@@ -723,9 +754,10 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<StudentOnboardingRowResponse>?> GetStudentsAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/student-admin/students");
-        return response.IsSuccessStatusCode
+        var result = response.IsSuccessStatusCode
             ? await ReadEnvelopeAsync<IReadOnlyCollection<StudentOnboardingRowResponse>>(response, Array.Empty<StudentOnboardingRowResponse>())
             : null;
+        return result ?? [];
     }
 
     public async Task<StudentEditResponse?> GetStudentForEditAsync(long studentId)
@@ -813,5 +845,256 @@ public sealed partial class BelbeTroApiClient
     {
         var response = await SendAsync(HttpMethod.Delete, $"api/v1/student-admin/{Uri.EscapeDataString(entityKey)}/{entityId}");
         return response.IsSuccessStatusCode;
+    }
+
+    public async Task<IReadOnlyCollection<AcademicYearResponse>> GetAcademicYearsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/master-data/academic-years");
+        var result = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<AcademicYearResponse>>(response, [])
+            : null;
+        return result ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<GradeLevelResponse>> GetGradeLevelsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/master-data/grade-levels");
+        var result = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<GradeLevelResponse>>(response, [])
+            : null;
+        return result ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<SectionResponse>> GetSectionsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/master-data/sections");
+        var result = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<SectionResponse>>(response, [])
+            : null;
+        return result ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<SubjectResponse>> GetSubjectsAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/master-data/subjects");
+        var result = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<SubjectResponse>>(response, [])
+            : null;
+        return result ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<PrintableResultCardResponse>> GetPrintableExamReportCardsAsync(long examTermId, long? campusId, long? gradeLevelId, long? sectionId)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl($"api/v1/exams/terms/{examTermId}/report-cards/print", ("campusId", campusId), ("gradeLevelId", gradeLevelId), ("sectionId", sectionId)));
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The result cards could not be loaded.");
+        }
+
+        var data = await ReadEnvelopeAsync<IReadOnlyCollection<PrintableResultCardResponse>>(response, []);
+        return data ?? [];
+    }
+
+    public async Task<IReadOnlyCollection<SubjectEligibilityRuleResponse>> GetSubjectEligibilityRulesAsync(long examTermId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/exams/terms/{examTermId}/subject-eligibility-rules");
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<SubjectEligibilityRuleResponse>>(response, [])
+            : null;
+        return data ?? [];
+    }
+
+    public async Task<(IReadOnlyCollection<SubjectEligibilityStudentResponse> Students, string? Message)> GetSubjectEligibilityStudentsAsync(long examId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/exams/{examId}/subject-eligibility/students");
+        if (!response.IsSuccessStatusCode)
+        {
+            return ([], await ReadErrorMessageAsync(response) ?? "The students could not be loaded.");
+        }
+
+        return (await ReadEnvelopeAsync<IReadOnlyCollection<SubjectEligibilityStudentResponse>>(response, []) ?? [], null);
+    }
+
+    public async Task<(ExamWorkflowResponse? Workflow, string? Error)> SaveSubjectEligibilityRuleAsync(long examId, SaveSubjectEligibilityRuleRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/exams/{examId}/subject-eligibility-rule", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<ExamWorkflowResponse>(response), null);
+    }
+
+    public async Task<(ExamWorkflowResponse? Workflow, string? Error)> UpdateSubjectEligibilityAsync(long examId, long studentId, UpdateSubjectEligibilityRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Put, $"api/v1/exams/{examId}/subject-eligibility/students/{studentId}", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<ExamWorkflowResponse>(response), null);
+    }
+
+    public async Task<(IdentityCardTemplateResponse? Template, string? Error)> SaveIdentityCardTemplateAsync(SaveIdentityCardTemplateRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/identity-cards/templates", request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<IdentityCardTemplateResponse>(response), null);
+    }
+
+    public async Task<(bool Success, string? Message)> DeleteIdentityCardTemplateAsync(long templateId)
+    {
+        var response = await SendAsync(HttpMethod.Delete, $"api/v1/identity-cards/templates/{templateId}");
+        return response.IsSuccessStatusCode
+            ? (true, null)
+            : (false, await ReadErrorMessageAsync(response));
+    }
+
+    /// <summary>
+    /// The server answers with the file itself; null when it is missing or no longer permitted.
+    /// </summary>
+    public async Task<StudyMaterialDocumentResponse?> GetStudyMaterialDocumentAsync(long materialId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/study-materials/{materialId}/document");
+        if (!response.IsSuccessStatusCode)
+        {
+            return null;
+        }
+
+        var fileName = response.Content.Headers.ContentDisposition?.FileNameStar
+            ?? response.Content.Headers.ContentDisposition?.FileName?.Trim('"')
+            ?? $"study-material-{materialId}";
+        var contentType = response.Content.Headers.ContentType?.MediaType ?? "application/octet-stream";
+        return new StudyMaterialDocumentResponse(fileName, contentType, await response.Content.ReadAsByteArrayAsync());
+    }
+
+    public async Task<(LessonPlanSaveResponse? Response, string? Error)> DuplicateLessonPlanAsync(long lessonPlanId, int bumpDays)
+    {
+        var response = await SendAsync(HttpMethod.Post, BuildUrl($"api/v1/lesson-plans/{lessonPlanId}/duplicate", ("bumpDays", bumpDays)));
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<LessonPlanSaveResponse>(response), null);
+    }
+
+    public async Task<(bool Success, string? Error)> ReviewLessonPlanAsync(long lessonPlanId, ReviewLessonPlanRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/lesson-plans/{lessonPlanId}/review", request);
+        return response.IsSuccessStatusCode
+            ? (true, null)
+            : (false, await ReadErrorMessageAsync(response));
+    }
+
+    public async Task<OnlineAssessmentPreviewPageResponse?> GetOnlineAssessmentPreviewPageAsync(long assessmentId, int page, int pageSize)
+    {
+        var response = await SendAsync(HttpMethod.Get, BuildUrl($"api/v1/online-assessments/{assessmentId}/preview-page", ("page", page), ("pageSize", pageSize)));
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentPreviewPageResponse>(response)
+            : null;
+    }
+
+    public async Task<OnlineAssessmentDocumentImportResponse?> ImportOnlineAssessmentDocumentAsync(OnlineAssessmentDocumentRequest request)
+    {
+        var response = await SendAsync(HttpMethod.Post, "api/v1/online-assessments/import-question-paper", request);
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentDocumentImportResponse>(response)
+            : null;
+    }
+
+    public async Task<OnlineAssessmentPublishResponse?> PublishOnlineAssessmentAsync(long assessmentId)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/online-assessments/{assessmentId}/publish");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentPublishResponse>(response)
+            : null;
+    }
+
+    public async Task<(OnlineAssessmentAttemptResponse? Attempt, string? Error)> StartOnlineAssessmentAsync(long assessmentId)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/online-assessments/{assessmentId}/attempts");
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response));
+        }
+
+        return (await ReadEnvelopeAsync<OnlineAssessmentAttemptResponse>(response), null);
+    }
+
+    /// <summary>
+    /// Null once every question is answered, and when the attempt cannot be read.
+    /// </summary>
+    public async Task<OnlineAssessmentQuestionResponse?> GetCurrentOnlineAssessmentQuestionAsync(long attemptId)
+    {
+        var response = await SendAsync(HttpMethod.Get, $"api/v1/online-assessments/attempts/{attemptId}/current-question");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentQuestionResponse>(response)
+            : null;
+    }
+
+    public async Task<OnlineAssessmentAnswerResponse?> SubmitOnlineAssessmentAnswerAsync(long attemptId, long attemptQuestionId, long optionId)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/online-assessments/attempts/{attemptId}/questions/{attemptQuestionId}/answer", new SubmitOnlineAssessmentAnswerRequest(optionId));
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentAnswerResponse>(response)
+            : null;
+    }
+
+    public async Task<OnlineAssessmentResultResponse?> SubmitOnlineAssessmentAsync(long attemptId)
+    {
+        var response = await SendAsync(HttpMethod.Post, $"api/v1/online-assessments/attempts/{attemptId}/submit");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentResultResponse>(response)
+            : null;
+    }
+
+    public async Task<OnlineAssessmentIntelligenceResponse?> GetOnlineAssessmentIntelligenceAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/online-assessments/intelligence");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentIntelligenceResponse>(response)
+            : null;
+    }
+
+    public async Task<(AssessmentBankQuestionResponse? Question, string? Error)> SaveAssessmentBankQuestionAsync(SaveAssessmentBankQuestionRequest request) =>
+        await PostForResultAsync<AssessmentBankQuestionResponse>("api/v1/online-assessments/question-bank", request);
+
+    public async Task<(AssessmentBlueprintResponse? Blueprint, string? Error)> SaveAssessmentBlueprintAsync(SaveAssessmentBlueprintRequest request) =>
+        await PostForResultAsync<AssessmentBlueprintResponse>("api/v1/online-assessments/blueprints", request);
+
+    public async Task<(BlueprintGenerationResponse? Generation, string? Error)> GenerateBlueprintAssessmentAsync(GenerateBlueprintAssessmentRequest request) =>
+        await PostForResultAsync<BlueprintGenerationResponse>("api/v1/online-assessments/blueprints/generate", request);
+
+    public async Task<(AssessmentModerationResponse? Moderation, string? Error)> SubmitAssessmentModerationAsync(long assessmentId, SubmitAssessmentModerationRequest request) =>
+        await PostForResultAsync<AssessmentModerationResponse>($"api/v1/online-assessments/{assessmentId}/moderation", request);
+
+    public async Task<(AssessmentModerationResponse? Moderation, string? Error)> DecideAssessmentModerationAsync(long revisionId, DecideAssessmentModerationRequest request) =>
+        await PostForResultAsync<AssessmentModerationResponse>($"api/v1/online-assessments/moderation/{revisionId}/decision", request);
+
+    public async Task<(IReadOnlyCollection<AssessmentRemediationResponse>? Remediations, string? Error)> GenerateAssessmentRemediationAsync(long attemptId, GenerateAssessmentRemediationRequest request) =>
+        await PostForResultAsync<IReadOnlyCollection<AssessmentRemediationResponse>>($"api/v1/online-assessments/attempts/{attemptId}/remediation", request);
+
+    public async Task<(AssessmentNotificationResponse? Notification, string? Error)> ScheduleAssessmentNotificationAsync(long assessmentId, ScheduleAssessmentNotificationRequest request) =>
+        await PostForResultAsync<AssessmentNotificationResponse>($"api/v1/online-assessments/{assessmentId}/notifications", request);
+
+    /// <summary>
+    /// Posts the request; the envelope's data on success, else null and the server's message.
+    /// </summary>
+    private async Task<(T? Data, string? Error)> PostForResultAsync<T>(string requestUri, object request) where T : class
+    {
+        var response = await SendAsync(HttpMethod.Post, requestUri, request);
+        if (!response.IsSuccessStatusCode)
+        {
+            return (null, await ReadErrorMessageAsync(response) ?? "The request could not be completed.");
+        }
+
+        return (await ReadEnvelopeAsync<T>(response), null);
     }
 }

@@ -614,11 +614,13 @@ public sealed partial class BelbeTroApiClient
         return true;
     }
 
-    public async Task<IReadOnlyCollection<ExamTermResponse>> GetExamTermsAsync(long? campusId)
+    public async Task<IReadOnlyCollection<ExamTermResponse>> GetExamTermsAsync(long? campusId = null)
     {
         var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/exams/terms",
             ("campusId", campusId)));
-        var terms = await ReadEnvelopeAsync<IReadOnlyCollection<ExamTermResponse>>(response, Array.Empty<ExamTermResponse>());
+        var terms = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<ExamTermResponse>>(response, Array.Empty<ExamTermResponse>())
+            : null;
         // An empty list also stands for a failed request; callers can't tell the two apart.
         return terms ?? Array.Empty<ExamTermResponse>();
     }

@@ -13,7 +13,7 @@ public sealed class AttendanceApiClient
     public Task<IReadOnlyCollection<AttendanceSectionFilterOptionResponse>> GetAttendanceMarkingOptionsAsync() =>
         _api.GetAttendanceMarkingOptionsAsync();
 
-    public Task<AttendanceDashboardSummaryResponse> GetAttendanceDashboardSummaryAsync() =>
+    public Task<AttendanceDashboardSummaryResponse?> GetAttendanceDashboardSummaryAsync() =>
         _api.GetAttendanceDashboardSummaryAsync();
 
     public Task<AttendanceCrosstabResponse> GetAttendanceCrosstabAsync(long campusId, DateOnly startDate, DateOnly endDate) =>

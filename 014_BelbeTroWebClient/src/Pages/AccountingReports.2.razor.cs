@@ -8,6 +8,30 @@ public partial class AccountingReports
     // ---- view model types -------------------------------------------------
 
     /// <summary>
+    /// Each member is its own bit so a report's accepted parameters combine with |.
+    /// </summary>
+    [Flags]
+    private enum ParameterKind
+    {
+        None = 0,
+        Campus = 1,
+        Period = 2,
+        Account = 4,
+        AccountType = 8,
+        SourceType = 16,
+        Status = 32,
+        Student = 64,
+        Grade = 128,
+        Section = 256,
+        EntryType = 512,
+        EntityType = 1024,
+        Action = 2048,
+        PostingStatus = 4096,
+        DateRange = 8192,
+        Threshold = 16384
+    }
+
+    /// <summary>
     /// One report in the catalog.
     /// </summary>
     private sealed partial record ReportDefinition;

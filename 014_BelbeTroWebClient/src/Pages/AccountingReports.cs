@@ -42,7 +42,7 @@ namespace BelbeTro.Web.Client.Pages
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.AddMarkupContent(15, "\n    ");
-            __builder.OpenComponent<BelbeTro.Web.Client.Pages.FinanceModuleTabs>(16);
+            __builder.OpenComponent<BelbeTro.Web.Client.FinanceModuleTabs>(16);
             __builder.CloseComponent();
 
     // The state checks run in a fixed order: loading first, then sign-in, then access. This keeps

@@ -114,8 +114,8 @@ public partial class CommunicationWorkspace : ComponentBase
                 campuses = await campusTask;
                 grades = await gradeTask;
                 sections = await sectionTask;
-                students = await studentTask;
-                parents = await parentTask;
+                students = await studentTask ?? [];
+                parents = await parentTask ?? [];
                 staff = await staffTask;
                 examTerms = await termTask;
                 academicYears = await academicYearTask;

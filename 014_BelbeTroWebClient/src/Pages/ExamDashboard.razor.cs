@@ -60,7 +60,7 @@ namespace BelbeTro.Web.Client.Pages
             __builder.AddMarkupContent(16, "\n\n    ");
             // The module tabs render in every state, including signed-out and no-access, because
             // they sit outside the status branches.
-            __builder.OpenComponent<global::BelbeTro.Web.Client.Pages.ExamModuleTabs>(17);
+            __builder.OpenComponent<global::BelbeTro.Web.Client.ExamModuleTabs>(17);
             __builder.CloseComponent();
             // The order of the checks matters. Sign-in comes first, then role access, then
             // loading, so a signed-out user sees the sign-in message rather than the spinner, even

@@ -5,6 +5,11 @@ namespace BelbeTro.Web.Client.Pages;
 [Route("/exams/manage/{Workspace}")]
 public partial class ExamOperations : ComponentBase
 {
+    /// <summary>
+    /// The last route segment: schedule, seating, admit-cards, marks or results.
+    /// </summary>
+    [Parameter] public string Workspace { get; set; } = "schedule";
+
     private bool initialized;
     private bool showScheduleEditor;
     private bool showHallEditor;

@@ -75,7 +75,7 @@ public partial class FeesDashboard
         {
             // Only page 0 of up to 200 invoices is fetched, so every total covers loaded rows
             // only.
-            var invoiceTask = ApiClient.GetFeeInvoicesAsync(studentId: null, campusId: null, academicYearId: null, status: null, page: 0, pageSize: 200);
+            var invoiceTask = ApiClient.GetFeeInvoicesAsync(campusId: null, campusName: null, status: null, search: null, skip: 0, take: 200);
             var campusTask = ApiClient.GetCampusOptionsAsync();
             var academicYearTask = ApiClient.GetAcademicYearOptionsAsync();
             // If any request fails, the exception propagates after finally clears isLoading.

@@ -6,7 +6,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BelbeTro.Web.Client.Pages;
 
-[Route("/fees/entry")]
 public partial class FeesEntry : ComponentBase, IDisposable
 {
     /// <summary>

@@ -12,20 +12,22 @@ public partial class FinanceExpenseReports : ComponentBase
         var groups = key switch
         {
             "policy-utilization" => approvals.GroupBy(row => row.PolicyName),
-            "stage-progress" => approvals.GroupBy(row => row.StageName),
+            "stage-progress" => approvals.GroupBy(row => row.CurrentStageName ?? "Completed"),
             "approval-campus" => approvals.GroupBy(row => row.CampusName ?? "Global"),
             _ => approvals.GroupBy(row => row.Status)
         };
         // Largest total amount first. Approved and Paid count as approved, Pending and NotStarted
-        // as open; any other status appears only in the total count.
+        // as open; any other status appears only in the total count. Cells follow
+        // ApprovalSummaryColumns.
         return groups.OrderByDescending(group => group.Sum(row => row.Amount)).Select(group => R(
             Text(group.Key),
             Number(group.Count()),
-            Number(group.Count(row => row.Status == "Approved" || row.Status == "Paid")),
-            Number(group.Count(row => row.Status == "Rejected")),
-            Number(group.Count(row => row.Status == "Pending" || row.Status == "NotStarted")),
             Money(group.Sum(row => row.Amount)),
-            Number(group.Count(row => row.IsOverdue))
+            Money(group.Average(row => row.Amount)),
+            Number(group.Count(row => row.Status == "Pending" || row.Status == "NotStarted")),
+            Number(group.Count(row => row.Status == "Approved" || row.Status == "Paid")),
+            Number(group.Count(row => row.Status == "Rejected" || row.Status == "Returned")),
+            Number(group.Average(ElapsedDays))
         )).ToArray();
     }
 

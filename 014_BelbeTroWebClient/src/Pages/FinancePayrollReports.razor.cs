@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
@@ -17,7 +14,7 @@ public partial class FinancePayrollReports
     private sealed record ReportResult(ReportDefinition Definition, IReadOnlyList<ReportParameter> Parameters, IReadOnlyList<string> Columns, IReadOnlyList<ReportRow> Rows, DateTime RunAt, string SourceNote);
     private sealed record LovOption(long Id, string Name, string Code = "");
 
-    [Inject] private HttpClient Api { get; set; } = default!;
+    [Inject] private BelbeTroApiClient ApiClient { get; set; } = default!;
     [Inject] private IJSRuntime Js { get; set; } = default!;
 
     private static readonly IReadOnlyList<ReportDefinition> Reports =
@@ -84,29 +81,14 @@ public partial class FinancePayrollReports
     {
         try
         {
-            // The header is dropped before the profile call, so the request relies only on the
-            // client's other credentials.
-            Api.DefaultRequestHeaders.Remove("x-user-id");
-            var profileResponse = await Api.GetAsync("/api/v1/auth/profile");
-            // On 401 IsReady stays false and the page shows the sign-in message. Other failures
-            // reach the catch and show an alert.
-            if (profileResponse.StatusCode == HttpStatusCode.Unauthorized) return;
-            var profile = await profileResponse.Content.ReadFromJsonAsync<BelbeTro.Web.Client.Models.StaffProfile>();
-            IsReady = true;
-            RunBy = profile?.UserName ?? "Administrator";
-            var financeAccess = profile?.FinanceAccess;
-
-            var hasPayrollPermission = profile?.Permissions.Contains("STAFFPAYROLLRUN") == true;
-            HasAccess = financeAccess?.IsAdministrator == true || hasPayrollPermission;
+            await ApiClient.InitializeAsync();
+            IsReady = ApiClient.IsAuthenticated;
+            if (!IsReady) return;
+            RunBy = ApiClient.Session?.DisplayName ?? "Administrator";
+            HasAccess = RoleAccessMatrix.CanAccessRoute("/finance/payroll/reports", ApiClient.Session?.Roles, ApiClient.Session?.Permissions);
             if (!HasAccess) return;
 
-            // Finance administrators and profiles with AdminLevel "S" see every campus; others see
-            // only assigned ones.
-            isFinanceModuleAdministrator = financeAccess?.IsFinanceAdministrator == true || profile?.AdminLevel == "S";
-            // A failed campus call leaves the list empty, so only "All accessible campuses" is
-            // offered.
-            var campusResponse = await Api.GetAsync(isFinanceModuleAdministrator ? "/api/v1/campuses/list" : "/api/v1/campuses/list/assigned");
-            CampusOptions = campusResponse.IsSuccessStatusCode ? (await campusResponse.Content.ReadFromJsonAsync<List<Campus>>() ?? []).Select(c => new LovOption(c.Id, c.Name, c.Code)).OrderBy(c => c.Name).ToList() : [];
+            CampusOptions = (await ApiClient.GetFinanceCampusesAsync()).Select(c => new LovOption(c.CampusId, c.CampusName)).OrderBy(c => c.Name).ToList();
             await LoadLovs();
         }
         catch (Exception ex)
@@ -117,30 +99,20 @@ public partial class FinancePayrollReports
         isLoading = false;
     }
 
+    private PayrollReportSnapshotResponse snapshot = new([], [], [], [], [], [], [], []);
+
+    /// <summary>
+    /// Every choice list comes from the payroll reporting snapshot; values are de-duplicated
+    /// ignoring case and sorted.
+    /// </summary>
     private async Task LoadLovs()
     {
-        var runsJson = await Api.GetStringAsync("/api/v1/payroll/runs");
-        var runs = JsonSerializer.Deserialize<List<JsonElement>>(runsJson) ?? [];
-        // Designation and status choices come only from existing payroll runs. Values are
-        // de-duplicated ignoring case and sorted.
-        DesignationOptions = runs.Select(x => GetString(x, "StaffDesignation")).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList();
-        StatusOptions = runs.Select(x => GetString(x, "CurrentStatus")).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList();
-
-        var policiesResponse = await Api.GetAsync("/api/v1/payroll/approval-policies");
-        PolicyOptions = policiesResponse.IsSuccessStatusCode ? (await policiesResponse.Content.ReadFromJsonAsync<List<PayrollApprovalPolicy>>() ?? []).Select(x => new LovOption(x.Id, x.Name, x.Code)).OrderBy(x => x.Name).ToList() : [];
-
-        var componentsResponse = await Api.GetAsync("/api/v1/staff/serviceheads");
-        // Only fixed components and those typed "Taxable" or "Non Taxable" are offered.
-        ComponentOptions = componentsResponse.IsSuccessStatusCode ? (await componentsResponse.Content.ReadFromJsonAsync<List<ServiceHead>>() ?? []).Where(x => x.AbsoluteOnly || x.Type == "Taxable" || x.Type == "Non Taxable").Select(x => (x.Code, x.Description)).ToList() : [];
-
-        // A failed audit-log call leaves no action choices but does not stop the page from
-        // loading.
-        try
-        {
-            var auditJson = await Api.GetStringAsync("/api/v1/audit/logs");
-            ActionOptions = (JsonSerializer.Deserialize<List<JsonElement>>(auditJson) ?? []).Where(x => GetString(x, "TableName") == "StaffPayRun").Select(x => GetString(x, "ActionName")).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList();
-        }
-        catch { ActionOptions = []; }
+        snapshot = await ApiClient.GetPayrollReportSnapshotAsync(campusId > 0 ? campusId : null);
+        DesignationOptions = snapshot.StaffLines.Select(x => x.DesignationName).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList();
+        StatusOptions = snapshot.Runs.Select(x => x.Status).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList();
+        PolicyOptions = snapshot.Policies.Select(x => new LovOption(x.ApprovalPolicyId, x.PolicyName)).OrderBy(x => x.Name).ToList();
+        ComponentOptions = snapshot.Components.Where(x => x.IsActive).Select(x => (x.ComponentCode, x.ComponentName)).ToList();
+        ActionOptions = snapshot.AuditEvents.Select(x => x.ActionName).Concat(snapshot.Decisions.Select(x => x.Decision)).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.OrdinalIgnoreCase).Order().ToList();
     }
 
     /// <summary>
@@ -155,28 +127,11 @@ public partial class FinancePayrollReports
     /// </summary>
     private bool Uses(ParameterKind kind) => selectedReport?.Parameters.Contains(kind) == true;
 
-    private static string GetString(JsonElement row, string name)
-    {
-        if (row.ValueKind != JsonValueKind.Object) return "";
-        foreach (var p in row.EnumerateObject())
-        {
-            // Property names match ignoring case. Non-string values come back as their raw JSON
-            // text, so the number 12 becomes "12". A missing property or a non-object value gives
-            // "".
-            if (string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)) return p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() ?? "" : p.Value.ToString();
-        }
-        return "";
-    }
-
-    private static long GetLong(JsonElement row, string name)
-    {
-        // A missing property gives a default JsonProperty, which falls through to text parsing.
-        // Numeric text such as "42" gives 42, and anything else gives 0. EnumerateObject needs the
-        // row to be a JSON object.
-        var raw = row.EnumerateObject().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
-        if (raw.Value.ValueKind == JsonValueKind.Number && raw.Value.TryGetInt64(out var number)) return number;
-        return long.TryParse(GetString(row, name), out number) ? number : 0;
-    }
+    /// <summary>
+    /// The catalog line naming a report's parameters, in catalog order: "Campus, Designation, Status".
+    /// </summary>
+    private static string ParameterSummary(ReportDefinition report) =>
+        report.Parameters.Count == 0 ? "No parameters" : string.Join(", ", report.Parameters.Select(kind => kind == ParameterKind.DateRange ? "Date range" : kind.ToString()));
 
     private async Task RunReportAsync()
     {
@@ -201,11 +156,12 @@ public partial class FinancePayrollReports
             // The option lists are reloaded before each run. A failure in that reload aborts the
             // run through the catch below.
             await LoadLovs();
-            var runsJson = await Api.GetStringAsync("/api/v1/payroll/runs");
             // Campus and status filters apply to every report here. Designation and action filters
-            // are applied per report on the fetched items. A campus id of 0 means all campuses,
-            // and an empty status means all statuses.
-            var allRuns = (JsonSerializer.Deserialize<List<JsonElement>>(runsJson) ?? []).Where(r => campusId == 0 || GetLong(r, "CampusId") == campusId).Where(r => string.IsNullOrWhiteSpace(status) || string.Equals(GetString(r, "CurrentStatus"), status, StringComparison.OrdinalIgnoreCase)).ToList();
+            // are applied per report. A campus id of 0 means all campuses, and an empty status
+            // means all statuses.
+            var allRuns = snapshot.Runs.Where(r => campusId == 0 || r.CampusId == campusId).Where(r => string.IsNullOrWhiteSpace(status) || string.Equals(r.Status, status, StringComparison.OrdinalIgnoreCase)).ToList();
+            var runIds = allRuns.Select(r => r.PayrollRunId).ToHashSet();
+            var staffLines = snapshot.StaffLines.Where(i => runIds.Contains(i.PayrollRunId)).Where(i => string.IsNullOrWhiteSpace(designation) || string.Equals(i.DesignationName, designation, StringComparison.OrdinalIgnoreCase)).ToList();
             var parameters = new List<ReportParameter>();
             // If the selected campus is no longer in the options, its numeric id is shown instead.
             if (Uses(ParameterKind.Campus)) parameters.Add(new("Campus", campusId == 0 ? "All campuses" : CampusOptions.FirstOrDefault(c => c.Id == campusId)?.Name ?? campusId.ToString()));
@@ -226,201 +182,126 @@ public partial class FinancePayrollReports
             // same change here.
             if (selectedReport.Name is "Payroll Register")
             {
-                foreach (var run in allRuns)
-                {
-                    foreach (var item in (await GetListAsync("/api/v1/payroll/run-items/" + GetString(run, "StaffPayRunId"))).Where(i => string.IsNullOrWhiteSpace(designation) || string.Equals(GetString(i, "StaffDesignation"), designation, StringComparison.OrdinalIgnoreCase)))
-                    {
-                        var gross = GetDecimal(item, "Gross");
-                        // Register deductions are FED plus EmployeeDeductions, and net is gross
-                        // minus both. For example, 100,000 gross with 5,000 FED and 3,000
-                        // deductions gives 92,000 net.
-                        var deductions = GetDecimal(item, "FED") + GetDecimal(item, "EmployeeDeductions");
-                        rows.Add(Row([GetString(item, "StaffNo"), GetString(item, "StaffName"), GetString(item, "StaffDesignation"), GetString(run, "CampusName"), Money(gross), Money(deductions), Money(gross - deductions), GetString(item, "Status")]));
-                    }
-                }
+                rows = staffLines.Select(item => Row([item.StaffCode, item.StaffName, item.DesignationName, item.CampusName ?? "", Money(item.GrossAmount), Money(item.DeductionAmount), Money(item.NetAmount), item.Status])).ToList();
             }
             else if (selectedReport.Name is "Payroll Summary")
             {
-                rows = allRuns.Select(run => Row([GetString(run, "CampusName"), GetString(run, "StaffDesignation"), GetString(run, "CurrentStatus"), GetString(run, "Staff"), Money(GetDecimal(run, "TotalPayments")), Money(GetDecimal(run, "TotalDeductions")), Money(GetDecimal(run, "NetPayable"))])).ToList();
+                // Cancelled payrolls are left out of the summary.
+                rows = staffLines.Where(i => !string.Equals(i.Status, "Cancelled", StringComparison.OrdinalIgnoreCase))
+                    .GroupBy(i => (Campus: i.CampusName ?? "", i.DesignationName, i.Status))
+                    .Select(g => Row([g.Key.Campus, g.Key.DesignationName, g.Key.Status, g.Count().ToString(), Money(g.Sum(i => i.GrossAmount)), Money(g.Sum(i => i.DeductionAmount)), Money(g.Sum(i => i.NetAmount))])).ToList();
             }
-            else if (selectedReport.Name is "Payroll Status Dashboard" or "Designation Payroll Report")
+            else if (selectedReport.Name is "Payroll Status Dashboard")
             {
-                rows = allRuns.Select(run => selectedReport.Name == "Payroll Status Dashboard"
-                    ? Row([GetString(run, "CampusName"), GetString(run, "CurrentStatus"), GetString(run, "ProgressPercent") + "%", GetString(run, "Staff"), Money(GetDecimal(run, "NetPayable")), GetString(run, "ApprovalPolicyName"), GetString(run, "LatestWorkflowStatus")])
-                    : Row([GetString(run, "CampusName"), GetString(run, "StaffDesignation"), GetString(run, "IsManagementPost"), GetString(run, "IsVisibleInStaffView"), GetString(run, "Staff"), GetString(run, "CurrentStatus")])).ToList();
+                rows = allRuns.Where(run => policyId == 0 || Approval(run)?.ApprovalPolicyId == policyId)
+                    .Select(run => (run, approval: Approval(run)))
+                    .Select(x => Row([x.run.CampusName, x.run.Status, Progress(x.approval) + "%", x.run.EmployeeCount.ToString(), Money(x.run.NetAmount), x.approval?.PolicyName ?? "", x.approval?.CurrentStageName ?? x.run.Status])).ToList();
+            }
+            else if (selectedReport.Name is "Designation Payroll Report")
+            {
+                rows = staffLines.GroupBy(i => (Campus: i.CampusName ?? "", i.DesignationName))
+                    .Select(g => Row([g.Key.Campus, g.Key.DesignationName, "-", "-", g.Select(i => i.StaffId).Distinct().Count().ToString(), g.OrderByDescending(i => i.PayrollMonth).First().RunNumber])).ToList();
             }
             else if (selectedReport.Name is "FED Return" or "Income Tax Deductions" or "EOBI" or "PESSI" or "PEC WPPF" or "PEC Pension")
             {
-                foreach (var run in allRuns)
+                // Statement amounts are the payroll component lines whose code or name carries the
+                // statement's keyword; any report name not listed explicitly falls to Pension.
+                var keyword = selectedReport.Name switch
                 {
-                    foreach (var item in (await GetListAsync("/api/v1/payroll/run-items/" + GetString(run, "StaffPayRunId"))).Where(i => string.IsNullOrWhiteSpace(designation) || string.Equals(GetString(i, "StaffDesignation"), designation, StringComparison.OrdinalIgnoreCase)))
-                    {
-                        // Any report name not listed explicitly falls to the Pension amount, so a
-                        // new statement report needs its own arm here.
-                        decimal value = selectedReport.Name switch
-                        {
-                            "FED Return" => GetDecimal(item, "FED"),
-                            "Income Tax Deductions" => GetTaxAmount(item),
-                            "EOBI" => GetAmountAfterDescription(item, "EOBI"),
-                            "PESSI" => GetAmountAfterDescription(item, "PESSI"),
-                            "PEC WPPF" => GetAmountAfterDescription(item, "WPPF"),
-                            _ => GetAmountAfterDescription(item, "Pension")
-                        };
-                        // Net comes from the item's Net field only for Income Tax Deductions.
-                        // Every other statement shows gross minus FED.
-                        rows.Add(Row([GetString(item, "StaffNo"), GetString(item, "StaffName"), GetString(item, "StaffDesignation"), GetString(run, "CampusName"), Money(value), Money(GetDecimal(item, "Gross")), Money(selectedReport.Name == "Income Tax Deductions" ? GetDecimal(item, "Net") : GetDecimal(item, "Gross") - GetDecimal(item, "FED")), GetString(item, "Status")]));
-                    }
+                    "FED Return" => "FED",
+                    "Income Tax Deductions" => "Tax",
+                    "EOBI" => "EOBI",
+                    "PESSI" => "PESSI",
+                    "PEC WPPF" => "WPPF",
+                    _ => "Pension"
+                };
+                foreach (var item in staffLines)
+                {
+                    var components = snapshot.ComponentLines.Where(c => c.PayrollRunId == item.PayrollRunId && c.StaffId == item.StaffId).ToList();
+                    decimal Amount(string key) => components.Where(c => c.ComponentCode.Contains(key, StringComparison.OrdinalIgnoreCase) || c.ComponentName.Contains(key, StringComparison.OrdinalIgnoreCase)).Sum(c => c.Amount);
+                    var value = Amount(keyword);
+                    rows.Add(selectedReport.Name == "Income Tax Deductions"
+                        ? Row([item.StaffCode, item.StaffName, item.DesignationName, item.CampusName ?? "", Money(value), Money(Amount("FED")), Money(item.DeductionAmount), Money(item.NetAmount)])
+                        : Row([item.StaffCode, item.StaffName, item.DesignationName, item.CampusName ?? "", Money(value), Money(item.GrossAmount), Money(item.NetAmount), item.Status]));
                 }
             }
             else if (selectedReport.Name == "Approval Timeline")
             {
                 foreach (var run in allRuns)
                 {
-                    foreach (var item in (await GetListAsync("/api/v1/payroll/run-workflow/" + GetString(run, "StaffPayRunId"))).Where(i => string.IsNullOrWhiteSpace(actionName) || string.Equals(GetString(i, "ActionName"), actionName, StringComparison.OrdinalIgnoreCase)))
+                    var approval = Approval(run);
+                    foreach (var decision in snapshot.Decisions.Where(d => d.ApprovalRequestId == approval?.ApprovalRequestId)
+                        .Where(d => string.IsNullOrWhiteSpace(actionName) || string.Equals(d.Decision, actionName, StringComparison.OrdinalIgnoreCase))
+                        .Where(d => fromDate <= DateOnly.FromDateTime(d.DecidedAt) && DateOnly.FromDateTime(d.DecidedAt) <= toDate)
+                        .OrderBy(d => d.DecidedAt))
                     {
-                        var date = GetString(item, "ActionDate");
-                        rows.Add(Row([GetString(run, "RunMonthName"), GetString(run, "CampusName"), GetString(run, "ApprovalPolicyName"), "Step " + GetString(item, "StepNo"), GetString(run, "Staff"), GetString(item, "ActionName"), DateTime.TryParse(date, out var at) ? at.ToString("dd MMM yyyy HH:mm") : date, GetString(item, "Remarks")]));
+                        rows.Add(Row([run.PayrollMonth.ToString("MMM yyyy"), run.CampusName, approval!.PolicyName, "Step " + decision.SequenceNumber + ": " + decision.StageName, run.EmployeeCount.ToString(), decision.Decision, decision.DecidedAt.ToString("dd MMM yyyy HH:mm"), decision.Remarks ?? ""]));
                     }
                 }
-                // The date filter runs after the rows are built. It re-parses the formatted "Date
-                // and Time" cell at index 6, so a row whose ActionDate could not be parsed is
-                // dropped. Keep the column order in sync with this index.
-                rows = rows.Where(r => DateTime.TryParse(r.Cells[6].Value, out var at) && fromDate <= DateOnly.FromDateTime(at) && DateOnly.FromDateTime(at) <= toDate).ToList();
             }
             else if (selectedReport.Name == "Payroll Audit Register")
             {
-                // Audit rows must be StaffPayRun entries with ModuleId 2 and MenuCatgId 35, and
-                // must match the campus, the action and the inclusive date range. Rows whose
-                // CreatedOn cannot be parsed are excluded before Select, so the DateTime.Parse
-                // there only sees parseable values.
-                rows = (await GetListAsync("/api/v1/audit/logs")).Where(row => GetString(row, "TableName") == "StaffPayRun" && (campusId == 0 || GetLong(row, "CampusId") == campusId) && GetLong(row, "ModuleId") == 2 && GetLong(row, "MenuCatgId") == 35 && (string.IsNullOrWhiteSpace(actionName) || string.Equals(GetString(row, "ActionName"), actionName, StringComparison.OrdinalIgnoreCase)) && DateTime.TryParse(GetString(row, "CreatedOn"), out var at) && fromDate <= DateOnly.FromDateTime(at) && DateOnly.FromDateTime(at) <= toDate).Select(row => Row([DateTime.Parse(GetString(row, "CreatedOn")).ToString("dd MMM yyyy HH:mm"), GetString(row, "CampusName"), GetString(row, "ActionName"), GetString(row, "StaffPayRunId"), GetString(row, "Notes"), GetString(row, "CreatedByName")])).ToList();
+                // Audit rows must match the campus, the action and the inclusive date range.
+                rows = snapshot.AuditEvents.Where(row => (campusId == 0 || row.CampusId == campusId) && (string.IsNullOrWhiteSpace(actionName) || string.Equals(row.ActionName, actionName, StringComparison.OrdinalIgnoreCase)) && fromDate <= DateOnly.FromDateTime(row.PerformedAt) && DateOnly.FromDateTime(row.PerformedAt) <= toDate)
+                    .OrderByDescending(row => row.PerformedAt)
+                    .Select(row => Row([row.PerformedAt.ToString("dd MMM yyyy HH:mm"), row.CampusName ?? "", row.ActionName, row.RunNumber, row.DetailsJson, row.PerformedBy])).ToList();
             }
             else if (selectedReport.Name == "Rejected and Reopened Payrolls")
             {
                 foreach (var run in allRuns)
                 {
-                    var history = await GetListAsync("/api/v1/payroll/run-workflow/" + GetString(run, "StaffPayRunId"));
-                    // Takes the latest "Rejected" workflow entry whose ActionDate falls between
-                    // fromDate and toDate. Entries are ordered by the ActionDate text, not by a
-                    // parsed date. If no entry qualifies, the result is a default JsonElement
-                    // whose ValueKind is Undefined, and the later checks test for that.
-                    var rejected = history.Where(i => GetString(i, "ActionName") == "Rejected" && ((string.IsNullOrWhiteSpace(actionName) || !IsRejectionAction(actionName)) && (DateOnly.TryParse(GetString(i, "ActionDate"), out var rejectedDate) ? fromDate <= rejectedDate && rejectedDate <= toDate : fromDate <= DateOnly.FromDateTime(DateTime.Parse(GetString(i, "ActionDate")))))).OrderByDescending(i => GetString(i, "ActionDate")).FirstOrDefault();
-                    var reopenCount = history.Count(i => GetString(i, "ActionName") == "Reopened");
+                    var approval = Approval(run);
+                    if (policyId != 0 && approval?.ApprovalPolicyId != policyId) continue;
+                    // The latest rejection in the date range, if any.
+                    var rejected = snapshot.Decisions.Where(d => d.ApprovalRequestId == approval?.ApprovalRequestId && IsRejectionAction(d.Decision) && fromDate <= DateOnly.FromDateTime(d.DecidedAt) && DateOnly.FromDateTime(d.DecidedAt) <= toDate).OrderByDescending(d => d.DecidedAt).FirstOrDefault();
+                    var reopenCount = snapshot.AuditEvents.Count(e => e.PayrollRunId == run.PayrollRunId && e.ActionName.Contains("Reopen", StringComparison.OrdinalIgnoreCase));
                     // A run is kept only if its reopen count reaches the threshold, its current
-                    // status is "Rejected", or a rejection falls in the date range. With the
-                    // default threshold of 30, a run with 2 reopens, status "Approved" and no
-                    // rejection in range is skipped.
-                    if (reopenCount < (double)threshold && GetString(run, "CurrentStatus") != "Rejected" && rejected.ValueKind == JsonValueKind.Undefined) continue;
-                    var rejectionAction = rejected.ValueKind == JsonValueKind.Undefined ? "" : GetString(rejected, "ActionName");
-                    // An audit-action filter keeps only runs whose chosen rejection entry has that
-                    // action name. Runs with no such entry have an empty action name here.
-                    if (!string.IsNullOrWhiteSpace(actionName) && !string.Equals(rejectionAction, actionName, StringComparison.OrdinalIgnoreCase)) continue;
-                    rows.Add(Row([GetString(run, "RunMonthName"), GetString(run, "CampusName"), GetString(run, "ApprovalPolicyName"), GetString(run, "CurrentStatus"), reopenCount.ToString(), GetString(run, "LatestWorkflowStatus"), rejected.ValueKind == JsonValueKind.Undefined ? "" : DateTime.Parse(GetString(rejected, "ActionDate")).ToString("dd MMM yyyy HH:mm"), rejected.ValueKind == JsonValueKind.Undefined ? "" : GetString(rejected, "ActionByName"), rejected.ValueKind == JsonValueKind.Undefined ? "" : GetString(rejected, "Remarks")]));
+                    // status is "Rejected", or a rejection falls in the date range.
+                    if (reopenCount < (double)threshold && run.Status != "Rejected" && rejected is null) continue;
+                    var latest = snapshot.AuditEvents.Where(e => e.PayrollRunId == run.PayrollRunId).OrderByDescending(e => e.PerformedAt).FirstOrDefault();
+                    rows.Add(Row([run.PayrollMonth.ToString("MMM yyyy"), run.CampusName, approval?.PolicyName ?? "", run.Status, reopenCount.ToString(), latest?.ActionName ?? "", rejected?.DecidedAt.ToString("dd MMM yyyy HH:mm") ?? "", rejected?.DecidedBy ?? "", rejected?.Remarks ?? ""]));
                 }
             }
             else if (selectedReport.Name == "Payroll Schedule Monitor")
             {
-                // With no matching runs, the report falls back to each campus's monthly schedule.
-                // It shows "No payroll run" and "0%", and lists only schedules that exist and
-                // match the status filter.
-                if (allRuns.Count == 0)
-                {
-                    await LoadFinanceWorkflowCampusesAsync();
-                    // Administrators pick from the campus list already loaded. Other users
-                    // re-fetch their assigned campuses.
-                    var selectedCampuses = isFinanceModuleAdministrator
-                        ? CampusOptions.Where(campus => campusId == 0 || campus.Id == campusId).Select(campus => new Campus { Id = campus.Id, Name = campus.Name, Code = campus.Code }).ToList()
-                        : (await Api.GetFromJsonAsync<List<Campus>>("/api/v1/campuses/list/assigned") ?? [])
-                            .Where(campus => campusId == 0 || campus.Id == campusId)
-                            .ToList();
-                    foreach (var campus in selectedCampuses)
-                    {
-                        var schedule = await Api.GetFromJsonAsync<PayrollMonthlySchedule>("/api/v1/payroll/schedules/" + campus.Id);
-                        if (schedule?.Exists == true && (string.IsNullOrWhiteSpace(status) || WorkflowMatchesStatus(schedule, status)))
-                            rows.Add(Row([campus.Name, schedule.ScheduleStatus, schedule.QueryPath, SalaryDaysText(schedule), schedule.EmailReminderDayBefore + " days before / " + schedule.EmailReminderDayOfMonth, "No payroll run", "0%"]));
-                    }
-                }
-                else
-                {
-                    rows = allRuns.Select(run => Row([GetString(run, "CampusName"), GetString(run, "ScheduleStatus"), GetString(run, "QueryPath"), SalaryDaysText(GetDecimal(run, "optDayMonthSalaryStr"), GetDecimal(run, "optEarnedSalaryStr")), GetString(run, "EmailReminderDayBefore") + " days before / " + GetString(run, "EmailReminderDayOfMonth"), GetString(run, "CurrentStatus"), GetString(run, "ProgressPercent") + "%"])).ToList();
-                }
+                // The server keeps no payroll schedule, so the schedule columns are blank and
+                // each run shows its status and approval progress.
+                rows = allRuns.Select(run => Row([run.CampusName, "-", "-", "-", "-", run.Status, Progress(Approval(run)) + "%"])).ToList();
+                source = "Payroll schedules are not recorded on the server; the monitor lists the latest payroll runs only.";
             }
             else if (selectedReport.Name == "Approval Policy Report")
             {
-                // Select is lazy, so each policy request starts only when the loop below
-                // enumerates it. The policies therefore load one after another. A null response
-                // falls back to a policy built from the list entry, with no steps.
-                IEnumerable<Task<PayrollApprovalPolicy>> policies = PolicyOptions.Select(async lov => await Api.GetFromJsonAsync<PayrollApprovalPolicy>("/api/v1/payroll/approval-policies/" + lov.Id) ?? new PayrollApprovalPolicy { Id = lov.Id, Name = lov.Name, Code = lov.Code });
-                List<PayrollApprovalPolicy> loadedPolicies = [];
-                foreach (var policy in policies) loadedPolicies.Add(await policy);
-                foreach (var policy in loadedPolicies.Where(p => policyId == 0 || p.Id == policyId))
+                foreach (var policy in snapshot.Policies.Where(p => policyId == 0 || p.ApprovalPolicyId == policyId))
                 {
-                    // Run metrics come from runs already filtered by campus and status. Step and
-                    // member rows are still emitted when a policy has no matching runs.
-                    var policyRuns = allRuns.Where(r => GetLong(r, "ApprovalPolicyId") == policy.Id).ToList();
-                    // A policy with no steps still gets one row, so it shows in the report.
-                    if (policy.Steps.Count == 0)
+                    // Run metrics come from runs already filtered by campus and status.
+                    var policyRuns = allRuns.Where(r => Approval(r)?.ApprovalPolicyId == policy.ApprovalPolicyId).ToList();
+                    var deciders = snapshot.Decisions.Where(d => snapshot.Approvals.Any(a => a.ApprovalRequestId == d.ApprovalRequestId && a.ApprovalPolicyId == policy.ApprovalPolicyId))
+                        .Where(d => fromDate <= DateOnly.FromDateTime(d.DecidedAt) && DateOnly.FromDateTime(d.DecidedAt) <= toDate)
+                        .GroupBy(d => d.DecidedBy, StringComparer.OrdinalIgnoreCase).ToList();
+                    // A policy with no recorded approvers still gets one row, so it shows in the report.
+                    if (deciders.Count == 0)
                     {
-                        rows.Add(Row([policy.Name, policy.Code, "0", "0", "No workflow steps configured", "", policyRuns.Count.ToString(), Money(policyRuns.Sum(r => GetDecimal(r, "NetPayable")))]));
+                        rows.Add(Row([policy.PolicyName, policy.ApprovalPolicyId.ToString(), policy.StageCount.ToString(), "0", "No approvals recorded", "", policyRuns.Count.ToString(), Money(policyRuns.Sum(r => r.NetAmount))]));
                         continue;
                     }
-                    foreach (var step in policy.Steps.OrderBy(s => s.StepNo))
+                    foreach (var member in deciders)
                     {
-                        // A step with no members gets a single placeholder row, so gaps in step
-                        // coverage stay visible.
-                        if (step.Members.Count == 0)
-                        {
-                            rows.Add(Row([policy.Name, policy.Code, policy.Steps.Count.ToString(), "0", "Step " + step.StepNo + ": " + step.Name + " has no users", step.RoleName, policyRuns.Count.ToString(), Money(policyRuns.Sum(r => GetDecimal(r, "NetPayable")))]));
-                            continue;
-                        }
-                        foreach (var member in step.Members)
-                        {
-                            rows.Add(Row([policy.Name, policy.Code, policy.Steps.Count.ToString(), step.Members.Count.ToString(), member.UserName, string.IsNullOrWhiteSpace(member.RoleName) ? member.UserType ?? "" : member.RoleName, policyRuns.Count.ToString(), Money(policyRuns.Sum(r => GetDecimal(r, "NetPayable")))]));
-                        }
+                        rows.Add(Row([policy.PolicyName, policy.ApprovalPolicyId.ToString(), policy.StageCount.ToString(), deciders.Count.ToString(), member.Key, member.First().PermissionKey, policyRuns.Count.ToString(), Money(policyRuns.Sum(r => r.NetAmount))]));
                     }
                 }
-                // Replaces the default access note, because member rows ignore campus and status.
-                source = "Member rows are administrative configuration. Campus/status filters apply to the policy run metrics.";
+                source = "Member rows are the approvers recorded on each policy. Campus/status filters apply to the policy run metrics.";
             }
             else if (selectedReport.Name == "Designation and Payroll Component Report")
             {
-                var staffItems = new Dictionary<string, List<JsonElement>>(StringComparer.OrdinalIgnoreCase);
-                foreach (var run in allRuns)
-                    foreach (var item in (await GetListAsync("/api/v1/payroll/run-items/" + GetString(run, "StaffPayRunId"))).Where(i => string.IsNullOrWhiteSpace(designation) || string.Equals(GetString(i, "StaffDesignation"), designation, StringComparison.OrdinalIgnoreCase)))
-                        if (staffItems.TryGetValue(GetString(item, "StaffDesignation"), out var items)) items.Add(item); else staffItems[GetString(item, "StaffDesignation")] = [item];
-
-                var designations = await GetRawListAsync("/api/v1/payroll/designations");
-                // Components with CampusId 0 stay in every campus selection. Campus-specific
-                // components are kept only when all campuses are chosen or the campus matches.
-                var components = (JsonSerializer.Deserialize<List<ServiceHead>>(await Api.GetStringAsync("/api/v1/staff/serviceheads")) ?? []).Where(c => c.CampusId == 0 || campusId == 0 || c.CampusId == campusId).Where(c => string.IsNullOrWhiteSpace(componentCode) || string.Equals(c.Code, componentCode, StringComparison.OrdinalIgnoreCase)).ToList();
-                var designationExport = await Api.GetAsync("/api/v1/payroll/designations/export");
-                // ToDictionary throws on a duplicate DesignationId. The outer catch then turns
-                // that into a report error. A failed export call leaves an empty lookup.
-                var designationNames = designationExport.IsSuccessStatusCode ? (await designationExport.Content.ReadFromJsonAsync<List<PayrollDesignationExportDto>>() ?? []).ToDictionary(d => d.DesignationId, d => (d.TerminologyName, d.DisplayName)) : new Dictionary<long, (string TerminologyName, string DisplayName)>();
-                foreach (var mapping in designations.Where(d => campusId == 0 || GetLong(d, "CampusId") == campusId).Where(d => string.IsNullOrWhiteSpace(designation) || designationNames.TryGetValue(GetLong(d, "PrDesignationCatgId"), out var names) && (string.Equals(names.TerminologyName, designation, StringComparison.OrdinalIgnoreCase) || string.Equals(names.DisplayName, designation, StringComparison.OrdinalIgnoreCase))))
+                var components = snapshot.Components.Where(c => c.IsActive).Where(c => string.IsNullOrWhiteSpace(componentCode) || string.Equals(c.ComponentCode, componentCode, StringComparison.OrdinalIgnoreCase)).ToList();
+                foreach (var group in staffLines.GroupBy(i => (Campus: i.CampusName ?? "", i.DesignationName)))
                 {
-                    // When the export has no names for this category id, both names fall back to
-                    // "Designation " plus the id. For example, id 14 gives "Designation 14".
-                    var names = designationNames.TryGetValue(GetLong(mapping, "PrDesignationCatgId"), out var found) ? found : (DisplayName: "Designation " + GetString(mapping, "PrDesignationCatgId"), TerminologyName: "Designation " + GetString(mapping, "PrDesignationCatgId"));
-                    // Staff items are grouped by the designation text on each payroll item. Only
-                    // mappings whose TerminologyName equals that text, ignoring case, get a staff
-                    // count.
-                    var items = staffItems.TryGetValue(names.TerminologyName, out var found2) ? found2 : [];
-                    // DefaultIfEmpty keeps one row per mapping even when no component matches. In
-                    // that row every component column takes its null branch, which yields "No
-                    // configured components".
+                    var latestRun = group.OrderByDescending(i => i.PayrollMonth).First().RunNumber;
+                    // DefaultIfEmpty keeps one row per designation even when no component matches.
                     foreach (var component in components.DefaultIfEmpty(null!))
-                        rows.Add(Row([GetString(mapping, "CampusName"), names.TerminologyName, GetString(mapping, "IsVisible"), GetString(mapping, "IsMGMT"), items.Count.ToString(), GetString(items.FirstOrDefault(), "PayrollPeriodText"), component?.Description ?? "No configured components", component?.Code ?? "", component is null ? "" : (component.AbsoluteOnly ? "Fixed" : "Configured"), component?.Type ?? "", component?.AbsoluteOnly == true ? "Fixed" : "Configured", component?.Taxable == true ? "Taxable" : "Non-taxable", component == null ? "No component mapping" : component.Orderable ? "Reorderable" : "Standard order"]));
+                        rows.Add(Row([group.Key.Campus, group.Key.DesignationName, "-", "-", group.Select(i => i.StaffId).Distinct().Count().ToString(), latestRun, component?.ComponentName ?? "No configured components", component?.ComponentType ?? "", component?.CalculationType ?? "", component is null ? "" : component.IsTaxable ? "Taxable" : "Non-taxable", component is null ? "No component mapping" : component.ApplyByDefault ? "Applied by default" : "Optional"]));
                 }
-                // Both display and terminology names count as mapped, so a staff designation
-                // matching either one is not listed as unmapped.
-                var mappedNames = designationNames.Values.Select(d => d.DisplayName).Union(designationNames.Values.Select(d => d.TerminologyName));
-                // Unmapped designations are added only when no component is selected. They carry
-                // "Not mapped" flags and empty component columns.
-                foreach (var unmapped in staffItems.Where(s => !mappedNames.Contains(s.Key, StringComparer.OrdinalIgnoreCase)))
-                    if (string.IsNullOrWhiteSpace(componentCode))
-                        rows.Add(Row([unmapped.Value.Select(x => GetString(x, "CampusName")).FirstOrDefault("") ?? "", unmapped.Key, "Not mapped", "Not mapped", unmapped.Value.Count.ToString(), GetString(unmapped.Value.FirstOrDefault(), "PayrollPeriodText"), "Not configured", "", "", "", "", "", ""]));
-                source = "Designation controls filter to the chosen mapping. Campus filtering applies to assigned staff payroll rows. Component controls filter the Component and Component Type columns; unmatched designations are shown as operational exceptions and are hidden only when a component is selected.";
+                source = "Designations come from the staff payroll lines in scope; component controls filter the component columns.";
             }
             else
                 source = "Payroll reports are generated only from payroll runs you are authorized to view.";
@@ -441,32 +322,15 @@ public partial class FinancePayrollReports
     /// </summary>
     private static ReportRow Row(params string[] values) => new(values.Select(v => new ReportCell(v)).ToList());
     private static string Money(decimal value) => value.ToString("N2");
-    /// <summary>
-    /// Text that does not parse as a decimal, or a missing field, counts as 0. Sums and differences
-    /// therefore treat bad data as zero.
-    /// </summary>
-    private static decimal GetDecimal(JsonElement row, string name) => decimal.TryParse(GetString(row, name), out var value) ? value : 0;
-    private static string SalaryDaysText(PayrollMonthlySchedule schedule) => schedule.PayrollMode == "EarnedSalary" ? "Earned salary: " + schedule.DaysAfterMonthEnd + " days after month end" : "Fixed salary: day " + schedule.FixedPayDay + " of each month";
-    /// <summary>
-    /// A positive fixed day wins. A value of 5 gives "day 5 of each month", and 0 falls to the
-    /// earned-salary text.
-    /// </summary>
-    private static string SalaryDaysText(decimal fixedDay, decimal earnedDays) => fixedDay > 0 ? "Fixed salary: day " + fixedDay.ToString("0") + " of each month" : "Earned salary: " + earnedDays.ToString("0") + " days after month end";
-    private async Task<List<JsonElement>> GetRawListAsync(string url)
-    {
-        try { return JsonSerializer.Deserialize<List<JsonElement>>(await Api.GetStringAsync(url)) ?? []; }
-        catch { return []; }
-    }
+    private PayrollReportApprovalRowResponse? Approval(PayrollReportRunRowResponse run) =>
+        snapshot.Approvals.FirstOrDefault(a => a.PayrollRunId == run.PayrollRunId || (run.ApprovalRequestId is { } id && a.ApprovalRequestId == id));
 
     /// <summary>
-    /// Any request or parse failure yields an empty list. A run whose items fail to load simply
-    /// contributes no rows.
+    /// Completed approval stages as a whole percentage; a run with no approval request shows 0.
     /// </summary>
-    private async Task<List<JsonElement>> GetListAsync(string url)
-    {
-        try { return JsonSerializer.Deserialize<List<JsonElement>>(await Api.GetStringAsync(url)) ?? []; }
-        catch { return []; }
-    }
+    private static int Progress(PayrollReportApprovalRowResponse? approval) =>
+        approval is null || approval.StageCount <= 0 ? 0 : approval.CompletedStageCount * 100 / approval.StageCount;
+
     private static bool IsRejectionAction(string action) => string.Equals(action, "Rejected", StringComparison.OrdinalIgnoreCase);
     private async Task ExportToExcelAsync()
     {
@@ -484,25 +348,16 @@ public partial class FinancePayrollReports
         await Js.InvokeVoidAsync("downloadExcelData", result.Definition.Name.Replace(" ", "_") + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".xlsx", exportRows);
     }
 
+    /// <summary>
+    /// The server has no page PDF; the report prints from the browser, as the other report pages do.
+    /// </summary>
     private async Task PrintAsync()
     {
-        // Guards against a second click while a PDF is still being fetched.
+        // Guards against a second click while printing.
         if (isPageDownloading) return;
         isPageDownloading = true;
-        try
-        {
-            var response = await Api.GetAsync("/api/v1/pages/finance-payroll-reports/generate-pdf");
-            if (!response.IsSuccessStatusCode)
-                throw new InvalidOperationException("BelbeTros365 could not generate the PDF. Please try again or contact support.");
-
-            var bytes = await response.Content.ReadAsByteArrayAsync();
-            // The RFC 5987 FileNameStar is preferred over FileName. Surrounding quotes are trimmed
-            // before download.
-            var fileName = response.Content.Headers.ContentDisposition?.FileNameStar ?? response.Content.Headers.ContentDisposition?.FileName;
-            if (string.IsNullOrWhiteSpace(fileName)) fileName = $"Page_Finance-Payroll-Reports_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.pdf";
-            await Js.InvokeVoidAsync("downloadFile", fileName.Trim('"'), bytes);
-        }
-        catch (Exception ex) { await Js.InvokeVoidAsync("alert", "Unable to generate the PDF: " + ex.Message); }
+        try { await Js.InvokeVoidAsync("print"); }
+        catch (Exception ex) { await Js.InvokeVoidAsync("alert", "Unable to print the report: " + ex.Message); }
         finally { isPageDownloading = false; }
     }
 }

@@ -118,6 +118,9 @@ public class ParentEngagementDashboard : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
+        // Opened straight from its route, the page must restore the stored session before the
+        // access check; inside Home the session is already loaded and this returns at once.
+        await ApiClient.InitializeAsync();
         await LoadAsync();
     }
 

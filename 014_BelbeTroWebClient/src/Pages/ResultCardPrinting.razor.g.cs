@@ -41,7 +41,7 @@ namespace BelbeTro.Web.Client.Pages
             __builder.CloseElement();
             if (!isPrintMode)
             {
-                __builder.OpenComponent<global::BelbeTro.Web.Client.Pages.ExamModuleTabs>(16);
+                __builder.OpenComponent<global::BelbeTro.Web.Client.ExamModuleTabs>(16);
                 __builder.CloseComponent();
             }
             if (!isReady)
@@ -214,7 +214,7 @@ namespace BelbeTro.Web.Client.Pages
                 __builder.OpenElement(120, "div");
                 __builder.AddAttribute(121, "class", "screen-only");
                 __builder.AddAttribute(122, "b-97kasqzt5w");
-                __builder.OpenComponent<global::BelbeTro.Web.Client.Pages.ActionableStatus>(123);
+                __builder.OpenComponent<global::BelbeTro.Web.Client.ActionableStatus>(123);
                 __builder.AddComponentParameter(124, "Message", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(statusMessage));
                 __builder.CloseComponent();
                 __builder.CloseElement();

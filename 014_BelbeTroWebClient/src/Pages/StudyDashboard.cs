@@ -16,6 +16,21 @@ namespace BelbeTro.Web.Client.Pages
         private BelbeTroApiClient ApiClient { get; set; } = default!;
 
         /// <summary>
+        /// Restores the stored session once after the first render, then redraws so the sign-in
+        /// and access checks see it, as the other module hubs do.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (!firstRender)
+            {
+                return;
+            }
+
+            await ApiClient.InitializeAsync();
+            StateHasChanged();
+        }
+
+        /// <summary>
         /// Access is read on every render. This page does not initialize the client or load data.
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -7,11 +7,6 @@ namespace BelbeTro.Web.Client.Pages;
 public partial class TimetableReports : ComponentBase
 {
     /// <summary>
-    /// The nullable type means null is a valid state, so every reader has to handle it.
-    /// </summary>
-    private ReportResult? result;
-
-    /// <summary>
     /// Shared by all fourteen Detail entries, from daily-class through practical-room. Adding,
     /// removing or reordering a name changes every one of those reports at once.
     /// </summary>
