@@ -1,14 +1,29 @@
+using BelbeTro.Academics.Application;
+using BelbeTro.Academics.Infrastructure;
 using BelbeTro.AdminSettings;
+using BelbeTro.AdminSettings.Application;
+using BelbeTro.Admissions.Application;
 using BelbeTro.Api;
 using BelbeTro.Api.Endpoints;
 using BelbeTro.Api.Services;
+using BelbeTro.Attendance.Application;
+using BelbeTro.Communication.Application;
+using BelbeTro.Communication.Infrastructure;
+using BelbeTro.Finance.Application;
+using BelbeTro.Identity.Customers;
 using BelbeTro.Identity.Hosting;
+using BelbeTro.Identity.Implementer;
+using BelbeTro.Identity.Trials;
 using BelbeTro.Inventory.Application;
+using BelbeTro.Licensing.Application;
 using BelbeTro.Notifications;
 using BelbeTro.Reporting.Application;
+using BelbeTro.Shared.Contracts.Directory;
 using BelbeTro.Shared.Infrastructure.Messaging;
 using BelbeTro.Shared.Infrastructure.Persistence;
 using BelbeTro.Shared.Infrastructure.Time;
+using BelbeTro.Stubs.Stripe;
+using BelbeTro.Students.Application;
 
 const string ApiRoutePrefix = "/api/v1";
 
@@ -24,69 +39,65 @@ builder.Services.AddBelbeTroAuthorizationPolicies(ApiRoutePrefix);
 builder.Services.AddBelbeTroApiRateLimiting();
 
 // 001 Academics
-builder.Services.AddScoped<BelbeTro.Academics.Infrastructure.IAcademicRepository, BelbeTro.Academics.Infrastructure.AcademicRepository>();
-builder.Services.AddScoped<BelbeTro.Academics.Infrastructure.IExamManagementRepository, BelbeTro.Academics.Infrastructure.ExamManagementRepository>();
-builder.Services.AddScoped<BelbeTro.Academics.Infrastructure.IOnlineAssessmentRepository, BelbeTro.Academics.Infrastructure.OnlineAssessmentRepository>();
-builder.Services.AddScoped<BelbeTro.Academics.Infrastructure.ILessonPlannerRepository, BelbeTro.Academics.Infrastructure.LessonPlannerRepository>();
-builder.Services.AddScoped<BelbeTro.Academics.Infrastructure.IIdentityCardRepository, BelbeTro.Academics.Infrastructure.IdentityCardRepository>();
-builder.Services.AddScoped<BelbeTro.Academics.Application.IAcademicService, BelbeTro.Academics.Application.AcademicService>();
-builder.Services.AddScoped<BelbeTro.Academics.Application.IExamManagementService, BelbeTro.Academics.Application.ExamManagementService>();
-builder.Services.AddScoped<BelbeTro.Academics.Application.IOnlineAssessmentService, BelbeTro.Academics.Application.OnlineAssessmentService>();
-builder.Services.AddScoped<BelbeTro.Academics.Application.IOnlineAssessmentIntelligenceService, BelbeTro.Academics.Application.OnlineAssessmentIntelligenceService>();
-builder.Services.AddScoped<BelbeTro.Academics.Application.ILessonPlannerService, BelbeTro.Academics.Application.LessonPlannerService>();
-builder.Services.AddScoped<BelbeTro.Academics.Application.IIdentityCardService, BelbeTro.Academics.Application.IdentityCardService>();
-builder.Services.AddScoped<BelbeTro.Api.Services.ITeachingAssessmentClient, BelbeTro.Api.Services.InProcessTeachingAssessmentClient>();
+builder.Services.AddScoped<IAcademicRepository, AcademicRepository>();
+builder.Services.AddScoped<IExamManagementRepository, ExamManagementRepository>();
+builder.Services.AddScoped<IOnlineAssessmentRepository, OnlineAssessmentRepository>();
+builder.Services.AddScoped<ILessonPlannerRepository, LessonPlannerRepository>();
+builder.Services.AddScoped<IIdentityCardRepository, IdentityCardRepository>();
+builder.Services.AddScoped<IAcademicService, AcademicService>();
+builder.Services.AddScoped<IExamManagementService, ExamManagementService>();
+builder.Services.AddScoped<IOnlineAssessmentService, OnlineAssessmentService>();
+builder.Services.AddScoped<IOnlineAssessmentIntelligenceService, OnlineAssessmentIntelligenceService>();
+builder.Services.AddScoped<ILessonPlannerService, LessonPlannerService>();
+builder.Services.AddScoped<IIdentityCardService, IdentityCardService>();
 
 // 002 AdminSettings
 builder.Services.AddSingleton<IVoiceCommandInterpreter, NullVoiceCommandInterpreter>();
 builder.Services.AddScoped<IVoiceCommandAuditStore, VoiceCommandAuditStore>();
-builder.Services.AddScoped<BelbeTro.AdminSettings.Application.IAdminSettingsRepository, BelbeTro.AdminSettings.Application.AdminSettingsRepository>();
-builder.Services.AddScoped<BelbeTro.AdminSettings.Application.IAdminSettingsService, BelbeTro.AdminSettings.Application.AdminSettingsService>();
-builder.Services.AddScoped<BelbeTro.AdminSettings.Application.IMasterDataExcelImportService, BelbeTro.AdminSettings.Application.MasterDataExcelImportService>();
-builder.Services.AddScoped<BelbeTro.AdminSettings.Application.SchoolDirectoryLookupsAdapter>();
-builder.Services.AddScoped<BelbeTro.Shared.Contracts.Directory.ISchoolDirectoryLookups>(sp => sp.GetRequiredService<BelbeTro.AdminSettings.Application.SchoolDirectoryLookupsAdapter>());
-builder.Services.AddScoped<BelbeTro.AdminSettings.Application.IDirectoryClient>(sp => sp.GetRequiredService<BelbeTro.AdminSettings.Application.SchoolDirectoryLookupsAdapter>());
+builder.Services.AddScoped<IAdminSettingsRepository, AdminSettingsRepository>();
+builder.Services.AddScoped<IAdminSettingsService, AdminSettingsService>();
+builder.Services.AddScoped<IMasterDataExcelImportService, MasterDataExcelImportService>();
+builder.Services.AddScoped<ISchoolDirectoryLookups, SchoolDirectoryLookupsAdapter>();
 
 // 003 Admissions and 013 Students
-builder.Services.AddScoped<BelbeTro.Admissions.Application.IAdmissionsRepository, BelbeTro.Admissions.Application.AdmissionsRepository>();
-builder.Services.AddScoped<BelbeTro.Admissions.Application.IAdmissionsService, BelbeTro.Admissions.Application.AdmissionsService>();
-builder.Services.AddScoped<BelbeTro.Students.Application.IStudentsRepository, BelbeTro.Students.Application.StudentsRepository>();
-builder.Services.AddScoped<BelbeTro.Students.Application.IStudentsService, BelbeTro.Students.Application.StudentsService>();
-builder.Services.AddScoped<BelbeTro.Students.Application.IStudentRegistrationExcelImportService, BelbeTro.Students.Application.StudentRegistrationExcelImportService>();
-builder.Services.AddScoped<BelbeTro.Api.Services.IStudentLifecycleClient, BelbeTro.Api.Services.InProcessStudentLifecycleClient>();
+builder.Services.AddScoped<IAdmissionsRepository, AdmissionsRepository>();
+builder.Services.AddScoped<IAdmissionsService, AdmissionsService>();
+builder.Services.AddScoped<IStudentsRepository, StudentsRepository>();
+builder.Services.AddScoped<IStudentsService, StudentsService>();
+builder.Services.AddScoped<IStudentRegistrationExcelImportService, StudentRegistrationExcelImportService>();
+builder.Services.AddScoped<IStudentLifecycleClient, InProcessStudentLifecycleClient>();
 
 // 005 Attendance
-builder.Services.AddScoped<BelbeTro.Attendance.Application.IAttendanceRepository, BelbeTro.Attendance.Application.AttendanceRepository>();
-builder.Services.AddScoped<BelbeTro.Attendance.Application.IAttendanceService, BelbeTro.Attendance.Application.AttendanceService>();
-builder.Services.AddScoped<IAttendanceLeaveClient, InProcessAttendanceLeaveClient>();
+builder.Services.AddScoped<IAttendanceRepository, AttendanceRepository>();
+builder.Services.AddScoped<IAttendanceService, AttendanceService>();
 
 // 006 Communication
-builder.Services.AddScoped<BelbeTro.Communication.Infrastructure.ICommunicationRepository, BelbeTro.Communication.Infrastructure.CommunicationRepository>();
-builder.Services.AddScoped<BelbeTro.Communication.Application.CommunicationService>();
-builder.Services.AddScoped<BelbeTro.Communication.Application.ICommunicationService>(sp => sp.GetRequiredService<BelbeTro.Communication.Application.CommunicationService>());
-builder.Services.AddScoped<BelbeTro.Communication.Application.IEngagementClient>(sp => sp.GetRequiredService<BelbeTro.Communication.Application.CommunicationService>());
-builder.Services.AddScoped<BelbeTro.Communication.Application.ILeaveClient>(sp => sp.GetRequiredService<BelbeTro.Communication.Application.CommunicationService>());
+builder.Services.AddScoped<ICommunicationRepository, CommunicationRepository>();
+builder.Services.AddScoped<CommunicationService>();
+builder.Services.AddScoped<ICommunicationService>(sp => sp.GetRequiredService<CommunicationService>());
+builder.Services.AddScoped<IEngagementClient>(sp => sp.GetRequiredService<CommunicationService>());
+builder.Services.AddScoped<ILeaveClient>(sp => sp.GetRequiredService<CommunicationService>());
 
 // 007 Finance
-builder.Services.AddScoped<BelbeTro.Finance.Application.IFinanceService, BelbeTro.Finance.Application.FinanceService>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IFinanceRepository, BelbeTro.Finance.Application.FinanceRepository>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IAccountingService, BelbeTro.Finance.Application.AccountingRepository>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IFinanceApprovalService, BelbeTro.Finance.Application.FinanceApprovalService>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IFinanceApprovalRepository, BelbeTro.Finance.Application.FinanceApprovalRepository>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IFinanceWorkflowService, BelbeTro.Finance.Application.FinanceWorkflowService>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IFinanceWorkflowRepository, BelbeTro.Finance.Application.FinanceWorkflowRepository>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IPayrollService, BelbeTro.Finance.Application.PayrollService>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IPayrollRepository, BelbeTro.Finance.Application.PayrollRepository>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IPostingProfileService, BelbeTro.Finance.Application.PostingProfileService>();
-builder.Services.AddScoped<BelbeTro.Finance.Application.IPostingProfileRepository, BelbeTro.Finance.Application.PostingProfileRepository>();
+builder.Services.AddScoped<IFinanceService, FinanceService>();
+builder.Services.AddScoped<IFinanceRepository, FinanceRepository>();
+builder.Services.AddScoped<IAccountingService, AccountingRepository>();
+builder.Services.AddScoped<IFinanceApprovalService, FinanceApprovalService>();
+builder.Services.AddScoped<IFinanceApprovalRepository, FinanceApprovalRepository>();
+builder.Services.AddScoped<IFinanceWorkflowService, FinanceWorkflowService>();
+builder.Services.AddScoped<IFinanceWorkflowRepository, FinanceWorkflowRepository>();
+builder.Services.AddScoped<IPayrollService, PayrollService>();
+builder.Services.AddScoped<IPayrollRepository, PayrollRepository>();
+builder.Services.AddScoped<IPostingProfileService, PostingProfileService>();
+builder.Services.AddScoped<IPostingProfileRepository, PostingProfileRepository>();
 builder.Services.AddScoped<IFinanceClient, InProcessFinanceClient>();
 
 // 008 Identity
 builder.Services.AddBelbeTroIdentityAuth(builder.Configuration);
-builder.Services.AddScoped<BelbeTro.Identity.Trials.ITrialManagementService, BelbeTro.Identity.Trials.TrialManagementService>();
-builder.Services.AddScoped<BelbeTro.Identity.Trials.ITrialJourneyService, BelbeTro.Identity.Trials.TrialJourneyService>();
-builder.Services.AddScoped<BelbeTro.Identity.Customers.ICustomerManagementService, BelbeTro.Identity.Customers.CustomerManagementService>();
-builder.Services.AddScoped<BelbeTro.Identity.Implementer.IImplementerGuideService, BelbeTro.Identity.Implementer.ImplementerGuideService>();
+builder.Services.AddScoped<ITrialManagementService, TrialManagementService>();
+builder.Services.AddScoped<ITrialJourneyService, TrialJourneyService>();
+builder.Services.AddScoped<ICustomerManagementService, CustomerManagementService>();
+builder.Services.AddScoped<IImplementerGuideService, ImplementerGuideService>();
 
 // 009 Inventory
 builder.Services.AddScoped<IInventoryRepository, InventoryRepository>();
@@ -106,9 +117,9 @@ builder.Services.AddScoped<IReportingClient, InProcessReportingClient>();
 // 016 Licensing, billing and mobile
 builder.Services.Configure<LicenseCacheOptions>(builder.Configuration.GetSection(LicenseCacheOptions.SectionName));
 builder.Services.AddDistributedMemoryCache();
-builder.Services.AddScoped<BelbeTro.Licensing.Application.LicensingService>();
-builder.Services.AddScoped<BelbeTro.Licensing.Application.ILicensingService, CachingLicensingService>();
-builder.Services.AddSingleton<IStripeBillingService, BelbeTro.Stubs.Stripe.StandInStripeBillingService>();
+builder.Services.AddScoped<LicensingService>();
+builder.Services.AddScoped<ILicensingService, CachingLicensingService>();
+builder.Services.AddSingleton<IStripeBillingService, StandInStripeBillingService>();
 builder.Services.AddScoped<IMarketplaceService, MarketplaceService>();
 builder.Services.AddScoped<IMobileShellService, MobileShellService>();
 
