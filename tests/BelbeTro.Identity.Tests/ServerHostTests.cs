@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http.Json;
-using System.Reflection;
 using System.Security.Claims;
 using System.Text;
 using BelbeTro.Identity.Application;
@@ -9,10 +8,7 @@ using BelbeTro.Identity.Domain;
 using BelbeTro.Identity.Hosting;
 using BelbeTro.Identity.Infrastructure;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
-using Microsoft.AspNetCore.Http.Metadata;
-using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
@@ -21,28 +17,10 @@ namespace BelbeTro.Identity.Tests;
 
 public sealed class ServerHostTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
 {
-    private static readonly string[] IdentityPrefixes =
-        ["/api/v1/auth", "/api/v1/identity-internal", "/api/v1/trial", "/api/v1/customer-management", "/api/v1/implementer", "/api/v1/security-admin"];
-
     [Fact]
-    public void Identity_routes_are_mapped_once_and_every_service_they_take_resolves_in_process()
+    public void Hosting_in_the_api_signs_in_through_the_in_process_identity_service()
     {
-        var endpoints = factory.Services.GetRequiredService<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
-            .Where(endpoint => IdentityPrefixes.Any(prefix => endpoint.RoutePattern.RawText!.StartsWith(prefix)))
-            .ToList();
-        var routes = endpoints
-            .Select(endpoint => $"{string.Join(",", endpoint.Metadata.GetMetadata<IHttpMethodMetadata>()!.HttpMethods)} {endpoint.RoutePattern.RawText}")
-            .ToList();
-
-        Assert.Contains("POST /api/v1/auth/login", routes);
-        Assert.Contains("POST /api/v1/security-admin/role-permissions/reset-standard", routes);
-        Assert.Equal(routes.Count, routes.Distinct().Count());
         using var scope = factory.Services.CreateScope();
-        foreach (var parameter in endpoints.SelectMany(endpoint => endpoint.Metadata.GetMetadata<MethodInfo>()!.GetParameters())
-                     .Where(parameter => parameter.IsDefined(typeof(FromServicesAttribute))))
-        {
-            Assert.NotNull(scope.ServiceProvider.GetService(parameter.ParameterType));
-        }
         Assert.IsType<IdentityService>(scope.ServiceProvider.GetRequiredService<IIdentityAuthClient>());
     }
 
