@@ -209,19 +209,30 @@ public sealed partial class BelbeTroApiClient
     public Task<(ApprovalDecisionResponse? Response, string? Error)> DecideApprovalAsync(long requestId, ApprovalDecisionRequest request) =>
         SendWithStatusAsync<ApprovalDecisionResponse>(HttpMethod.Put, $"api/v1/finance/approvals/{requestId}/decision", request);
 
-    public Task<(PayrollDashboardResponse? Response, string? Error)> GetPayrollDashboardResultAsync() =>
-        SendWithStatusAsync<PayrollDashboardResponse>(HttpMethod.Get, "api/v1/finance/payroll/dashboard");
+    // These reads go through SendAsync without a payload: SendWithStatusAsync always sends a JSON
+    // body, which the browser refuses on a GET.
+    public async Task<(PayrollDashboardResponse? Response, string? Error)> GetPayrollDashboardResultAsync()
+    {
+        var response = await SendAsync(HttpMethod.Get, "api/v1/finance/payroll/dashboard");
+        return response.IsSuccessStatusCode
+            ? (await ReadEnvelopeAsync<PayrollDashboardResponse>(response), null)
+            : (null, await ReadErrorMessageAsync(response));
+    }
 
     public async Task<(IReadOnlyCollection<PayrollRunSummaryResponse> Runs, string? Error)> GetPayrollRunsResultAsync(long? campusId = null, int take = 50)
     {
-        var (runs, error) = await SendWithStatusAsync<IReadOnlyCollection<PayrollRunSummaryResponse>>(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/runs", ("campusId", campusId), ("take", take)));
-        return (runs ?? [], error);
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/runs", ("campusId", campusId), ("take", take)));
+        return response.IsSuccessStatusCode
+            ? (await ReadEnvelopeAsync<IReadOnlyCollection<PayrollRunSummaryResponse>>(response, []) ?? [], null)
+            : ([], await ReadErrorMessageAsync(response));
     }
 
     public async Task<(IReadOnlyCollection<PayrollComponentResponse> Components, string? Error)> GetPayrollComponentsResultAsync(bool includeInactive = true)
     {
-        var (components, error) = await SendWithStatusAsync<IReadOnlyCollection<PayrollComponentResponse>>(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/components", ("includeInactive", includeInactive)));
-        return (components ?? [], error);
+        var response = await SendAsync(HttpMethod.Get, BuildUrl("api/v1/finance/payroll/components", ("includeInactive", includeInactive)));
+        return response.IsSuccessStatusCode
+            ? (await ReadEnvelopeAsync<IReadOnlyCollection<PayrollComponentResponse>>(response, []) ?? [], null)
+            : ([], await ReadErrorMessageAsync(response));
     }
 
     public async Task<IReadOnlyCollection<PayrollComponentResponse>> GetPayrollComponentsAsync(bool includeInactive = true)

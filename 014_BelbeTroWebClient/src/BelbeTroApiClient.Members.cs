@@ -54,16 +54,8 @@ public sealed partial class BelbeTroApiClient
                ?? throw new InvalidOperationException("The mark roster response was empty.");
     }
 
-    public async Task<(ExamWorkflowResponse? Response, string Message)> SaveExamMarksWithStatusAsync(long examId, SaveExamMarksRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Put, $"api/v1/exams/{examId}/marks", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<ExamWorkflowResponse>(response), null);
-    }
+    public Task<(ExamWorkflowResponse? Response, string Message)> SaveExamMarksWithStatusAsync(long examId, SaveExamMarksRequest request) =>
+        SendWithStatusAsync<ExamWorkflowResponse>(HttpMethod.Put, $"api/v1/exams/{examId}/marks", request);
 
     public async Task<IReadOnlyCollection<ExamReportCardResponse>> GetExamReportCardsAsync(long examTermId)
     {
@@ -164,16 +156,8 @@ public sealed partial class BelbeTroApiClient
                ?? throw new InvalidOperationException("The lesson plan response was empty.");
     }
 
-    public async Task<(LessonPlanSaveResponse? Response, string Message)> SaveLessonPlanAsync(SaveLessonPlanRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/lesson-plans", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<LessonPlanSaveResponse>(response), null);
-    }
+    public Task<(LessonPlanSaveResponse? Response, string Message)> SaveLessonPlanAsync(SaveLessonPlanRequest request) =>
+        SendWithStatusAsync<LessonPlanSaveResponse>(HttpMethod.Post, "api/v1/lesson-plans", request);
 
     public async Task<(bool Success, string Message)> DeleteLessonPlanAsync(long lessonPlanId)
     {
@@ -204,16 +188,8 @@ public sealed partial class BelbeTroApiClient
                ?? throw new InvalidOperationException("The online assessment response was empty.");
     }
 
-    public async Task<(OnlineAssessmentSaveResponse? Response, string Message)> SaveOnlineAssessmentAsync(SaveOnlineAssessmentRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/online-assessments", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<OnlineAssessmentSaveResponse>(response), null);
-    }
+    public Task<(OnlineAssessmentSaveResponse? Response, string Message)> SaveOnlineAssessmentAsync(SaveOnlineAssessmentRequest request) =>
+        SendWithStatusAsync<OnlineAssessmentSaveResponse>(HttpMethod.Post, "api/v1/online-assessments", request);
 
     public async Task<OnlineAssessmentAnalyticsResponse> GetOnlineAssessmentAnalyticsAsync()
     {
@@ -307,16 +283,8 @@ public sealed partial class BelbeTroApiClient
                ?? throw new InvalidOperationException("The attendance save response was empty.");
     }
 
-    public async Task<(SaveSectionAttendanceResponse? Response, string Message)> SaveSectionAttendanceWithStatusAsync(long sectionId, SaveSectionAttendanceRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Put, $"api/v1/attendance/sections/{sectionId}/marking", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<SaveSectionAttendanceResponse>(response), null);
-    }
+    public Task<(SaveSectionAttendanceResponse? Response, string Message)> SaveSectionAttendanceWithStatusAsync(long sectionId, SaveSectionAttendanceRequest request) =>
+        SendWithStatusAsync<SaveSectionAttendanceResponse>(HttpMethod.Put, $"api/v1/attendance/sections/{sectionId}/marking", request);
 
     public async Task<IReadOnlyCollection<LeaveRequestResponse>> GetLeaveRequestsAsync(int take = 100)
     {
@@ -360,16 +328,8 @@ public sealed partial class BelbeTroApiClient
         return response.IsSuccessStatusCode;
     }
 
-    public async Task<(StaffLeaveEntitlementResponse? Response, string Message)> SaveStaffLeaveEntitlementAsync(SaveStaffLeaveEntitlementRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Put, "api/v1/communication-admin/staff-leave-entitlements", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<StaffLeaveEntitlementResponse>(response), null);
-    }
+    public Task<(StaffLeaveEntitlementResponse? Response, string Message)> SaveStaffLeaveEntitlementAsync(SaveStaffLeaveEntitlementRequest request) =>
+        SendWithStatusAsync<StaffLeaveEntitlementResponse>(HttpMethod.Put, "api/v1/communication-admin/staff-leave-entitlements", request);
 
     public async Task<IReadOnlyCollection<NoticeboardPostResponse>> GetNoticesAsync(int take = 10, bool management = false, bool background = false)
     {
@@ -444,16 +404,8 @@ public sealed partial class BelbeTroApiClient
             : (false, await ReadErrorMessageAsync(response));
     }
 
-    public async Task<(FeeInvoiceBadDebtResponse? Response, string Message)> WriteOffFeeInvoiceAsBadDebtAsync(long invoiceId, string reason)
-    {
-        var response = await SendAsync(HttpMethod.Post, $"api/v1/finance/invoices/{invoiceId}/bad-debt", new WriteOffFeeInvoiceRequest(reason));
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<FeeInvoiceBadDebtResponse>(response), null);
-    }
+    public Task<(FeeInvoiceBadDebtResponse? Response, string Message)> WriteOffFeeInvoiceAsBadDebtAsync(long invoiceId, string reason) =>
+        SendWithStatusAsync<FeeInvoiceBadDebtResponse>(HttpMethod.Post, $"api/v1/finance/invoices/{invoiceId}/bad-debt", new WriteOffFeeInvoiceRequest(reason));
 
     public async Task<PayrollDashboardResponse> GetPayrollDashboardAsync()
     {
@@ -544,16 +496,8 @@ public sealed partial class BelbeTroApiClient
             : null;
     }
 
-    public async Task<(RegisterProductWithOpeningStockResponse? Response, string? Error)> RegisterMasterDataProductAsync(RegisterProductWithOpeningStockRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/shop-management/products", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<RegisterProductWithOpeningStockResponse>(response), null);
-    }
+    public Task<(RegisterProductWithOpeningStockResponse? Response, string? Error)> RegisterMasterDataProductAsync(RegisterProductWithOpeningStockRequest request) =>
+        SendWithStatusAsync<RegisterProductWithOpeningStockResponse>(HttpMethod.Post, "api/v1/shop-management/products", request);
 
     public async Task<IReadOnlyCollection<PurchaseOrderSummaryResponse>?> GetManagedPurchaseOrdersAsync(int take = 100)
     {
@@ -571,27 +515,11 @@ public sealed partial class BelbeTroApiClient
             : null;
     }
 
-    public async Task<(PurchaseOrderSummaryResponse? Order, string? Error)> CreateManagedPurchaseOrderAsync(CreateManagedPurchaseOrderRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/purchase-management/orders", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
+    public Task<(PurchaseOrderSummaryResponse? Order, string? Error)> CreateManagedPurchaseOrderAsync(CreateManagedPurchaseOrderRequest request) =>
+        SendWithStatusAsync<PurchaseOrderSummaryResponse>(HttpMethod.Post, "api/v1/purchase-management/orders", request);
 
-        return (await ReadEnvelopeAsync<PurchaseOrderSummaryResponse>(response), null);
-    }
-
-    public async Task<(PurchaseOrderSummaryResponse? Order, string? Error)> UpdateManagedPurchaseOrderAsync(long purchaseOrderId, CreateManagedPurchaseOrderRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Put, $"api/v1/purchase-management/orders/{purchaseOrderId}", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<PurchaseOrderSummaryResponse>(response), null);
-    }
+    public Task<(PurchaseOrderSummaryResponse? Order, string? Error)> UpdateManagedPurchaseOrderAsync(long purchaseOrderId, CreateManagedPurchaseOrderRequest request) =>
+        SendWithStatusAsync<PurchaseOrderSummaryResponse>(HttpMethod.Put, $"api/v1/purchase-management/orders/{purchaseOrderId}", request);
 
     public async Task<(DeletePurchaseOrderResponse? Response, string? Error)> DeleteManagedPurchaseOrderAsync(long purchaseOrderId)
     {
@@ -604,27 +532,11 @@ public sealed partial class BelbeTroApiClient
         return (await ReadEnvelopeAsync<DeletePurchaseOrderResponse>(response), null);
     }
 
-    public async Task<(SubmitPurchaseOrderResponse? Response, string? Error)> SubmitManagedPurchaseOrderAsync(long purchaseOrderId)
-    {
-        var response = await SendAsync(HttpMethod.Post, $"api/v1/purchase-management/orders/{purchaseOrderId}/submit", new { });
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
+    public Task<(SubmitPurchaseOrderResponse? Response, string? Error)> SubmitManagedPurchaseOrderAsync(long purchaseOrderId) =>
+        SendWithStatusAsync<SubmitPurchaseOrderResponse>(HttpMethod.Post, $"api/v1/purchase-management/orders/{purchaseOrderId}/submit", new { });
 
-        return (await ReadEnvelopeAsync<SubmitPurchaseOrderResponse>(response), null);
-    }
-
-    public async Task<(PurchaseOrderSummaryResponse? Order, string? Error)> ReceiveManagedPurchaseOrderAsync(long purchaseOrderId, ReceivePurchaseOrderRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, $"api/v1/purchase-management/orders/{purchaseOrderId}/receive", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<PurchaseOrderSummaryResponse>(response), null);
-    }
+    public Task<(PurchaseOrderSummaryResponse? Order, string? Error)> ReceiveManagedPurchaseOrderAsync(long purchaseOrderId, ReceivePurchaseOrderRequest request) =>
+        SendWithStatusAsync<PurchaseOrderSummaryResponse>(HttpMethod.Post, $"api/v1/purchase-management/orders/{purchaseOrderId}/receive", request);
 
     public async Task<IReadOnlyCollection<ShopSaleSummaryResponse>?> GetManagedShopSalesAsync(int take = 100)
     {
@@ -634,16 +546,8 @@ public sealed partial class BelbeTroApiClient
             : null;
     }
 
-    public async Task<(ShopSaleSummaryResponse? Sale, string? Error)> CreateManagedShopSaleAsync(CreateManagedShopSaleRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/shop-management/sales", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<ShopSaleSummaryResponse>(response), null);
-    }
+    public Task<(ShopSaleSummaryResponse? Sale, string? Error)> CreateManagedShopSaleAsync(CreateManagedShopSaleRequest request) =>
+        SendWithStatusAsync<ShopSaleSummaryResponse>(HttpMethod.Post, "api/v1/shop-management/sales", request);
 
     public async Task<ShopReportSnapshotResponse?> GetShopReportSnapshotAsync()
     {
@@ -669,27 +573,11 @@ public sealed partial class BelbeTroApiClient
             : null;
     }
 
-    public async Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> CreateManagedStoreRequisitionAsync(CreateStoreRequisitionRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/store-management/requisitions", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
+    public Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> CreateManagedStoreRequisitionAsync(CreateStoreRequisitionRequest request) =>
+        SendWithStatusAsync<StoreRequisitionSummaryResponse>(HttpMethod.Post, "api/v1/store-management/requisitions", request);
 
-        return (await ReadEnvelopeAsync<StoreRequisitionSummaryResponse>(response), null);
-    }
-
-    public async Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> UpdateManagedStoreRequisitionAsync(long requisitionId, CreateStoreRequisitionRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Put, $"api/v1/store-management/requisitions/{requisitionId}", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<StoreRequisitionSummaryResponse>(response), null);
-    }
+    public Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> UpdateManagedStoreRequisitionAsync(long requisitionId, CreateStoreRequisitionRequest request) =>
+        SendWithStatusAsync<StoreRequisitionSummaryResponse>(HttpMethod.Put, $"api/v1/store-management/requisitions/{requisitionId}", request);
 
     public async Task<(DeleteStoreRequisitionResponse? Response, string? Error)> DeleteManagedStoreRequisitionAsync(long requisitionId)
     {
@@ -702,16 +590,8 @@ public sealed partial class BelbeTroApiClient
         return (await ReadEnvelopeAsync<DeleteStoreRequisitionResponse>(response), null);
     }
 
-    public async Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> IssueManagedStoreRequisitionAsync(long requisitionId)
-    {
-        var response = await SendAsync(HttpMethod.Post, $"api/v1/store-management/requisitions/{requisitionId}/issue", new { });
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<StoreRequisitionSummaryResponse>(response), null);
-    }
+    public Task<(StoreRequisitionSummaryResponse? Requisition, string? Error)> IssueManagedStoreRequisitionAsync(long requisitionId) =>
+        SendWithStatusAsync<StoreRequisitionSummaryResponse>(HttpMethod.Post, $"api/v1/store-management/requisitions/{requisitionId}/issue", new { });
 
     public async Task<ManagementDashboardResponse?> GetManagementDashboardAsync()
     {
@@ -782,16 +662,8 @@ public sealed partial class BelbeTroApiClient
         return response.IsSuccessStatusCode;
     }
 
-    public async Task<(StudentOnboardingResponse? Response, string? Error)> CreateStudentOnboardingResultAsync(StudentOnboardingRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/student-admin/onboarding", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<StudentOnboardingResponse>(response), null);
-    }
+    public Task<(StudentOnboardingResponse? Response, string? Error)> CreateStudentOnboardingResultAsync(StudentOnboardingRequest request) =>
+        SendWithStatusAsync<StudentOnboardingResponse>(HttpMethod.Post, "api/v1/student-admin/onboarding", request);
 
     public async Task<IReadOnlyCollection<StudentInquiryRowResponse>?> GetStudentInquiriesAsync()
     {
@@ -915,38 +787,14 @@ public sealed partial class BelbeTroApiClient
         return (await ReadEnvelopeAsync<IReadOnlyCollection<SubjectEligibilityStudentResponse>>(response, []) ?? [], null);
     }
 
-    public async Task<(ExamWorkflowResponse? Workflow, string? Error)> SaveSubjectEligibilityRuleAsync(long examId, SaveSubjectEligibilityRuleRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Put, $"api/v1/exams/{examId}/subject-eligibility-rule", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
+    public Task<(ExamWorkflowResponse? Workflow, string? Error)> SaveSubjectEligibilityRuleAsync(long examId, SaveSubjectEligibilityRuleRequest request) =>
+        SendWithStatusAsync<ExamWorkflowResponse>(HttpMethod.Put, $"api/v1/exams/{examId}/subject-eligibility-rule", request);
 
-        return (await ReadEnvelopeAsync<ExamWorkflowResponse>(response), null);
-    }
+    public Task<(ExamWorkflowResponse? Workflow, string? Error)> UpdateSubjectEligibilityAsync(long examId, long studentId, UpdateSubjectEligibilityRequest request) =>
+        SendWithStatusAsync<ExamWorkflowResponse>(HttpMethod.Put, $"api/v1/exams/{examId}/subject-eligibility/students/{studentId}", request);
 
-    public async Task<(ExamWorkflowResponse? Workflow, string? Error)> UpdateSubjectEligibilityAsync(long examId, long studentId, UpdateSubjectEligibilityRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Put, $"api/v1/exams/{examId}/subject-eligibility/students/{studentId}", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<ExamWorkflowResponse>(response), null);
-    }
-
-    public async Task<(IdentityCardTemplateResponse? Template, string? Error)> SaveIdentityCardTemplateAsync(SaveIdentityCardTemplateRequest request)
-    {
-        var response = await SendAsync(HttpMethod.Post, "api/v1/identity-cards/templates", request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<IdentityCardTemplateResponse>(response), null);
-    }
+    public Task<(IdentityCardTemplateResponse? Template, string? Error)> SaveIdentityCardTemplateAsync(SaveIdentityCardTemplateRequest request) =>
+        SendWithStatusAsync<IdentityCardTemplateResponse>(HttpMethod.Post, "api/v1/identity-cards/templates", request);
 
     public async Task<(bool Success, string? Message)> DeleteIdentityCardTemplateAsync(long templateId)
     {
@@ -1063,38 +911,24 @@ public sealed partial class BelbeTroApiClient
             : null;
     }
 
-    public async Task<(AssessmentBankQuestionResponse? Question, string? Error)> SaveAssessmentBankQuestionAsync(SaveAssessmentBankQuestionRequest request) =>
-        await PostForResultAsync<AssessmentBankQuestionResponse>("api/v1/online-assessments/question-bank", request);
+    public Task<(AssessmentBankQuestionResponse? Question, string? Error)> SaveAssessmentBankQuestionAsync(SaveAssessmentBankQuestionRequest request) =>
+        SendWithStatusAsync<AssessmentBankQuestionResponse>(HttpMethod.Post, "api/v1/online-assessments/question-bank", request);
 
-    public async Task<(AssessmentBlueprintResponse? Blueprint, string? Error)> SaveAssessmentBlueprintAsync(SaveAssessmentBlueprintRequest request) =>
-        await PostForResultAsync<AssessmentBlueprintResponse>("api/v1/online-assessments/blueprints", request);
+    public Task<(AssessmentBlueprintResponse? Blueprint, string? Error)> SaveAssessmentBlueprintAsync(SaveAssessmentBlueprintRequest request) =>
+        SendWithStatusAsync<AssessmentBlueprintResponse>(HttpMethod.Post, "api/v1/online-assessments/blueprints", request);
 
-    public async Task<(BlueprintGenerationResponse? Generation, string? Error)> GenerateBlueprintAssessmentAsync(GenerateBlueprintAssessmentRequest request) =>
-        await PostForResultAsync<BlueprintGenerationResponse>("api/v1/online-assessments/blueprints/generate", request);
+    public Task<(BlueprintGenerationResponse? Generation, string? Error)> GenerateBlueprintAssessmentAsync(GenerateBlueprintAssessmentRequest request) =>
+        SendWithStatusAsync<BlueprintGenerationResponse>(HttpMethod.Post, "api/v1/online-assessments/blueprints/generate", request);
 
-    public async Task<(AssessmentModerationResponse? Moderation, string? Error)> SubmitAssessmentModerationAsync(long assessmentId, SubmitAssessmentModerationRequest request) =>
-        await PostForResultAsync<AssessmentModerationResponse>($"api/v1/online-assessments/{assessmentId}/moderation", request);
+    public Task<(AssessmentModerationResponse? Moderation, string? Error)> SubmitAssessmentModerationAsync(long assessmentId, SubmitAssessmentModerationRequest request) =>
+        SendWithStatusAsync<AssessmentModerationResponse>(HttpMethod.Post, $"api/v1/online-assessments/{assessmentId}/moderation", request);
 
-    public async Task<(AssessmentModerationResponse? Moderation, string? Error)> DecideAssessmentModerationAsync(long revisionId, DecideAssessmentModerationRequest request) =>
-        await PostForResultAsync<AssessmentModerationResponse>($"api/v1/online-assessments/moderation/{revisionId}/decision", request);
+    public Task<(AssessmentModerationResponse? Moderation, string? Error)> DecideAssessmentModerationAsync(long revisionId, DecideAssessmentModerationRequest request) =>
+        SendWithStatusAsync<AssessmentModerationResponse>(HttpMethod.Post, $"api/v1/online-assessments/moderation/{revisionId}/decision", request);
 
-    public async Task<(IReadOnlyCollection<AssessmentRemediationResponse>? Remediations, string? Error)> GenerateAssessmentRemediationAsync(long attemptId, GenerateAssessmentRemediationRequest request) =>
-        await PostForResultAsync<IReadOnlyCollection<AssessmentRemediationResponse>>($"api/v1/online-assessments/attempts/{attemptId}/remediation", request);
+    public Task<(IReadOnlyCollection<AssessmentRemediationResponse>? Remediations, string? Error)> GenerateAssessmentRemediationAsync(long attemptId, GenerateAssessmentRemediationRequest request) =>
+        SendWithStatusAsync<IReadOnlyCollection<AssessmentRemediationResponse>>(HttpMethod.Post, $"api/v1/online-assessments/attempts/{attemptId}/remediation", request);
 
-    public async Task<(AssessmentNotificationResponse? Notification, string? Error)> ScheduleAssessmentNotificationAsync(long assessmentId, ScheduleAssessmentNotificationRequest request) =>
-        await PostForResultAsync<AssessmentNotificationResponse>($"api/v1/online-assessments/{assessmentId}/notifications", request);
-
-    /// <summary>
-    /// Posts the request; the envelope's data on success, else null and the server's message.
-    /// </summary>
-    private async Task<(T? Data, string? Error)> PostForResultAsync<T>(string requestUri, object request) where T : class
-    {
-        var response = await SendAsync(HttpMethod.Post, requestUri, request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response) ?? "The request could not be completed.");
-        }
-
-        return (await ReadEnvelopeAsync<T>(response), null);
-    }
+    public Task<(AssessmentNotificationResponse? Notification, string? Error)> ScheduleAssessmentNotificationAsync(long assessmentId, ScheduleAssessmentNotificationRequest request) =>
+        SendWithStatusAsync<AssessmentNotificationResponse>(HttpMethod.Post, $"api/v1/online-assessments/{assessmentId}/notifications", request);
 }

@@ -70,17 +70,6 @@ public sealed partial class BelbeTroApiClient
     /// <summary>
     /// A null leaveTypeId creates the leave type, otherwise the one with that id is updated.
     /// </summary>
-    public async Task<(LeaveTypeResponse? Data, string? Error)> SaveLeaveTypeAsync(long? leaveTypeId, SaveLeaveTypeRequest request)
-    {
-        var response = await SendAsync(
-            leaveTypeId is null ? HttpMethod.Post : HttpMethod.Put,
-            leaveTypeId is null ? "api/v1/communication-admin/leave-types" : $"api/v1/communication-admin/leave-types/{leaveTypeId}",
-            request);
-        if (!response.IsSuccessStatusCode)
-        {
-            return (null, await ReadErrorMessageAsync(response));
-        }
-
-        return (await ReadEnvelopeAsync<LeaveTypeResponse>(response), null);
-    }
+    public Task<(LeaveTypeResponse? Data, string? Error)> SaveLeaveTypeAsync(long? leaveTypeId, SaveLeaveTypeRequest request) =>
+        SendWithStatusAsync<LeaveTypeResponse>(leaveTypeId is null ? HttpMethod.Post : HttpMethod.Put, leaveTypeId is null ? "api/v1/communication-admin/leave-types" : $"api/v1/communication-admin/leave-types/{leaveTypeId}", request);
 }

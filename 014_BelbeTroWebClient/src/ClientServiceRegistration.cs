@@ -30,7 +30,6 @@ public static class ClientServiceRegistration
         services.AddSingleton<VoiceCommandSession>();
         services.AddSingleton<WorkspaceDocumentState>();
         services.AddSingleton<WorkspaceTabState>();
-        services.AddSingleton<StudentRegistrationDraftStore>();
         services.AddSingleton<AcademicsApiClient>();
         services.AddSingleton<AttendanceApiClient>();
         services.AddSingleton<DirectoryApiClient>();

@@ -1,7 +1,6 @@
 // Stand-in for the Stripe billing service (Stripe Checkout Sessions and webhooks), which cannot be
 // reached here. It implements 004's IStripeBillingService and is compiled into the API project.
-// It answers unpaid: a checkout it creates is never paid, and no webhook marks an order paid; only
-// a test's own MarkPaid call does.
+// It answers unpaid: a checkout it creates is never paid, and no webhook marks an order paid.
 using System.Collections.Concurrent;
 using BelbeTro.Api.Services;
 using Microsoft.Extensions.Configuration;
@@ -19,10 +18,10 @@ public sealed class StandInStripeBillingService : IStripeBillingService
     }
 
     public Task<CreateStripeCheckoutResponse> CreateCheckoutAsync(CreateStripeCheckoutRequest request, CancellationToken cancellationToken)
-        => Task.FromResult(Open(request.Email, request.CancelPath));
+        => Task.FromResult(Open(request.CancelPath));
 
     public Task<CreateStripeCheckoutResponse> CreateMarketplaceSubscriptionCheckoutAsync(CreateMarketplaceSubscriptionCheckoutRequest request, CancellationToken cancellationToken)
-        => Task.FromResult(Open(request.Email, request.CancelPath));
+        => Task.FromResult(Open(request.CancelPath));
 
     /// <summary>
     /// The stand-in holds no webhook secret, so no signature verifies and no event is applied.
@@ -35,27 +34,14 @@ public sealed class StandInStripeBillingService : IStripeBillingService
             ? Task.CompletedTask
             : throw new InvalidOperationException($"Order {orderId:D} has not been paid.");
 
-    /// <summary>For tests only: marks an order this stand-in created as paid.</summary>
-    public void MarkPaid(Guid orderId)
-    {
-        if (_orders.ContainsKey(orderId))
-        {
-            _orders[orderId] = true;
-        }
-    }
-
     public bool IsPaid(Guid orderId) => _orders.TryGetValue(orderId, out bool paid) && paid;
 
     /// <summary>
     /// Records an unpaid order and sends the buyer straight to the cancel page, since no payment
     /// page exists.
     /// </summary>
-    private CreateStripeCheckoutResponse Open(string email, string? cancelPath)
+    private CreateStripeCheckoutResponse Open(string? cancelPath)
     {
-        if (string.IsNullOrWhiteSpace(email))
-        {
-            throw new InvalidOperationException("A contact email is required for checkout.");
-        }
         Guid orderId = Guid.NewGuid();
         _orders[orderId] = false;
         string baseUrl = (_configuration["Stripe:ApplicationUrl"] ?? string.Empty).TrimEnd('/');

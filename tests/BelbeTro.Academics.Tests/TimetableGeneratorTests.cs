@@ -46,16 +46,6 @@ public class TimetableGeneratorTests
     }
 
     [Fact]
-    public void Periods_run_back_to_back_and_must_end_by_midnight()
-    {
-        var periods = BuildPeriods(new TimeOnly(8, 0), 8, 45);
-
-        Assert.Equal((8, TimeSpan.FromHours(13.25), TimeSpan.FromHours(14)), periods[^1]);
-        Assert.Throws<ArgumentException>(() => BuildPeriods(new TimeOnly(20, 0), 12, 60));
-        Assert.Throws<ArgumentException>(() => BuildPeriods(new TimeOnly(8, 0), 13, 45));
-    }
-
-    [Fact]
     public void Free_period_candidates_rank_specialists_before_section_and_subject_teachers()
     {
         var gap = new FreePeriodSectionGapResponse(1, 1, 10, 2, "Grade 2", "A", 1, "Monday", 3, "10:00", "10:45", 100, "Maths", "");

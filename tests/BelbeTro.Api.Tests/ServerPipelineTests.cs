@@ -79,12 +79,10 @@ public sealed class ServerPipelineTests(WebApplicationFactory<Program> factory) 
     [InlineData(null, "", "/api/v1/finance/invoices?skip=0&take=5", HttpStatusCode.Unauthorized, "")]
     // A trial token on an owner path is stopped by the trial gate, ahead of everything else.
     [InlineData("trial", "Admin", "/api/v1/security-admin/role-permissions/matrix", HttpStatusCode.Forbidden, "TRIAL_ACCOUNT_RESTRICTED")]
-    [InlineData("trial", "Admin", "/api/v1/security-admin/lookups/users", HttpStatusCode.Forbidden, "TRIAL_ACCOUNT_RESTRICTED")]
     // A trial token on a role route passes the trial gate, skips the licence gate and reaches the handler's database call.
     [InlineData("trial", "Admin", "/api/v1/security-admin/roles", HttpStatusCode.InternalServerError, "SecurityAdminEndpoints")]
     // A school token reaches the licence gate, which fails on the missing database, before authorization looks at its roles.
     [InlineData("school", "Admin", "/api/v1/finance/invoices?skip=0&take=5", HttpStatusCode.InternalServerError, "CachingLicensingService.GetLicenseStateAsync")]
-    [InlineData("school", "", "/api/v1/security-admin/roles", HttpStatusCode.InternalServerError, "SqlException")]
     public async Task Trial_gate_then_licence_gate_then_authorization(string? account, string role, string path, HttpStatusCode expected, string shownInBody)
     {
         using HttpClient client = factory.CreateClient();

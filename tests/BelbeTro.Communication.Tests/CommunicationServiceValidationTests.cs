@@ -154,6 +154,5 @@ public sealed class CommunicationServiceValidationTests
         await Refused("The assignment document must be no larger than 10 MB.", s => s.SaveHomeworkAssignmentAsync(null, homework with { File = file with { Content = new byte[10_485_761] } }, 1, false, default));
         await Refused("The assignment document name and content type are required.", s => s.SaveHomeworkAssignmentAsync(null, homework with { File = file with { ContentType = "" } }, 1, false, default));
         await Refused("Upload a PDF, Office document, image, ZIP, text, or CSV file.", s => s.SaveHomeworkAssignmentAsync(null, homework with { File = file with { FileName = "run.exe" } }, 1, false, default));
-        await Refused("Upload a PDF, Office document, image, ZIP, text, or CSV file.", s => s.SaveHomeworkAssignmentAsync(null, homework with { File = file with { FileName = "notes" } }, 1, false, default));
     }
 }

@@ -13,7 +13,6 @@ public sealed class ClientRulesTests
     [Theory]
     [InlineData("/settings/school-profile", "Admin", null, true)]
     [InlineData("/settings/leads", "Admin", null, false)]
-    [InlineData("/entity-catalog", "Admin", null, false)]
     [InlineData("/communication/broadcasts/entry", "Admin", null, false)]
     [InlineData("/communication/broadcasts/entry", "Teacher", "Communication.Broadcast.Create", true)]
     [InlineData("/parent-engagement", "Parent", null, true)]

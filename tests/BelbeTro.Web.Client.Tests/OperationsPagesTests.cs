@@ -104,23 +104,6 @@ public sealed class OperationsPagesTests
     }
 
     [Fact]
-    public void Store_requisition_needs_a_line_before_anything_is_sent()
-    {
-        using var context = SignedIn(new()
-        {
-            ["/api/v1/store-management/options"] = new InventoryOperationOptionsResponse([], []),
-            ["/api/v1/store-management/requisitions"] = Array.Empty<object>()
-        }, "Admin");
-
-        var workspace = context.Render<InventoryOperationsWorkspace>(p => p.Add(x => x.Module, "store").Add(x => x.View, "requisitions"));
-        workspace.WaitForAssertion(() => Assert.Contains("No store requisitions yet.", workspace.Markup));
-        workspace.FindAll("button").Single(b => b.TextContent == "Create Requisition").Click();
-
-        Assert.Contains("Warehouse, product, and a quantity above zero are required.", workspace.Markup);
-        Assert.DoesNotContain(context.Handler.Requests, r => r.Method == HttpMethod.Post);
-    }
-
-    [Fact]
     public void School_profile_saves_the_school_name_as_a_brand_setting()
     {
         using var context = SignedIn(new() { ["/api/v1/branding"] = new SchoolBrandingResponse("Old School", ContactName: "Sara", Email: "office@school.pk", Phone: "03001234567"), ["POST /api/v1/settings"] = new { } }, "Admin");

@@ -268,8 +268,6 @@ VALUES (@GradeSchemeId, @GradeName, @MinPercent, @MaxPercent, @GradePoint, @Rema
         try
         {
             await connection.ExecuteAsync(new CommandDefinition("""
-IF NOT EXISTS (SELECT 1 FROM academic.ExamGradeScheme WHERE GradeSchemeID = @GradeSchemeId)
-    THROW 51014, 'The grade scheme was not found.', 1;
 DELETE FROM academic.ExamGradeScale WHERE GradeSchemeID = @GradeSchemeId;
 """, new { request.GradeSchemeId }, transaction, cancellationToken: cancellationToken)).ConfigureAwait(false);
             foreach (var band in request.Bands)
@@ -296,7 +294,6 @@ VALUES (@GradeSchemeId, @GradeName, @MinPercent, @MaxPercent, @GradePoint, @Rema
 UPDATE academic.ExamGradeScale
 SET GradeSchemeID = @GradeSchemeId, GradeName = @GradeName, MinPercent = @MinPercent, MaxPercent = @MaxPercent, GradePoint = @GradePoint, Remarks = @Remarks
 WHERE GradeScaleID = @GradeScaleId;
-IF @@ROWCOUNT = 0 THROW 51014, 'The grade band was not found.', 1;
 """;
         await ExecuteAsync(sql, BandParameters(request, gradeScaleId), cancellationToken).ConfigureAwait(false);
         return new ExamMutationResponse(gradeScaleId, "ExamGradeScale");

@@ -64,15 +64,18 @@ public sealed partial class AcademicRepository : DapperRepository, IAcademicRepo
     {
         // A section's own timetable wins over the grade-wide one, and the newest wins after that.
         var sql = $"""
-SELECT TOP (1) t.TimetableID AS TimetableId, t.TimetableName, c.CampusName, g.GradeName, sec.SectionName, t.IsPublished
+DECLARE @TimetableID bigint = (
+    SELECT TOP (1) t.TimetableID FROM academic.Timetable t
+    WHERE t.CampusID = @CampusId AND t.GradeLevelID = @GradeLevelId AND (t.SectionID IS NULL OR t.SectionID = @SectionId)
+      AND {CampusAccess("t.CampusID")}
+    ORDER BY CASE WHEN t.SectionID = @SectionId THEN 0 ELSE 1 END, t.TimetableID DESC);
+
+SELECT t.TimetableID AS TimetableId, t.TimetableName, c.CampusName, g.GradeName, sec.SectionName, t.IsPublished
 FROM academic.Timetable t
 INNER JOIN core.Campus c ON c.CampusID = t.CampusID
 INNER JOIN core.GradeLevel g ON g.GradeLevelID = t.GradeLevelID
 LEFT JOIN core.Section sec ON sec.SectionID = t.SectionID
-WHERE t.CampusID = @CampusId AND t.GradeLevelID = @GradeLevelId
-  AND (t.SectionID IS NULL OR t.SectionID = @SectionId)
-  AND {CampusAccess("t.CampusID")}
-ORDER BY CASE WHEN t.SectionID = @SectionId THEN 0 ELSE 1 END, t.TimetableID DESC;
+WHERE t.TimetableID = @TimetableID;
 
 SELECT slot.TimetableSlotID AS SlotId, CAST(slot.DayOfWeek AS int) AS DayOfWeek, slot.PeriodNumber, slot.StartTime, slot.EndTime,
        slot.SubjectID AS SubjectId, sub.SubjectName, slot.StaffID AS StaffId,
@@ -82,11 +85,7 @@ FROM academic.TimetableSlot slot
 LEFT JOIN academic.Subject sub ON sub.SubjectID = slot.SubjectID
 LEFT JOIN core.Staff st ON st.StaffID = slot.StaffID
 LEFT JOIN core.Person p ON p.PersonID = st.PersonID
-WHERE slot.TimetableID = (
-    SELECT TOP (1) t.TimetableID FROM academic.Timetable t
-    WHERE t.CampusID = @CampusId AND t.GradeLevelID = @GradeLevelId AND (t.SectionID IS NULL OR t.SectionID = @SectionId)
-      AND {CampusAccess("t.CampusID")}
-    ORDER BY CASE WHEN t.SectionID = @SectionId THEN 0 ELSE 1 END, t.TimetableID DESC)
+WHERE slot.TimetableID = @TimetableID
 ORDER BY slot.DayOfWeek, slot.PeriodNumber;
 """;
         using var connection = await OpenConnectionAsync(cancellationToken).ConfigureAwait(false);

@@ -88,7 +88,7 @@ WHERE m.StudyMaterialID = @MaterialId AND m.FileContent IS NOT NULL
         try
         {
             var staffId = await connection.ExecuteScalarAsync<long?>(new CommandDefinition(
-                "SELECT st.StaffID FROM security.AppUser u INNER JOIN core.Staff st ON st.PersonID=u.PersonID WHERE u.UserID=@UserId;",
+                UserStaffSql + "SELECT @StaffId;",
                 new { UserId = userId }, transaction, cancellationToken: cancellationToken)).ConfigureAwait(false)
                 ?? throw new InvalidOperationException("Your account is not linked to a staff record, so it cannot publish study materials.");
             var id = await connection.ExecuteScalarAsync<long>(new CommandDefinition("""

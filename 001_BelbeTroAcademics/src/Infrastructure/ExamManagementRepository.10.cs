@@ -21,8 +21,8 @@ INNER JOIN core.Student s ON s.StudentID=seat.StudentID INNER JOIN core.Person p
 """;
 
     /// <summary>
-    /// The access check shared by the subject-eligibility writes: an admin, a principal, the
-    /// subject teacher or the homeroom teacher of the exam's class; anyone else gets 51020.
+    /// The access check of the subject-eligibility update: an admin, a principal, the subject
+    /// teacher or the homeroom teacher of the exam's class; anyone else gets 51020.
     /// </summary>
     private const string EligibilityAccessSql = "DECLARE @StaffID bigint=(SELECT st.StaffID FROM security.AppUser u INNER JOIN core.Staff st ON st.PersonID=u.PersonID WHERE u.UserID=@UserId);\n"
         + "IF NOT EXISTS (SELECT 1 FROM academic.Exam e WHERE e.ExamID=@ExamId AND (@IsAdmin=1\n"
@@ -41,8 +41,8 @@ INNER JOIN core.Student s ON s.StudentID=seat.StudentID INNER JOIN core.Person p
 
     /// <summary>
     /// Replaces the seating of the selected exams with one new plan across the selected halls. The
-    /// exams must be scheduled, the halls free of other exams at the same time, and the halls large
-    /// enough for every registered student.
+    /// halls must be free of other exams at the same time and large enough for every registered
+    /// student.
     /// </summary>
     public async Task<IReadOnlyCollection<ExamSeatResponse>> GenerateSeatingPlanAsync(GenerateSeatingPlanRequest request, CancellationToken cancellationToken)
     {
@@ -92,10 +92,6 @@ WHERE a.ExamHallID IN @HallIds AND other.ExamID NOT IN @ExamIds
             if (halls.Length != hallIds.Length)
             {
                 throw new ArgumentException("One or more selected halls were not found or are inactive.");
-            }
-            if (exams.Any(exam => exam.ExamDate is null || exam.StartTime is null || exam.EndTime is null))
-            {
-                throw new InvalidOperationException("Schedule every selected exam before generating its seating plan.");
             }
             if (busyHalls.Length > 0)
             {

@@ -1,8 +1,5 @@
-using System.Security.Claims;
 using BelbeTro.Communication.Contracts;
 using BelbeTro.Communication.Infrastructure;
-using BelbeTro.Shared.Contracts;
-using Microsoft.AspNetCore.Http;
 
 namespace BelbeTro.Communication.Application;
 
@@ -502,23 +499,6 @@ public sealed class CommunicationService(ICommunicationRepository repository)
     public Task<IReadOnlyCollection<RecipientGroupResponse>> GetRecipientGroupsAsync(
         long userId, bool isSuperAdmin, CancellationToken cancellationToken) =>
         repository.GetRecipientGroupsAsync(userId, isSuperAdmin, cancellationToken);
-
-    /// <summary>
-    /// Reads the caller from the JWT subject (or name identifier) claim and the SuperAdmin role,
-    /// and keeps only active groups.
-    /// </summary>
-    public async Task<IResult> ListRecipientGroupsAsync(HttpContext context, CancellationToken cancellationToken)
-    {
-        var raw = context.User.FindFirst("sub")?.Value ?? context.User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
-        if (!long.TryParse(raw, out var userId))
-        {
-            throw new UnauthorizedAccessException("Authenticated user identifier is missing.");
-        }
-
-        var groups = await GetRecipientGroupsAsync(userId, context.User.IsInRole("SuperAdmin"), cancellationToken).ConfigureAwait(false);
-        var activeGroups = groups.Where(group => group.IsActive).ToArray();
-        return Results.Ok(new ApiEnvelope<IReadOnlyCollection<RecipientGroupResponse>>(activeGroups, "Recipient groups loaded.", true));
-    }
 
     public Task<RecipientGroupResponse?> SaveRecipientGroupAsync(
         long? recipientGroupId,

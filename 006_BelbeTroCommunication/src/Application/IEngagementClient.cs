@@ -1,5 +1,4 @@
 using BelbeTro.Communication.Contracts;
-using Microsoft.AspNetCore.Http;
 
 namespace BelbeTro.Communication.Application;
 
@@ -55,11 +54,6 @@ public interface IEngagementClient
     /// queries.
     /// </summary>
     Task<IReadOnlyCollection<RecipientGroupResponse>> GetRecipientGroupsAsync(long userId, bool isSuperAdmin, CancellationToken cancellationToken);
-    /// <summary>
-    /// The active recipient groups visible to the signed-in caller of this request, as an API
-    /// result.
-    /// </summary>
-    Task<IResult> ListRecipientGroupsAsync(HttpContext context, CancellationToken cancellationToken);
     Task<RecipientGroupResponse> SaveRecipientGroupAsync(long? recipientGroupId, SaveRecipientGroupRequest request, long userId, CancellationToken cancellationToken);
     Task<RecipientGroupMemberResponse> AddRecipientGroupContactAsync(long recipientGroupId, AddRecipientGroupContactRequest request, CancellationToken cancellationToken);
     Task<bool> DeleteRecipientGroupMemberAsync(long recipientGroupId, long recipientGroupMemberId, CancellationToken cancellationToken);

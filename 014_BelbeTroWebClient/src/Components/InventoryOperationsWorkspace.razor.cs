@@ -75,21 +75,6 @@ public partial class InventoryOperationsWorkspace
         _ => "Overview of products, stock, and open work."
     };
 
-    private IReadOnlyList<ModuleTabItem> Tabs
-    {
-        get
-        {
-            var root = "/" + ModuleKey;
-            return ModuleKey switch
-            {
-                "purchase" => [new(root, "Overview", "bi-grid"), new(root + "/orders", "Purchase Orders", "bi-cart"), new(root + "/receipts", "Goods Receipts", "bi-box-arrow-in-down")],
-                "store" => [new(root, "Overview", "bi-grid"), new(root + "/requisitions", "Requisitions", "bi-clipboard-check"), new(root + "/stock", "Stock", "bi-boxes")],
-                "shop" => [new(root, "Overview", "bi-grid"), new(root + "/sales", "POS / Sales", "bi-receipt"), new(root + "/inventory", "Inventory", "bi-boxes")],
-                _ => []
-            };
-        }
-    }
-
     private bool HasAccess =>
         RoleAccessMatrix.CanAccessRoute("/" + ModuleKey + (CurrentView.Length == 0 ? string.Empty : "/" + CurrentView),
             ApiClient.Session?.Roles ?? [], ApiClient.Session?.Permissions);
@@ -171,20 +156,8 @@ public partial class InventoryOperationsWorkspace
     private long CampusOf(IEnumerable<InventoryOptionResponse>? warehouses) =>
         warehouses?.FirstOrDefault(item => item.Id == warehouseId)?.CampusId ?? 0;
 
-    private bool RequireLine(bool needsSupplier = false)
-    {
-        if ((needsSupplier && supplierId <= 0) || warehouseId <= 0 || productId <= 0 || quantity <= 0)
-        {
-            SetFeedback((needsSupplier ? "Supplier, warehouse" : "Warehouse") + ", product, and a quantity above zero are required.", true);
-            return false;
-        }
-
-        return true;
-    }
-
     private async Task CreatePurchaseOrderAsync()
     {
-        if (!RequireLine(needsSupplier: true)) return;
         await SaveAsync(async () =>
         {
             var (order, error) = await Inventory.CreatePurchaseOrderAsync(new CreateManagedPurchaseOrderRequest(
@@ -216,27 +189,17 @@ public partial class InventoryOperationsWorkspace
         });
     }
 
-    private Task ReceivePurchaseOrderAsync(PurchaseOrderSummaryResponse order)
+    private Task ReceivePurchaseOrderAsync(PurchaseOrderSummaryResponse order) => SaveAsync(async () =>
     {
-        if (quantity <= 0)
-        {
-            SetFeedback("Enter a quantity above zero to receive.", true);
-            return Task.CompletedTask;
-        }
-
-        return SaveAsync(async () =>
-        {
-            var (received, error) = await Inventory.ReceivePurchaseOrderAsync(order.PurchaseOrderId, new ReceivePurchaseOrderRequest(
-                quantity, Blank(batchNumber), expiryDate.HasValue ? DateOnly.FromDateTime(expiryDate.Value) : null, Blank(notes)));
-            if (received is null) return (error ?? "The receipt could not be recorded.", true);
-            orders = await Inventory.GetPurchaseOrdersAsync() ?? [];
-            return ($"{order.PurchaseOrderNumber} received; status {received.Status}.", false);
-        });
-    }
+        var (received, error) = await Inventory.ReceivePurchaseOrderAsync(order.PurchaseOrderId, new ReceivePurchaseOrderRequest(
+            quantity, Blank(batchNumber), expiryDate.HasValue ? DateOnly.FromDateTime(expiryDate.Value) : null, Blank(notes)));
+        if (received is null) return (error ?? "The receipt could not be recorded.", true);
+        orders = await Inventory.GetPurchaseOrdersAsync() ?? [];
+        return ($"{order.PurchaseOrderNumber} received; status {received.Status}.", false);
+    });
 
     private async Task CreateRequisitionAsync()
     {
-        if (!RequireLine()) return;
         await SaveAsync(async () =>
         {
             var (requisition, error) = await Inventory.CreateStoreRequisitionAsync(new CreateStoreRequisitionRequest(
@@ -269,7 +232,6 @@ public partial class InventoryOperationsWorkspace
 
     private async Task CreateSaleAsync()
     {
-        if (!RequireLine()) return;
         await SaveAsync(async () =>
         {
             var (sale, error) = await Inventory.CreateShopSaleAsync(new CreateManagedShopSaleRequest(

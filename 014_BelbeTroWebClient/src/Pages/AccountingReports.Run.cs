@@ -543,9 +543,10 @@ public partial class AccountingReports
         .ToArray();
 
     /// <summary>
-    /// A JSON object reads as "name: value" pairs; anything else is shown as sent.
+    /// A JSON object reads as "name: value" pairs; anything else is shown as sent. The expense
+    /// reports show their audit details the same way.
     /// </summary>
-    private static string AuditDetails(string? json)
+    internal static string AuditDetails(string? json)
     {
         if (string.IsNullOrWhiteSpace(json))
         {

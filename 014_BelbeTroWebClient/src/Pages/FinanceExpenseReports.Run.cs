@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 
@@ -329,30 +328,8 @@ public partial class FinanceExpenseReports
         .Where(row => (campusId <= 0 || row.CampusId == campusId) && Same(row.ActionName, actionName) && InDate(row.OccurredAt))
         .OrderByDescending(row => row.OccurredAt)
         .Select(row => R(Text(row.OccurredAt.ToString("dd MMM yyyy hh:mm tt")), Text(row.ApprovalRequestId.ToString()), Text(row.ActionName),
-            Text(row.PerformedBy ?? $"User {row.PerformedByUserId}"), Text(row.CampusName), Text(AuditDetails(row.DetailsJson)), Text(row.FinanceAuditEventId.ToString())))
+            Text(row.PerformedBy ?? $"User {row.PerformedByUserId}"), Text(row.CampusName), Text(AccountingReports.AuditDetails(row.DetailsJson)), Text(row.FinanceAuditEventId.ToString())))
         .ToArray();
-
-    /// <summary>
-    /// A JSON object reads as "name: value" pairs; anything else is shown as sent.
-    /// </summary>
-    private static string AuditDetails(string? json)
-    {
-        if (string.IsNullOrWhiteSpace(json))
-        {
-            return "-";
-        }
-        try
-        {
-            using var document = JsonDocument.Parse(json);
-            return document.RootElement.ValueKind == JsonValueKind.Object
-                ? string.Join("; ", document.RootElement.EnumerateObject().Select(property => $"{property.Name}: {property.Value}"))
-                : json;
-        }
-        catch (JsonException)
-        {
-            return json;
-        }
-    }
 
     /// <summary>
     /// Expenses of one date, vendor and amount seen more than once; expenses without a vendor are

@@ -31,7 +31,7 @@ namespace BelbeTro.Web.Client.Pages
         }
 
         /// <summary>
-        /// Access is read on every render. This page does not initialize the client or load data.
+        /// Access is read on every render. This page does not load data.
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

@@ -90,9 +90,9 @@
         stop: () => { if (recognition) recognition.stop(); }
     };
 
-    // Stand-in for the analytics service: page views are noted and nothing is sent.
+    // Stand-in for the analytics service: page views are accepted and nothing is sent.
     window.belbeTroAnalytics = {
-        pageView: (url, path) => { window.belbeTroAnalytics.lastPageView = { url, path }; }
+        pageView: (url, path) => { }
     };
 
     // Rows are objects keyed by column name; they are written as an HTML table Excel opens.
@@ -103,11 +103,5 @@
         const body = (rows || []).map(row => "<tr>" + columns.map(column => "<td>" + escape((row || {})[column]) + "</td>").join("") + "</tr>").join("");
         const html = "<html><head><meta charset=\"utf-8\"></head><body><table><thead><tr>" + columns.map(column => "<th>" + escape(column) + "</th>").join("") + "</tr></thead><tbody>" + body + "</tbody></table></body></html>";
         saveBlob((fileName || "export.xlsx").replace(/\.xlsx$/i, ".xls"), new Blob([html], { type: "application/vnd.ms-excel" }));
-    };
-
-    // bytes arrives as a Uint8Array (a .NET byte[]) or as base64 text.
-    window.downloadFile = (fileName, bytes) => {
-        const data = typeof bytes === "string" ? base64ToBytes(bytes) : bytes;
-        saveBlob(fileName, new Blob([data], { type: "application/octet-stream" }));
     };
 })();

@@ -8,7 +8,7 @@ namespace BelbeTro.Shared.Infrastructure.Persistence;
 /// The program's connection factory: opens a SqlConnection with ConnectionStrings:BelbeTro. The
 /// setting is read when the first connection is asked for, so the program starts without it.
 /// </summary>
-public sealed class SqlServerConnectionFactory(IConfiguration configuration) : IDbConnectionFactory
+public sealed class SqlServerConnectionFactory(IConfiguration configuration) : IBelbeTroDbConnectionFactory
 {
     public const string ConnectionStringName = "BelbeTro";
 
