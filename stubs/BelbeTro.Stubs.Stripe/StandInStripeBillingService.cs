@@ -1,7 +1,6 @@
 // Stand-in for the Stripe billing service (Stripe Checkout Sessions and webhooks), which cannot be
 // reached here. It implements 004's IStripeBillingService and is compiled into the API project.
 // It answers unpaid: a checkout it creates is never paid, and no webhook marks an order paid.
-using System.Collections.Concurrent;
 using BelbeTro.Api.Services;
 using Microsoft.Extensions.Configuration;
 
@@ -9,7 +8,6 @@ namespace BelbeTro.Stubs.Stripe;
 
 public sealed class StandInStripeBillingService : IStripeBillingService
 {
-    private readonly ConcurrentDictionary<Guid, bool> _orders = new();
     private readonly IConfiguration _configuration;
 
     public StandInStripeBillingService(IConfiguration configuration)
@@ -29,21 +27,19 @@ public sealed class StandInStripeBillingService : IStripeBillingService
     public Task HandleWebhookAsync(string payload, string signature, CancellationToken cancellationToken)
         => throw new global::Stripe.StripeException("The billing stand-in verifies no webhook signature; no order was marked paid.");
 
+    /// <summary>
+    /// No order is ever paid here, so there is nothing to fulfil.
+    /// </summary>
     public Task RepairCheckoutFulfillmentAsync(Guid orderId, CancellationToken cancellationToken)
-        => IsPaid(orderId)
-            ? Task.CompletedTask
-            : throw new InvalidOperationException($"Order {orderId:D} has not been paid.");
-
-    public bool IsPaid(Guid orderId) => _orders.TryGetValue(orderId, out bool paid) && paid;
+        => throw new InvalidOperationException($"Order {orderId:D} has not been paid.");
 
     /// <summary>
-    /// Records an unpaid order and sends the buyer straight to the cancel page, since no payment
-    /// page exists.
+    /// Opens an unpaid order and sends the buyer straight to the cancel page, since no payment page
+    /// exists.
     /// </summary>
     private CreateStripeCheckoutResponse Open(string? cancelPath)
     {
         Guid orderId = Guid.NewGuid();
-        _orders[orderId] = false;
         string baseUrl = (_configuration["Stripe:ApplicationUrl"] ?? string.Empty).TrimEnd('/');
         string path = string.IsNullOrWhiteSpace(cancelPath) ? "/?checkout=cancelled" : cancelPath;
         return new CreateStripeCheckoutResponse(orderId, baseUrl + path);

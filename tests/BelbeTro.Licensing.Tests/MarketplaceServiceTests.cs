@@ -22,7 +22,6 @@ public sealed class MarketplaceServiceTests
     private readonly IConfiguration _configuration = new ConfigurationBuilder()
         .AddInMemoryCollection(new Dictionary<string, string?> { ["Marketplace:DefaultMonthlyPriceUsd"] = "1.25" })
         .Build();
-    private readonly StandInStripeBillingService _stripe;
     private readonly MarketplaceService _service;
 
     public MarketplaceServiceTests()
@@ -33,8 +32,7 @@ public sealed class MarketplaceServiceTests
             ["ValidatePackageAsync"] = args => Task.FromResult(LicensingService.ValidateSelection((IReadOnlyCollection<string>)args[0]!, Catalog)),
             ["SavePackageAsync"] = args => { _savedPackages.Add((SaveSalePackageRequest)args[0]!); return Task.FromResult(42L); },
         });
-        _stripe = new StandInStripeBillingService(_configuration);
-        _service = new MarketplaceService(_configuration, licensing, _stripe, new NoPriceTableDatabase(), new HostingEnvironment { ContentRootPath = Path.GetTempPath() });
+        _service = new MarketplaceService(_configuration, licensing, new StandInStripeBillingService(_configuration), new NoPriceTableDatabase(), new HostingEnvironment { ContentRootPath = Path.GetTempPath() });
     }
 
     [Fact]
@@ -60,7 +58,6 @@ public sealed class MarketplaceServiceTests
         Assert.Null(saved.AssignmentId);
         Assert.Equal(["CORE", "MASTER_DATA", "FEES"], saved.ComponentKeys);
         Assert.EndsWith("/modules?checkout=cancelled", checkout.CheckoutUrl);
-        Assert.False(_stripe.IsPaid(checkout.OrderId));
         await Assert.ThrowsAsync<InvalidOperationException>(() => _service.CreateCheckoutAsync(
             new CreateMarketplaceCheckoutRequest(["MASTER_DATA"], "Green School", "Ann", "ann@example.test", "123", "Local"), default));
     }
