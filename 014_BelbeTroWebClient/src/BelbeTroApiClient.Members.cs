@@ -9,16 +9,12 @@ namespace BelbeTro.Web.Client;
 /// </summary>
 public sealed partial class BelbeTroApiClient
 {
-    public async Task<ExamDashboardResponse> GetExamDashboardAsync()
+    public async Task<ExamDashboardResponse?> GetExamDashboardAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/exams/dashboard");
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The exam dashboard could not be loaded.");
-        }
-
-        return await ReadEnvelopeAsync<ExamDashboardResponse>(response)
-               ?? throw new InvalidOperationException("The exam dashboard response was empty.");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<ExamDashboardResponse>(response)
+            : null;
     }
 
     public async Task<ExamReportSnapshotResponse> GetExamReportSnapshotAsync(long? examTermId = null, long? campusId = null)
@@ -144,16 +140,12 @@ public sealed partial class BelbeTroApiClient
         return data ?? [];
     }
 
-    public async Task<LessonPlanDetailResponse> GetLessonPlanAsync(long lessonPlanId)
+    public async Task<LessonPlanDetailResponse?> GetLessonPlanAsync(long lessonPlanId)
     {
         var response = await SendAsync(HttpMethod.Get, $"api/v1/lesson-plans/{lessonPlanId}");
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The lesson plan could not be loaded.");
-        }
-
-        return await ReadEnvelopeAsync<LessonPlanDetailResponse>(response)
-               ?? throw new InvalidOperationException("The lesson plan response was empty.");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<LessonPlanDetailResponse>(response)
+            : null;
     }
 
     public Task<(LessonPlanSaveResponse? Response, string Message)> SaveLessonPlanAsync(SaveLessonPlanRequest request) =>
@@ -176,31 +168,23 @@ public sealed partial class BelbeTroApiClient
         return data ?? [];
     }
 
-    public async Task<OnlineAssessmentDetailResponse> GetOnlineAssessmentAsync(long assessmentId)
+    public async Task<OnlineAssessmentDetailResponse?> GetOnlineAssessmentAsync(long assessmentId)
     {
         var response = await SendAsync(HttpMethod.Get, $"api/v1/online-assessments/{assessmentId}");
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The online assessment could not be loaded.");
-        }
-
-        return await ReadEnvelopeAsync<OnlineAssessmentDetailResponse>(response)
-               ?? throw new InvalidOperationException("The online assessment response was empty.");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentDetailResponse>(response)
+            : null;
     }
 
     public Task<(OnlineAssessmentSaveResponse? Response, string Message)> SaveOnlineAssessmentAsync(SaveOnlineAssessmentRequest request) =>
         SendWithStatusAsync<OnlineAssessmentSaveResponse>(HttpMethod.Post, "api/v1/online-assessments", request);
 
-    public async Task<OnlineAssessmentAnalyticsResponse> GetOnlineAssessmentAnalyticsAsync()
+    public async Task<OnlineAssessmentAnalyticsResponse?> GetOnlineAssessmentAnalyticsAsync()
     {
         var response = await SendAsync(HttpMethod.Get, "api/v1/online-assessments/analytics");
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The assessment analytics could not be loaded.");
-        }
-
-        return await ReadEnvelopeAsync<OnlineAssessmentAnalyticsResponse>(response)
-               ?? throw new InvalidOperationException("The assessment analytics response was empty.");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<OnlineAssessmentAnalyticsResponse>(response)
+            : null;
     }
 
     public async Task<IReadOnlyCollection<IdentityCardTemplateResponse>> GetIdentityCardTemplatesAsync()
@@ -428,16 +412,12 @@ public sealed partial class BelbeTroApiClient
         return data ?? [];
     }
 
-    public async Task<PayrollRunDetailResponse> GetPayrollRunAsync(long payrollRunId)
+    public async Task<PayrollRunDetailResponse?> GetPayrollRunAsync(long payrollRunId)
     {
         var response = await SendAsync(HttpMethod.Get, $"api/v1/finance/payroll/runs/{payrollRunId}");
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The payroll run could not be loaded.");
-        }
-
-        return await ReadEnvelopeAsync<PayrollRunDetailResponse>(response)
-               ?? throw new InvalidOperationException("The payroll run response was empty.");
+        return response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<PayrollRunDetailResponse>(response)
+            : null;
     }
 
     public async Task<BulkFeeInvoiceGenerationResponse> GenerateMonthlyFeeInvoicesAsync(GenerateMonthlyFeeInvoicesRequest request)
@@ -758,12 +738,9 @@ public sealed partial class BelbeTroApiClient
     public async Task<IReadOnlyCollection<PrintableResultCardResponse>> GetPrintableExamReportCardsAsync(long examTermId, long? campusId, long? gradeLevelId, long? sectionId)
     {
         var response = await SendAsync(HttpMethod.Get, BuildUrl($"api/v1/exams/terms/{examTermId}/report-cards/print", ("campusId", campusId), ("gradeLevelId", gradeLevelId), ("sectionId", sectionId)));
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new InvalidOperationException(await ReadErrorMessageAsync(response) ?? "The result cards could not be loaded.");
-        }
-
-        var data = await ReadEnvelopeAsync<IReadOnlyCollection<PrintableResultCardResponse>>(response, []);
+        var data = response.IsSuccessStatusCode
+            ? await ReadEnvelopeAsync<IReadOnlyCollection<PrintableResultCardResponse>>(response, [])
+            : null;
         return data ?? [];
     }
 

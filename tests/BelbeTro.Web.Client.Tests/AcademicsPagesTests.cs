@@ -348,6 +348,16 @@ public sealed class AcademicsPagesTests
     }
 
     [Fact]
+    public void Exam_dashboard_shows_its_own_zeroed_metrics_when_the_summary_read_fails()
+    {
+        using var context = SignedIn(new Dictionary<string, object>());
+
+        var dashboard = context.Render<ExamDashboard>();
+
+        dashboard.WaitForAssertion(() => Assert.Equal(["0", "0", "0", "0", "0"], dashboard.FindAll("section.metrics article strong").Take(5).Select(s => s.TextContent)));
+    }
+
+    [Fact]
     public void Grading_scale_saves_each_band_with_the_grade_point_of_its_lower_bound()
     {
         using var context = SignedIn(new Dictionary<string, object>

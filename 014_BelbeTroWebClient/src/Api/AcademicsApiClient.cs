@@ -16,7 +16,7 @@ public sealed class AcademicsApiClient
     public Task<ExamOverviewResponse> GetExamOverviewAsync(long? campusId, long? gradeLevelId, long? examTermId) =>
         _api.GetExamOverviewAsync(campusId, gradeLevelId, examTermId);
 
-    public Task<ExamDashboardResponse> GetExamDashboardAsync() => _api.GetExamDashboardAsync();
+    public Task<ExamDashboardResponse?> GetExamDashboardAsync() => _api.GetExamDashboardAsync();
 
     public Task<ExamReportSnapshotResponse> GetExamReportSnapshotAsync(long? examTermId = null, long? campusId = null) =>
         _api.GetExamReportSnapshotAsync(examTermId, campusId);
@@ -82,7 +82,7 @@ public sealed class AcademicsApiClient
         DateTime? toDate,
         int take = 50) => _api.GetLessonPlansAsync(campusId, gradeLevelId, subjectId, status, fromDate, toDate, take);
 
-    public Task<LessonPlanDetailResponse> GetLessonPlanAsync(long lessonPlanId) => _api.GetLessonPlanAsync(lessonPlanId);
+    public Task<LessonPlanDetailResponse?> GetLessonPlanAsync(long lessonPlanId) => _api.GetLessonPlanAsync(lessonPlanId);
 
     public Task<(LessonPlanSaveResponse? Response, string Message)> SaveLessonPlanAsync(SaveLessonPlanRequest request) =>
         _api.SaveLessonPlanAsync(request);
@@ -96,13 +96,13 @@ public sealed class AcademicsApiClient
     public Task<IReadOnlyCollection<OnlineAssessmentSummaryResponse>> GetOnlineAssessmentsAsync() =>
         _api.GetOnlineAssessmentsAsync();
 
-    public Task<OnlineAssessmentDetailResponse> GetOnlineAssessmentAsync(long assessmentId) =>
+    public Task<OnlineAssessmentDetailResponse?> GetOnlineAssessmentAsync(long assessmentId) =>
         _api.GetOnlineAssessmentAsync(assessmentId);
 
     public Task<(OnlineAssessmentSaveResponse? Response, string Message)> SaveOnlineAssessmentAsync(SaveOnlineAssessmentRequest request) =>
         _api.SaveOnlineAssessmentAsync(request);
 
-    public Task<OnlineAssessmentAnalyticsResponse> GetOnlineAssessmentAnalyticsAsync() =>
+    public Task<OnlineAssessmentAnalyticsResponse?> GetOnlineAssessmentAnalyticsAsync() =>
         _api.GetOnlineAssessmentAnalyticsAsync();
 
     public Task<IReadOnlyCollection<IdentityCardTemplateResponse>> GetIdentityCardTemplatesAsync() =>

@@ -43,7 +43,7 @@ public sealed class FinanceApiClient
     public Task<PayrollDashboardResponse> GetPayrollDashboardAsync() => _api.GetPayrollDashboardAsync();
     public Task<IReadOnlyCollection<PayrollRunSummaryResponse>> GetPayrollRunsAsync(long? campusId = null, int take = 50) =>
         _api.GetPayrollRunsAsync(campusId, take);
-    public Task<PayrollRunDetailResponse> GetPayrollRunAsync(long payrollRunId) => _api.GetPayrollRunAsync(payrollRunId);
+    public Task<PayrollRunDetailResponse?> GetPayrollRunAsync(long payrollRunId) => _api.GetPayrollRunAsync(payrollRunId);
 
     public Task<AccountingReportSnapshotResponse> GetAccountingReportSnapshotAsync(long? campusId = null) =>
         _api.GetAccountingReportSnapshotAsync(campusId);
