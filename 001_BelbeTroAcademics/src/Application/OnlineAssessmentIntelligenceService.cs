@@ -68,7 +68,7 @@ SELECT response.QuestionID QuestionId,response.AssessmentId,response.AssessmentT
        100*(COALESCE(AVG(CASE WHEN response.Percentage>=averageRow.AveragePercentage THEN response.Correct END),0)-COALESCE(AVG(CASE WHEN response.Percentage<averageRow.AveragePercentage THEN response.Correct END),0)) DiscriminationIndex,COALESCE(AVG(CONVERT(decimal(10,2),response.Seconds)),0) AverageSeconds
 FROM Responses response JOIN AssessmentAverages averageRow ON averageRow.AssessmentId=response.AssessmentId GROUP BY response.QuestionID,response.AssessmentId,response.AssessmentTitle,response.SubjectName,response.Topic,response.CurriculumOutcome,response.Difficulty,response.CognitiveLevel;
 SELECT optionRow.OptionID OptionId,attemptQuestion.QuestionID,optionRow.ContentHtml,optionRow.IsCorrect,COUNT(CASE WHEN attemptQuestion.SelectedOptionID=optionRow.OptionID THEN 1 END) SelectedCount,CAST(100.0*COUNT(CASE WHEN attemptQuestion.SelectedOptionID=optionRow.OptionID THEN 1 END)/NULLIF(COUNT(attemptQuestion.AttemptQuestionID),0) AS decimal(5,2)) SelectionRate
-FROM academic.OnlineAssessmentOption optionRow JOIN academic.OnlineAssessmentQuestion question ON question.QuestionID=optionRow.QuestionID JOIN academic.OnlineAssessment assessment ON assessment.OnlineAssessmentID=question.OnlineAssessmentID LEFT JOIN academic.OnlineAssessmentAttemptQuestion attemptQuestion ON attemptQuestion.QuestionID=question.QuestionID LEFT JOIN academic.OnlineAssessmentAttempt attempt ON attempt.AttemptID=attemptQuestion.AttemptID AND attempt.Status=N'Submitted'
+FROM academic.OnlineAssessmentOption optionRow JOIN academic.OnlineAssessmentQuestion question ON question.QuestionID=optionRow.QuestionID JOIN academic.OnlineAssessment assessment ON assessment.OnlineAssessmentID=question.OnlineAssessmentID LEFT JOIN (academic.OnlineAssessmentAttemptQuestion attemptQuestion JOIN academic.OnlineAssessmentAttempt attempt ON attempt.AttemptID=attemptQuestion.AttemptID AND attempt.Status=N'Submitted') ON attemptQuestion.QuestionID=question.QuestionID
 WHERE @All=1 OR assessment.CreatedByStaffID=@Staff GROUP BY optionRow.OptionID,attemptQuestion.QuestionID,optionRow.ContentHtml,optionRow.IsCorrect,optionRow.SortOrder ORDER BY attemptQuestion.QuestionID,optionRow.SortOrder;
 """;
         // The batch returns ten result sets and the reads below consume them strictly in the order
@@ -87,7 +87,7 @@ WHERE @All=1 OR assessment.CreatedByStaffID=@Staff GROUP BY optionRow.OptionID,a
         var completion = (await grid.ReadAsync<AssessmentCompletionResponse>()).ToArray();
         var qualityRows = (await grid.ReadAsync<QualityRow>()).ToArray();
         // The distractor result set groups by option ID and by the attempt question's QuestionID.
-        // An option whose question has no attempt rows comes back with a null QuestionID and a
+        // An option whose question has no submitted attempt rows comes back with a null QuestionID and a
         // SelectedCount of 0. Keying the lookup by QuestionId means the options end up under the
         // question they were answered on.
         var distractors = (await grid.ReadAsync<DistractorRow>()).ToLookup(x => x.QuestionId);
@@ -276,7 +276,7 @@ INSERT academic.AssessmentBlueprintRun(BlueprintID,OnlineAssessmentID,RandomSeed
             // The draft, its questions and their options are frozen as a single JSON object
             // together with the submission note. This lets reviewers see exactly what was
             // submitted even if the draft is changed afterwards.
-            var snapshot = await db.ExecuteScalarAsync<string>(new CommandDefinition("SELECT assessment.*, (SELECT question.*, (SELECT optionRow.* FROM academic.OnlineAssessmentOption optionRow WHERE optionRow.QuestionID=question.QuestionID FOR JSON PATH) Options FROM academic.OnlineAssessmentQuestion question WHERE question.OnlineAssessmentID=assessment.OnlineAssessmentID FOR JSON PATH) Questions, @Note SubmissionNote FROM academic.OnlineAssessment assessment WHERE assessment.OnlineAssessmentID=@Id FOR JSON PATH,WITHOUT_ARRAY_WRAPPER", new { Id = assessmentId, Note = Trim(request.SubmissionNote) }, tx, cancellationToken: token));
+            var snapshot = await db.ExecuteScalarAsync<string>(new CommandDefinition("SELECT (SELECT assessment.*, (SELECT question.*, (SELECT optionRow.* FROM academic.OnlineAssessmentOption optionRow WHERE optionRow.QuestionID=question.QuestionID FOR JSON PATH) Options FROM academic.OnlineAssessmentQuestion question WHERE question.OnlineAssessmentID=assessment.OnlineAssessmentID FOR JSON PATH) Questions, @Note SubmissionNote FROM academic.OnlineAssessment assessment WHERE assessment.OnlineAssessmentID=@Id FOR JSON PATH,WITHOUT_ARRAY_WRAPPER)", new { Id = assessmentId, Note = Trim(request.SubmissionNote) }, tx, cancellationToken: token));
             // Any earlier pending revision is superseded, so at most one revision per assessment
             // stays Pending. Serializable isolation keeps two submissions from both leaving a
             // Pending row.
