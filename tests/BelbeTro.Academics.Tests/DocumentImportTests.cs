@@ -22,6 +22,29 @@ public class DocumentImportTests
     }
 
     [Fact]
+    public void Parse_does_not_take_a_question_starting_with_a_letter_as_an_answer_key_entry()
+    {
+        var result = OnlineAssessmentDocumentImporter.Parse("paper.txt",
+            "1. A train covers 60 km in one hour. What is its speed?\nA) 30 km/h\nB) 60 km/h\n2. Capital of France?\nA) Paris\nB) Rome\n2-A");
+
+        Assert.Equal([null, "A"], result.Questions.Select(question => question.Answer));
+        Assert.DoesNotContain(result.Questions.First().Options, option => option.IsCorrect);
+    }
+
+    [Fact]
+    public void Parse_keeps_decimal_numbers_in_question_and_option_text()
+    {
+        var result = OnlineAssessmentDocumentImporter.Parse("paper.txt",
+            "5. What change is due from 1500.00 on a bill of 1250.50?\nA) 249.50\nB) 250.50\nAnswer: B");
+
+        var question = Assert.Single(result.Questions);
+        Assert.Equal(5, question.SourceNumber);
+        Assert.Equal("What change is due from 1500.00 on a bill of 1250.50?", question.Content);
+        Assert.Equal(["249.50", "250.50"], question.Options.Select(option => option.Content));
+        Assert.Equal("B", question.Answer);
+    }
+
+    [Fact]
     public void Import_reads_a_word_document_and_refuses_other_files()
     {
         using var stream = new MemoryStream();

@@ -366,21 +366,22 @@ public static partial class OnlineAssessmentDocumentImporter
     [GeneratedRegex(@"^\s*(?:answer|ans(?:wer)?)[\s.:\-]*([A-Ha-h])\s*$", RegexOptions.IgnoreCase)] private static partial Regex InlineAnswer();
     /// <summary>
     /// Answer-key entries are pairs such as "1. A 2. B" anywhere on a line. The lookahead needs
-    /// whitespace or the end of the line after the letter, so words starting with A to H do not
-    /// match.
+    /// the end of the line or another numbered entry after the letter, with only spaces or "|"
+    /// between, so words starting with A to H, or question text starting with a single letter, do
+    /// not match.
     /// </summary>
-    [GeneratedRegex(@"(?:^|\s)(\d{1,4})\s*[\).:\-]\s*([A-Ha-h])(?=\s|$)")] private static partial Regex AnswerKeyEntry();
+    [GeneratedRegex(@"(?:^|\s)(\d{1,4})\s*[\).:\-]\s*([A-Ha-h])(?=[\s|]*$|\s[\s|]*\d{1,4}\s*[\).:\-])")] private static partial Regex AnswerKeyEntry();
     [GeneratedRegex(@"\s+([A-Ha-h])\s*$")] private static partial Regex AnswerColumn();
     [GeneratedRegex(@"^\s*([A-Ha-h])\s*$")] private static partial Regex StandaloneAnswer();
     /// <summary>
     /// The negative lookbehind stops a split at position 0, so a normal question line is not split.
     /// </summary>
-    [GeneratedRegex(@"(?<!^)(?:[\s\u200b\ufeff]+(?=\d{1,4}\s*[\).:\-]\s*\S)|(?<=\D)(?=\d{3,4}\s*[\).:\-]\s*\S))")] private static partial Regex EmbeddedQuestion();
+    [GeneratedRegex(@"(?<!^)(?:[\s\u200b\ufeff]+(?=\d{1,4}\s*[\).:\-]\s*[^\s\d])|(?<=\D)(?=\d{3,4}\s*[\).:\-]\s*[^\s\d]))")] private static partial Regex EmbeddedQuestion();
     [GeneratedRegex(@"(?:^|\s)(?=[A-Ha-h]\s*[\).:\-]\s*\S)")] private static partial Regex EmbeddedOption();
     [GeneratedRegex(@"\s+")] private static partial Regex MultipleSpaces();
     [GeneratedRegex(@"^(?<values>[+\-−]?\d+(?:\s+[+\-−]?\d+){3,})\s*[\uF0E9\uF0F9\uF0EA\uF0FA\uF0EB\uF0FB⎡⎤⎢⎥⎣⎦\s]+$")] private static partial Regex MatrixContent();
     [GeneratedRegex(@"[+\-−]?\d+")] private static partial Regex MatrixValue();
-    [GeneratedRegex(@"(?<number>\d{3,4})\s*[\).:\-]\s*\S")] private static partial Regex FollowingQuestionInOption();
+    [GeneratedRegex(@"(?<number>\d{3,4})\s*[\).:\-]\s*[^\s\d]")] private static partial Regex FollowingQuestionInOption();
 
     private sealed class QuestionBuilder(int number, string content)
     {
