@@ -18,7 +18,7 @@ public sealed partial class ExamManagementRepository : DapperRepository, IExamMa
         // flag reach only newly seeded exams. Attendance is present sessions over all sessions
         // within the term dates, with a missing start or end treated as open; a student with no
         // sessions gets 0. Fees are the summed balances of the year's non-cancelled invoices. A
-        // new eligibility row judges only attendance and fees. An updated row also applies the
+        // new eligibility row counts required homework and discipline as not cleared. An updated row applies the
         // stored homework and discipline flags. A manual override keeps IsEligible and Reason
         // while the figures still refresh. A card is Eligible only when every subject row for the
         // term is eligible. An existing card keeps its number and barcode and is marked not
@@ -33,7 +33,7 @@ WHERE e.ExamTermID=@ExamTermId AND e.IsPublished=1 AND NOT EXISTS (SELECT 1 FROM
 
 ;WITH TermInfo AS (SELECT ExamTermID,AcademicYearID,StartDate,EndDate FROM academic.ExamTerm WHERE ExamTermID=@ExamTermId),
 ExamStudents AS (
- SELECT e.ExamID,s.StudentID,r.MinimumAttendancePercent,r.RequireHomeworkClearance,r.RequireFeeClearance,r.RequireDisciplinaryClearance,
+ SELECT e.ExamID,s.StudentID,r.MinimumAttendancePercent,ISNULL(r.RequireHomeworkClearance,0) RequireHomeworkClearance,r.RequireFeeClearance,ISNULL(r.RequireDisciplinaryClearance,0) RequireDisciplinaryClearance,
     CAST(ISNULL((SELECT CASE WHEN COUNT(*)=0 THEN 0 ELSE 100.0*SUM(CASE WHEN UPPER(sa.Status)=N'PRESENT' THEN 1 ELSE 0 END)/COUNT(*) END
         FROM attendance.StudentAttendance sa INNER JOIN attendance.AttendanceSession ats ON ats.AttendanceSessionID=sa.AttendanceSessionID CROSS JOIN TermInfo ti
         WHERE sa.StudentID=s.StudentID AND ats.AttendanceDate BETWEEN ISNULL(ti.StartDate,'19000101') AND ISNULL(ti.EndDate,'99991231')),0) AS decimal(5,2)) AttendancePercent,
@@ -52,7 +52,8 @@ WHEN MATCHED THEN UPDATE SET AttendancePercent=source.AttendancePercent,Outstand
  Reason=CASE WHEN target.IsManualOverride=1 THEN target.Reason ELSE NULLIF(CONCAT_WS(N'; ',source.Reason,CASE WHEN source.RequireHomeworkClearance=1 AND target.HomeworkCleared=0 THEN N'Homework not cleared' END,CASE WHEN source.RequireDisciplinaryClearance=1 AND target.DisciplineCleared=0 THEN N'Disciplinary clearance required' END),N'') END,
  ModifiedAt=SYSUTCDATETIME()
 WHEN NOT MATCHED THEN INSERT (ExamID,StudentID,AttendancePercent,OutstandingFees,IsEligible,Reason)
- VALUES (source.ExamID,source.StudentID,source.AttendancePercent,source.OutstandingFees,source.IsEligible,source.Reason);
+ VALUES (source.ExamID,source.StudentID,source.AttendancePercent,source.OutstandingFees,CASE WHEN source.IsEligible=1 AND source.RequireHomeworkClearance=0 AND source.RequireDisciplinaryClearance=0 THEN 1 ELSE 0 END,
+ NULLIF(CONCAT_WS(N'; ',source.Reason,CASE WHEN source.RequireHomeworkClearance=1 THEN N'Homework not cleared' END,CASE WHEN source.RequireDisciplinaryClearance=1 THEN N'Disciplinary clearance required' END),N''));
 
 ;WITH Students AS (SELECT DISTINCT se.StudentID FROM academic.ExamSubjectEligibility se INNER JOIN academic.Exam e ON e.ExamID=se.ExamID WHERE e.ExamTermID=@ExamTermId),
 Eligibility AS (SELECT st.StudentID,MIN(se.AttendancePercent) AttendancePercent,MAX(se.OutstandingFees) OutstandingFees,
@@ -77,15 +78,15 @@ VALUES (@ExamTermId,source.StudentID,CONCAT(N'ADM-',@ExamTermId,N'-',source.Stud
  a.AttendancePercent,a.OutstandingFees,a.EligibilityStatus,a.CardNumber,a.BarcodeValue,a.IsReissued
 FROM academic.ExamAdmitCard a INNER JOIN core.Student s ON s.StudentID=a.StudentID INNER JOIN core.Person p ON p.PersonID=s.PersonID
 WHERE a.ExamTermID=@ExamTermId ORDER BY a.EligibilityStatus,s.StudentCode;", new { ExamTermId = examTermId }, cancellationToken: cancellationToken)).ConfigureAwait(false)).ToArray();
-        // This yields one row per room allocation of the exam. Hall and seat are null when the
-        // exam has no allocation, and the seat is filled only on the allocation holding this
-        // student's seat. The subject name falls back to the exam name. GroupBy keeps query order,
+        // This yields one row per subject. Hall and seat come from the allocation holding this
+        // student's seat and are null when the student has no seat for the exam.
+        // The subject name falls back to the exam name. GroupBy keeps query order,
         // so each student's subjects stay sorted by date.
         var subjectsByStudent = (await connection.QueryAsync<AdmitCardSubjectInfo>(new CommandDefinition(@"SELECT se.StudentID,e.ExamID,e.ExamDate,ISNULL(sub.SubjectName,e.ExamName) SubjectName,se.IsEligible,se.Reason,h.HallName,seat.SeatRow,seat.SeatColumn,seat.SeatNumber
 FROM academic.ExamSubjectEligibility se INNER JOIN academic.Exam e ON e.ExamID=se.ExamID
 LEFT JOIN academic.Subject sub ON sub.SubjectID=e.SubjectID
-LEFT JOIN academic.ExamRoomAllocation allocation ON allocation.ExamID=e.ExamID
-LEFT JOIN academic.ExamSeat seat ON seat.ExamRoomAllocationID=allocation.ExamRoomAllocationID AND seat.StudentID=se.StudentID
+LEFT JOIN (academic.ExamRoomAllocation allocation INNER JOIN academic.ExamSeat seat ON seat.ExamRoomAllocationID=allocation.ExamRoomAllocationID)
+ ON allocation.ExamID=e.ExamID AND seat.StudentID=se.StudentID
 LEFT JOIN academic.ExamHall h ON h.ExamHallID=allocation.ExamHallID
 WHERE e.ExamTermID=@ExamTermId
 ORDER BY se.StudentID,e.ExamDate,sub.SubjectName;", new { ExamTermId = examTermId }, cancellationToken: cancellationToken)).ConfigureAwait(false))
