@@ -271,7 +271,7 @@ public sealed class LessonPlannerRepository(IBelbeTroDbConnectionFactory factory
                 IF NOT EXISTS (SELECT 1 FROM academic.LessonPlan plan WHERE plan.LessonPlanID=@LessonPlanId AND (@All=1 OR plan.StaffID=@Staff OR EXISTS (SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=plan.CampusID AND access.IsActive=1)))
                     THROW 51203, 'Lesson plan was not found.', 1;
                 DECLARE @Owner bigint=@Staff;
-                IF @Owner IS NULL AND @All=1
+                IF @Owner IS NULL AND (@All=1 OR @CanReview=1)
                     SET @Owner=(SELECT StaffID FROM academic.LessonPlan WHERE LessonPlanID=@LessonPlanId);
                 IF @Owner IS NULL THROW 51201, 'Your login is not linked to a staff record.', 1;
                 INSERT INTO academic.LessonPlan
@@ -290,12 +290,12 @@ public sealed class LessonPlannerRepository(IBelbeTroDbConnectionFactory factory
                 SELECT @Id, StandardID FROM academic.LessonPlanStandard WHERE LessonPlanID=@LessonPlanId;
                 SELECT @Id LessonPlanId, Status FROM academic.LessonPlan WHERE LessonPlanID=@Id;
                 """;
-            // Reviewers are passed as All=1 here, so a reviewer can copy any plan, not only
-            // visible ones. The copy always starts as a Draft, clears Reflection, records
+            // Reviewers can copy only plans they can view, like any other caller.
+            // The copy always starts as a Draft, clears Reflection, records
             // SourceLessonPlanID and shifts LessonDate by bumpDays, for example 7 moves a Monday
             // lesson to the next Monday.
             return await QuerySingleOrDefaultAsync<LessonPlanSaveResponse>(sql,
-                new { LessonPlanId = lessonPlanId, BumpDays = bumpDays, UserId = userId, All = canManageAll || canReview, CanReview = canReview }, token).ConfigureAwait(false)
+                new { LessonPlanId = lessonPlanId, BumpDays = bumpDays, UserId = userId, All = canManageAll, CanReview = canReview }, token).ConfigureAwait(false)
                 ?? throw new InvalidOperationException("The lesson plan could not be duplicated.");
         }
         catch (SqlException ex) when (IsPlannerError(ex))
