@@ -50,6 +50,30 @@ public sealed class MasterDataExcelImportTests
         Assert.False(wrongType.Succeeded);
     }
 
+    [Fact]
+    public async Task Values_are_read_under_their_headers_when_the_header_row_skips_a_column()
+    {
+        var content = new MemoryStream();
+        using (var document = SpreadsheetDocument.Create(content, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+        {
+            var workbookPart = document.AddWorkbookPart();
+            var worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
+            worksheetPart.Worksheet = new Worksheet(new SheetData(
+                new Row(Cells(("A1", "CampusCode"), ("C1", "CampusName"), ("D1", "City"), ("E1", "Country"), ("F1", "IsActive"))),
+                new Row(Cells(("A2", "MAIN"), ("B2", "note"), ("C2", "Main Campus"), ("D2", "Sahiwal"), ("E2", "Pakistan"), ("F2", "true")))));
+            workbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = 1, Name = "Campus" }));
+        }
+
+        content.Position = 0;
+        var result = await service.ImportAsync("campus", content, "campus.xlsx", 7, false, CancellationToken.None);
+
+        Assert.True(result.Succeeded);
+        await repository.Received(1).CreateCampusAsync(new CreateCampusRequest("MAIN", "Main Campus", "Sahiwal", "Pakistan", true), 7, Arg.Any<CancellationToken>());
+    }
+
+    private static Cell[] Cells(params (string Reference, string Text)[] cells)
+        => cells.Select(static cell => new Cell { CellReference = cell.Reference, CellValue = new CellValue(cell.Text) }).ToArray();
+
     private Task<MasterDataExcelImportResponse> ImportTemplateAsync(string entityKey)
         => service.ImportAsync(entityKey, new MemoryStream(service.CreateTemplate(entityKey).Content), entityKey + ".xlsx", 7, false, CancellationToken.None);
 

@@ -320,7 +320,7 @@ public sealed class MasterDataExcelImportService(IAdminSettingsService adminSett
         // parent.
         if (!string.IsNullOrWhiteSpace(parentCategoryName))
         {
-            if (!lookup.CategoriesByName.TryGetValue(parentCategoryName, out var parentId))
+            if (!lookup.CategoriesByName.TryGetValue(parentCategoryName, out var parentId) || parentId <= 0)
             {
                 errors.Add("Parent category '" + parentCategoryName + "' was not found.");
             }
@@ -447,9 +447,9 @@ public sealed class MasterDataExcelImportService(IAdminSettingsService adminSett
         }
 
         var shared = workbookPart.SharedStringTablePart?.SharedStringTable;
-        // The header is recorded as (position among the row's cells, text). Blank headers and
+        // The header is recorded as (0-based column taken from the cell reference, text). Blank headers and
         // "Remarks" are dropped, so a rejected file can be uploaded again as it is.
-        var headers = sheetRows[0].Elements<Cell>().Select((cell, index) => (index, Value: GetCellText(cell, shared).Trim())).Where(static item => !string.IsNullOrWhiteSpace(item.Value) && !item.Value.Equals("Remarks", StringComparison.OrdinalIgnoreCase)).ToArray();
+        var headers = sheetRows[0].Elements<Cell>().Select(cell => (index: GetColumnIndex(cell.CellReference?.Value), Value: GetCellText(cell, shared).Trim())).Where(static item => !string.IsNullOrWhiteSpace(item.Value) && !item.Value.Equals("Remarks", StringComparison.OrdinalIgnoreCase)).ToArray();
         foreach (var column in expectedColumns)
         {
             // Header names match without regard to case. Column order does not matter, since
