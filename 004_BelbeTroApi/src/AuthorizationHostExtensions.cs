@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
+using System.Security.Claims;
 using System.Text;
 using System.Threading.RateLimiting;
 
@@ -229,12 +230,13 @@ public static class AuthorizationHostExtensions
                     }));
 
             // Signed-in callers are limited by their "sub" claim, so each user gets 40 per hour no
-            // matter the address. This only works if the claim keeps the name "sub" after the
-            // bearer handler maps claims; if it doesn't, the limit falls back to the IP and then
+            // matter the address. The claim is looked up as "sub" or under the name the bearer
+            // handler maps it to; if neither is present, the limit falls back to the IP and then
             // to "unknown".
             options.AddPolicy("voice-commands", httpContext =>
                 RateLimitPartition.GetFixedWindowLimiter(
                     httpContext.User.FindFirst("sub")?.Value
+                    ?? httpContext.User.FindFirst(ClaimTypes.NameIdentifier)?.Value
                     ?? httpContext.Connection.RemoteIpAddress?.ToString()
                     ?? "unknown",
                     _ => new FixedWindowRateLimiterOptions
