@@ -57,11 +57,11 @@ public static partial class AcademicsEndpoints
             [FromServices] IOnlineAssessmentService service,
             CancellationToken cancellationToken)
         {
-            // Only SuperAdmin gets the elevated view of the list here, while the other assessment
-            // endpoints also grant it to Admin.
+            // SuperAdmin and Admin get the elevated view of the list here, as on the other
+            // assessment endpoints.
             var result = await service.GetAssessmentsAsync(
                 EndpointAuth.CurrentUserId(context),
-                context.User.IsInRole("SuperAdmin"),
+                context.User.IsInRole("SuperAdmin") || context.User.IsInRole("Admin"),
                 cancellationToken);
             return Results.Ok(new ApiEnvelope<IReadOnlyCollection<OnlineAssessmentSummaryResponse>>(result, "Online assessments loaded.", true));
         }
