@@ -70,8 +70,8 @@ WHERE homework.HomeworkID=@HomeworkId AND (@CanManageAll=1 OR appUser.UserID IS 
     /// unscoped by campus or the user has active access to its campus. Otherwise only posts that
     /// are published and inside their publish window are shown, and only when the user reaches them
     /// through campus access, a whole-school post, recipient-group membership, their own or a
-    /// linked child's active enrollment, or staff campus. A grade or section left null matches any
-    /// grade or section. CanManage is worked out separately for each row.
+    /// linked child's active enrollment, or staff campus. A recipient-group post is reached only
+    /// through membership. A grade or section left null matches any grade or section. CanManage is worked out separately for each row.
     /// </summary>
     public async Task<IReadOnlyCollection<NoticeboardPostResponse>> GetNoticesAsync(long userId, bool canViewAll, bool management, int take, CancellationToken cancellationToken)
     {
@@ -138,6 +138,7 @@ AND (@IsSuperAdmin=1 OR EXISTS (
         OR EXISTS (
                 SELECT 1 FROM core.StudentEnrollment enrollment
                 WHERE enrollment.StudentID=@StudentId AND enrollment.Status=N'Active'
+                    AND n.RecipientGroupID IS NULL
                     AND (n.CampusID IS NULL OR enrollment.CampusID=n.CampusID)
                     AND (n.GradeLevelID IS NULL OR enrollment.GradeLevelID=n.GradeLevelID)
                     AND (n.SectionID IS NULL OR enrollment.SectionID=n.SectionID))
@@ -145,10 +146,11 @@ AND (@IsSuperAdmin=1 OR EXISTS (
                 SELECT 1 FROM core.ParentStudent parentStudent
                 INNER JOIN core.StudentEnrollment enrollment ON enrollment.StudentID=parentStudent.StudentID AND enrollment.Status=N'Active'
                 WHERE parentStudent.ParentID=@ParentId AND parentStudent.IsActive=1
+                    AND n.RecipientGroupID IS NULL
                     AND (n.CampusID IS NULL OR enrollment.CampusID=n.CampusID)
                     AND (n.GradeLevelID IS NULL OR enrollment.GradeLevelID=n.GradeLevelID)
                     AND (n.SectionID IS NULL OR enrollment.SectionID=n.SectionID))
-        OR (n.GradeLevelID IS NULL AND n.SectionID IS NULL AND @StaffId IS NOT NULL
+        OR (n.GradeLevelID IS NULL AND n.SectionID IS NULL AND n.RecipientGroupID IS NULL AND @StaffId IS NOT NULL
                 AND (n.CampusID IS NULL OR EXISTS (SELECT 1 FROM core.Staff staff WHERE staff.StaffID=@StaffId AND staff.CampusID=n.CampusID)))
 ))))
 ORDER BY n.IsPinned DESC, n.PublishStart DESC, n.NoticeID DESC;
@@ -194,6 +196,7 @@ AND (@IsSuperAdmin=1 OR EXISTS (
         OR EXISTS (
                 SELECT 1 FROM core.StudentEnrollment enrollment
                 WHERE enrollment.StudentID=@StudentId AND enrollment.Status=N'Active'
+                    AND n.RecipientGroupID IS NULL
                     AND (n.CampusID IS NULL OR enrollment.CampusID=n.CampusID)
                     AND (n.GradeLevelID IS NULL OR enrollment.GradeLevelID=n.GradeLevelID)
                     AND (n.SectionID IS NULL OR enrollment.SectionID=n.SectionID))
@@ -201,10 +204,11 @@ AND (@IsSuperAdmin=1 OR EXISTS (
                 SELECT 1 FROM core.ParentStudent parentStudent
                 INNER JOIN core.StudentEnrollment enrollment ON enrollment.StudentID=parentStudent.StudentID AND enrollment.Status=N'Active'
                 WHERE parentStudent.ParentID=@ParentId AND parentStudent.IsActive=1
+                    AND n.RecipientGroupID IS NULL
                     AND (n.CampusID IS NULL OR enrollment.CampusID=n.CampusID)
                     AND (n.GradeLevelID IS NULL OR enrollment.GradeLevelID=n.GradeLevelID)
                     AND (n.SectionID IS NULL OR enrollment.SectionID=n.SectionID))
-        OR (n.GradeLevelID IS NULL AND n.SectionID IS NULL AND @StaffId IS NOT NULL
+        OR (n.GradeLevelID IS NULL AND n.SectionID IS NULL AND n.RecipientGroupID IS NULL AND @StaffId IS NOT NULL
                 AND (n.CampusID IS NULL OR EXISTS (SELECT 1 FROM core.Staff staff WHERE staff.StaffID=@StaffId AND staff.CampusID=n.CampusID)))
 ))
 AND NOT EXISTS (SELECT 1 FROM content.NoticeboardPostView viewed WHERE viewed.NoticeID=n.NoticeID AND viewed.UserID=@UserId);
@@ -244,6 +248,7 @@ AND (@IsSuperAdmin=1 OR EXISTS (
         OR EXISTS (
                 SELECT 1 FROM core.StudentEnrollment enrollment
                 WHERE enrollment.StudentID=@StudentId AND enrollment.Status=N'Active'
+                    AND n.RecipientGroupID IS NULL
                     AND (n.CampusID IS NULL OR enrollment.CampusID=n.CampusID)
                     AND (n.GradeLevelID IS NULL OR enrollment.GradeLevelID=n.GradeLevelID)
                     AND (n.SectionID IS NULL OR enrollment.SectionID=n.SectionID))
@@ -251,10 +256,11 @@ AND (@IsSuperAdmin=1 OR EXISTS (
                 SELECT 1 FROM core.ParentStudent parentStudent
                 INNER JOIN core.StudentEnrollment enrollment ON enrollment.StudentID=parentStudent.StudentID AND enrollment.Status=N'Active'
                 WHERE parentStudent.ParentID=@ParentId AND parentStudent.IsActive=1
+                    AND n.RecipientGroupID IS NULL
                     AND (n.CampusID IS NULL OR enrollment.CampusID=n.CampusID)
                     AND (n.GradeLevelID IS NULL OR enrollment.GradeLevelID=n.GradeLevelID)
                     AND (n.SectionID IS NULL OR enrollment.SectionID=n.SectionID))
-        OR (n.GradeLevelID IS NULL AND n.SectionID IS NULL AND @StaffId IS NOT NULL
+        OR (n.GradeLevelID IS NULL AND n.SectionID IS NULL AND n.RecipientGroupID IS NULL AND @StaffId IS NOT NULL
                 AND (n.CampusID IS NULL OR EXISTS (SELECT 1 FROM core.Staff staff WHERE staff.StaffID=@StaffId AND staff.CampusID=n.CampusID)))
 )))
 BEGIN
