@@ -285,7 +285,8 @@ WHERE ThreadID = @ThreadId;
         // Both result sets use one round trip. Each student's enrollment is picked by preferring
         // one that has a subject assignment valid today, then the current academic year, then the
         // highest EnrollmentID. Ranking uses only published marks from the latest exam term per
-        // subject. DENSE_RANK gives tied percentages the same position, so 90, 90, 85 rank as 1,
+        // subject within each campus, grade and academic year, so students with no marks in that
+        // term are not ranked. DENSE_RANK gives tied percentages the same position, so 90, 90, 85 rank as 1,
         // 1, 2. A zero MaximumMarks yields a NULL percentage instead of a divide error. A row is
         // visible with CanViewAll, to a linked active parent, or to the assigned teacher.
         using var results=await connection.QueryMultipleAsync(new CommandDefinition("""
@@ -303,10 +304,14 @@ DECLARE @StaffId bigint=(SELECT StaffID FROM core.Staff WHERE PersonID=@PersonId
   ROW_NUMBER() OVER(PARTITION BY mark.StudentID,exam.SubjectID ORDER BY exam.ExamTermID DESC) rowNumber
  FROM academic.ExamMark mark INNER JOIN academic.Exam exam ON exam.ExamID=mark.ExamID
  WHERE mark.IsPublished=1 AND exam.IsPublished=1 GROUP BY mark.StudentID,exam.SubjectID,exam.ExamTermID
+), CohortScores AS (
+ SELECT score.*,enrollment.AcademicYearID CohortYearID,enrollment.CampusID CohortCampusID,enrollment.GradeLevelID CohortGradeLevelID,
+  MAX(score.ExamTermID) OVER(PARTITION BY enrollment.AcademicYearID,enrollment.CampusID,enrollment.GradeLevelID,score.SubjectID) LatestTermID
+ FROM SubjectScores score INNER JOIN LatestEnrollment enrollment ON enrollment.StudentID=score.StudentID AND enrollment.rowNumber=1
 ), RankedScores AS (
  SELECT score.StudentID,score.SubjectID,CAST(score.ObtainedMarks*100.0/NULLIF(score.MaximumMarks,0) AS decimal(5,2)) Percentage,
-  DENSE_RANK() OVER(PARTITION BY enrollment.CampusID,enrollment.GradeLevelID,score.SubjectID ORDER BY score.ObtainedMarks*100.0/NULLIF(score.MaximumMarks,0) DESC) SubjectPosition
- FROM SubjectScores score INNER JOIN LatestEnrollment enrollment ON enrollment.StudentID=score.StudentID AND enrollment.rowNumber=1 WHERE score.rowNumber=1
+  DENSE_RANK() OVER(PARTITION BY score.CohortYearID,score.CohortCampusID,score.CohortGradeLevelID,score.SubjectID ORDER BY score.ObtainedMarks*100.0/NULLIF(score.MaximumMarks,0) DESC) SubjectPosition
+ FROM CohortScores score WHERE score.ExamTermID=score.LatestTermID
 )
 SELECT student.StudentID StudentId,student.StudentCode,LTRIM(RTRIM(CONCAT(studentPerson.FirstName,N' ',ISNULL(studentPerson.LastName,N'')))) StudentName,
  campus.CampusName,grade.GradeName,section.SectionName,subject.SubjectID SubjectId,subject.SubjectName,teacher.StaffID TeacherStaffId,
