@@ -97,8 +97,8 @@ LEFT JOIN core.Campus campus ON campus.CampusID=recipientGroup.CampusID
 OUTER APPLY (SELECT COUNT(*) RecipientCount,SUM(CASE WHEN recipient.AttachmentStatus=N'Pending' THEN 1 ELSE 0 END) PendingAttachments,SUM(CASE WHEN recipient.AttachmentStatus=N'Approved' THEN 1 ELSE 0 END) ApprovedAttachments,SUM(CASE WHEN recipient.AttachmentStatus=N'Rejected' THEN 1 ELSE 0 END) RejectedAttachments FROM communication.BroadcastRecipient recipient WHERE recipient.BroadcastID=broadcast.BroadcastID) recipientTotals
 OUTER APPLY (SELECT COUNT(*) QueuedDeliveries,SUM(CASE WHEN queue.Status IN(N'Sent',N'Posted',N'Delivered') THEN 1 ELSE 0 END) SentDeliveries,SUM(CASE WHEN queue.Status=N'Failed' THEN 1 ELSE 0 END) FailedDeliveries FROM communication.NotificationQueue queue WHERE queue.SourceModule=N'Communication.Broadcast' AND queue.SourceRecordID=broadcast.BroadcastID) deliveryTotals
 WHERE @CanViewAll=1
-    OR (recipientGroup.CampusID IS NOT NULL AND EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=recipientGroup.CampusID))
-    OR (recipientGroup.CampusID IS NULL AND (broadcast.CreatedByUserID=@UserId OR EXISTS(SELECT 1 FROM communication.BroadcastRecipient recipient INNER JOIN core.StudentEnrollment enrollment ON enrollment.StudentID=recipient.StudentID INNER JOIN security.UserCampusAccess access ON access.CampusID=enrollment.CampusID AND access.UserID=@UserId WHERE recipient.BroadcastID=broadcast.BroadcastID)))
+    OR (recipientGroup.CampusID IS NOT NULL AND EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=recipientGroup.CampusID AND access.IsActive=1))
+    OR (recipientGroup.CampusID IS NULL AND (broadcast.CreatedByUserID=@UserId OR EXISTS(SELECT 1 FROM communication.BroadcastRecipient recipient INNER JOIN core.StudentEnrollment enrollment ON enrollment.StudentID=recipient.StudentID INNER JOIN security.UserCampusAccess access ON access.CampusID=enrollment.CampusID AND access.UserID=@UserId AND access.IsActive=1 WHERE recipient.BroadcastID=broadcast.BroadcastID)))
 ORDER BY broadcast.UpdatedAt DESC,broadcast.BroadcastID DESC;
 
 SELECT queue.NotificationID,queue.Channel,queue.Status,queue.ScheduledAt,queue.SentAt,queue.ErrorMessage,queue.SourceModule,queue.SourceRecordID,
@@ -112,7 +112,7 @@ LEFT JOIN core.Staff staff ON staff.StaffID=queue.StaffID LEFT JOIN core.Person 
 LEFT JOIN core.Person recipientPerson ON recipientPerson.PersonID=queue.RecipientPersonID
 OUTER APPLY (SELECT TOP(1) candidate.CampusID FROM (SELECT enrollment.CampusID FROM core.StudentEnrollment enrollment WHERE enrollment.StudentID=queue.StudentID UNION ALL SELECT staffScope.CampusID FROM core.Staff staffScope WHERE staffScope.StaffID=queue.StaffID UNION ALL SELECT enrollment.CampusID FROM core.ParentStudent parentStudent INNER JOIN core.StudentEnrollment enrollment ON enrollment.StudentID=parentStudent.StudentID WHERE parentStudent.ParentID=queue.ParentID AND parentStudent.IsActive=1) candidate) scope
 LEFT JOIN core.Campus campus ON campus.CampusID=scope.CampusID
-WHERE @CanViewAll=1 OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=scope.CampusID)
+WHERE @CanViewAll=1 OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=scope.CampusID AND access.IsActive=1)
 ORDER BY COALESCE(queue.SentAt,queue.ScheduledAt) DESC,queue.NotificationID DESC;
 
 SELECT notice.NoticeID,notice.Title,notice.CampusID AS CampusId,campus.CampusName,
@@ -120,7 +120,7 @@ SELECT notice.NoticeID,notice.Title,notice.CampusID AS CampusId,campus.CampusNam
        notice.PublishStart,notice.PublishEnd,notice.IsPinned,notice.IsPublished,COUNT(DISTINCT viewed.UserID) AS ViewCount
 FROM content.NoticeboardPost notice
 LEFT JOIN core.Campus campus ON campus.CampusID=notice.CampusID LEFT JOIN core.GradeLevel grade ON grade.GradeLevelID=notice.GradeLevelID LEFT JOIN core.Section section ON section.SectionID=notice.SectionID LEFT JOIN communication.RecipientGroup recipientGroup ON recipientGroup.RecipientGroupID=notice.RecipientGroupID LEFT JOIN content.NoticeboardPostView viewed ON viewed.NoticeID=notice.NoticeID
-WHERE @CanViewAll=1 OR notice.CampusID IS NULL OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=notice.CampusID)
+WHERE @CanViewAll=1 OR notice.CampusID IS NULL OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=notice.CampusID AND access.IsActive=1)
 GROUP BY notice.NoticeID,notice.Title,notice.CampusID,campus.CampusName,recipientGroup.GroupName,grade.GradeName,section.SectionName,notice.PublishStart,notice.PublishEnd,notice.IsPinned,notice.IsPublished
 ORDER BY notice.PublishStart DESC,notice.NoticeID DESC;
 
@@ -132,7 +132,7 @@ LEFT JOIN core.Campus campus ON campus.CampusID=recipientGroup.CampusID LEFT JOI
 LEFT JOIN core.Student studentMember ON studentMember.StudentID=member.StudentID LEFT JOIN core.Person studentMemberPerson ON studentMemberPerson.PersonID=studentMember.PersonID
 LEFT JOIN core.Parent parentMember ON parentMember.ParentID=member.ParentID LEFT JOIN core.Person parentMemberPerson ON parentMemberPerson.PersonID=parentMember.PersonID
 LEFT JOIN core.Staff staffMember ON staffMember.StaffID=member.StaffID LEFT JOIN core.Person staffMemberPerson ON staffMemberPerson.PersonID=staffMember.PersonID
-WHERE @CanViewAll=1 OR recipientGroup.CampusID IS NULL OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=recipientGroup.CampusID)
+WHERE @CanViewAll=1 OR recipientGroup.CampusID IS NULL OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=recipientGroup.CampusID AND access.IsActive=1)
 GROUP BY recipientGroup.RecipientGroupID,recipientGroup.GroupName,recipientGroup.Purpose,recipientGroup.CampusID,campus.CampusName,grade.GradeName,section.SectionName,recipientGroup.IsActive,recipientGroup.CreatedAt,recipientGroup.UpdatedAt
 ORDER BY recipientGroup.GroupName;
 
@@ -143,7 +143,7 @@ FROM communication.ParentTeacherThread thread
 INNER JOIN core.Parent parent ON parent.ParentID=thread.ParentID INNER JOIN core.Person parentPerson ON parentPerson.PersonID=parent.PersonID INNER JOIN core.Student student ON student.StudentID=thread.StudentID INNER JOIN core.Person studentPerson ON studentPerson.PersonID=student.PersonID INNER JOIN academic.Subject subject ON subject.SubjectID=thread.SubjectID
 OUTER APPLY (SELECT TOP(1) studentEnrollment.CampusID FROM core.StudentEnrollment studentEnrollment WHERE studentEnrollment.StudentID=thread.StudentID ORDER BY studentEnrollment.EnrollmentID DESC) enrollment
 LEFT JOIN core.Campus campus ON campus.CampusID=enrollment.CampusID LEFT JOIN communication.ParentTeacherMessage message ON message.ThreadID=thread.ThreadID
-WHERE @CanViewAll=1 OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=enrollment.CampusID)
+WHERE @CanViewAll=1 OR EXISTS(SELECT 1 FROM security.UserCampusAccess access WHERE access.UserID=@UserId AND access.CampusID=enrollment.CampusID AND access.IsActive=1)
 GROUP BY thread.ThreadID,thread.Channel,enrollment.CampusID,campus.CampusName,subject.SubjectName,parentPerson.FirstName,parentPerson.LastName,studentPerson.FirstName,studentPerson.LastName,thread.CreatedAt,thread.LastMessageAt
 UNION ALL
 SELECT thread.ThreadID,N'Public inquiry',N'Portal',thread.Status,NULL,NULL,thread.Subject,thread.SenderName,thread.CreatedAt,thread.LastReplyAt,COUNT(reply.ReplyID),DATEDIFF(MINUTE,thread.CreatedAt,MIN(reply.RepliedAt))
@@ -190,8 +190,8 @@ WHERE broadcast.BroadcastID=@BroadcastId AND (@CanViewAll=1 OR broadcast.Created
     }
     public async Task<IReadOnlyCollection<BroadcastResponse>> GetBroadcastsAsync(long userId, bool canViewAll, CancellationToken cancellationToken)
     {
-        // Campus access here requires an active UserCampusAccess row, which the report query does
-        // not check. Results list Rework first, then Draft, Submitted, Approved and Queued, then
+        // Campus access here requires an active UserCampusAccess row, as the report query also
+        // does. Results list Rework first, then Draft, Submitted, Approved and Queued, then
         // every other status, newest within each status.
         var headers = (await QueryAsync<BroadcastHeader>("""
 SELECT broadcast.BroadcastID AS BroadcastId,BroadcastType,Subject,MessageBody,Channels,DeliveryMode,ScheduledAt,SourceRecordID AS SourceRecordId,broadcast.RecipientGroupID AS RecipientGroupId,recipientGroup.GroupName AS RecipientGroupName,
