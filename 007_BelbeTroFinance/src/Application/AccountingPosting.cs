@@ -27,7 +27,7 @@ internal static class AccountingPosting
         // JE-<id>. The discount account is only required, and only used, when the discount is
         // above zero.
         const string sql = """
-            IF EXISTS (SELECT 1 FROM finance.FeeInvoice WHERE InvoiceID = @InvoiceId AND PostedJournalEntryID IS NOT NULL)
+            IF EXISTS (SELECT 1 FROM finance.FeeInvoice WITH (UPDLOCK, HOLDLOCK) WHERE InvoiceID = @InvoiceId AND PostedJournalEntryID IS NOT NULL)
             BEGIN
                 SELECT PostedJournalEntryID FROM finance.FeeInvoice WHERE InvoiceID = @InvoiceId;
                 RETURN;
@@ -92,7 +92,7 @@ internal static class AccountingPosting
         // The receivable and advance accounts are only required when their line will be written.
         // The payment is marked Posted, and reversal later accepts only that status.
         const string sql = """
-            IF EXISTS (SELECT 1 FROM finance.FeePayment WHERE PaymentID = @PaymentId AND PostedJournalEntryID IS NOT NULL)
+            IF EXISTS (SELECT 1 FROM finance.FeePayment WITH (UPDLOCK, HOLDLOCK) WHERE PaymentID = @PaymentId AND PostedJournalEntryID IS NOT NULL)
             BEGIN
                 SELECT PostedJournalEntryID FROM finance.FeePayment WHERE PaymentID = @PaymentId;
                 RETURN;
@@ -273,7 +273,7 @@ internal static class AccountingPosting
         // cash or bank choice uses the same rule as receipts: only CASH in any case picks the cash
         // profile. The staff id is copied onto the journal entry.
         const string sql = """
-            IF EXISTS (SELECT 1 FROM finance.ExpenseTransaction WHERE ExpenseID = @ExpenseId AND PostedJournalEntryID IS NOT NULL)
+            IF EXISTS (SELECT 1 FROM finance.ExpenseTransaction WITH (UPDLOCK, HOLDLOCK) WHERE ExpenseID = @ExpenseId AND PostedJournalEntryID IS NOT NULL)
             BEGIN
                 SELECT PostedJournalEntryID FROM finance.ExpenseTransaction WHERE ExpenseID = @ExpenseId;
                 RETURN;
