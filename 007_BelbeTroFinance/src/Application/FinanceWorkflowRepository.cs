@@ -326,9 +326,9 @@ WHERE (@CampusId IS NULL OR expense.CampusID=@CampusId);
 
 SELECT request.ApprovalRequestID,request.ApprovalPolicyID,policy.PolicyName,request.CampusID,campus.CampusName,request.Amount,request.Status,
  request.CurrentSequenceNumber,currentStage.StageName CurrentStageName,request.EntityID,
- TRY_CONVERT(bigint,JSON_VALUE(request.PayloadJson,'$.expenseCategoryId')) ExpenseCategoryID,category.CategoryName,
- JSON_VALUE(request.PayloadJson,'$.vendorName') VendorName,JSON_VALUE(request.PayloadJson,'$.paymentMode') PaymentMode,
- JSON_VALUE(request.PayloadJson,'$.referenceNumber') ReferenceNumber,JSON_VALUE(request.PayloadJson,'$.description') Description,
+ TRY_CONVERT(bigint,JSON_VALUE(request.PayloadJson,'$.ExpenseCategoryId')) ExpenseCategoryID,category.CategoryName,
+ JSON_VALUE(request.PayloadJson,'$.VendorName') VendorName,JSON_VALUE(request.PayloadJson,'$.PaymentMode') PaymentMode,
+ JSON_VALUE(request.PayloadJson,'$.ReferenceNumber') ReferenceNumber,JSON_VALUE(request.PayloadJson,'$.Description') Description,
  COALESCE(NULLIF(CONCAT(person.FirstName,N' ',person.LastName),N' '),submitter.Username) SubmittedBy,
  request.SubmittedAt,request.CompletedAt,COALESCE(stageCount.StageCount,0) StageCount,COALESCE(stageCount.CompletedStageCount,0) CompletedStageCount
 FROM finance.ApprovalRequest request INNER JOIN finance.ApprovalPolicy policy ON policy.ApprovalPolicyID=request.ApprovalPolicyID
@@ -336,7 +336,7 @@ INNER JOIN core.Campus campus ON campus.CampusID=request.CampusID
 INNER JOIN security.UserCampusAccess access ON access.CampusID=request.CampusID AND access.UserID=@UserId AND access.IsActive=1
 INNER JOIN security.AppUser submitter ON submitter.UserID=request.SubmittedByUserID LEFT JOIN core.Person person ON person.PersonID=submitter.PersonID
 LEFT JOIN finance.ApprovalRequestStage currentStage ON currentStage.ApprovalRequestID=request.ApprovalRequestID AND currentStage.SequenceNumber=request.CurrentSequenceNumber
-LEFT JOIN finance.ExpenseCategory category ON category.ExpenseCategoryID=TRY_CONVERT(bigint,JSON_VALUE(request.PayloadJson,'$.expenseCategoryId'))
+LEFT JOIN finance.ExpenseCategory category ON category.ExpenseCategoryID=TRY_CONVERT(bigint,JSON_VALUE(request.PayloadJson,'$.ExpenseCategoryId'))
 LEFT JOIN (SELECT ApprovalRequestID,COUNT(*) StageCount,SUM(CASE WHEN Status IN (N'Approved',N'Rejected',N'Returned') THEN 1 ELSE 0 END) CompletedStageCount FROM finance.ApprovalRequestStage GROUP BY ApprovalRequestID) stageCount ON stageCount.ApprovalRequestID=request.ApprovalRequestID
 WHERE request.WorkflowType=N'Expense' AND (@CampusId IS NULL OR request.CampusID=@CampusId);
 
