@@ -48,7 +48,7 @@ public sealed class PayrollRepository(IBelbeTroDbConnectionFactory connectionFac
             SELECT COUNT(*) FROM finance.PayrollRun run
             INNER JOIN security.UserCampusAccess access ON access.CampusID=run.CampusID AND access.UserID=@UserId AND access.IsActive=1
             WHERE run.PayrollMonth=DATEFROMPARTS(YEAR(GETDATE()),MONTH(GETDATE()),1);
-            SELECT COALESCE(SUM(run.EmployeeCount),0),COALESCE(SUM(run.GrossAmount),0),COALESCE(SUM(run.DeductionAmount),0),COALESCE(SUM(run.NetAmount),0)
+            SELECT COALESCE(SUM(run.EmployeeCount),0) EmployeeCount,COALESCE(SUM(run.GrossAmount),0) GrossAmount,COALESCE(SUM(run.DeductionAmount),0) DeductionAmount,COALESCE(SUM(run.NetAmount),0) NetAmount
             FROM finance.PayrollRun run
             INNER JOIN security.UserCampusAccess access ON access.CampusID=run.CampusID AND access.UserID=@UserId AND access.IsActive=1
             WHERE run.PayrollMonth=DATEFROMPARTS(YEAR(GETDATE()),MONTH(GETDATE()),1) AND run.Status NOT IN (N'Cancelled',N'Rejected');
