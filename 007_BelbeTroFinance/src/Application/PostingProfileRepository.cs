@@ -126,6 +126,10 @@ public sealed class PostingProfileRepository : DapperRepository, IPostingProfile
             // The WHERE clause scopes by the row's stored campus: a global row needs the global
             // right, a campus row needs active access to that campus.
             const string updateSql = """
+                IF EXISTS (SELECT 1 FROM finance.PostingProfile WHERE ProfileKey = @ProfileKey AND
+                    ((CampusID IS NULL AND @CampusId IS NULL) OR CampusID = @CampusId)
+                    AND PostingProfileID <> @PostingProfileId)
+                    THROW 51000, 'A posting profile already exists for this key and campus.', 1;
                 UPDATE finance.PostingProfile
                 SET ProfileKey = @ProfileKey, CampusID = @CampusId, AccountID = @AccountId, IsActive = @IsActive,
                     UpdatedAt = SYSUTCDATETIME(), UpdatedByUserID = @UserId
