@@ -54,6 +54,20 @@ public sealed class IdentityServiceTests
     }
 
     [Fact]
+    public async Task Two_refreshes_with_one_token_that_both_read_it_live_get_a_new_pair_only_once()
+    {
+        var (service, repository) = Create(User());
+        repository.Token = new RefreshTokenRecord(1, 7, TokenHasher.HashRefreshToken("old"), DateTime.UtcNow.AddDays(1), DateTime.UtcNow, null);
+
+        var first = await service.RefreshAsync(new RefreshTokenRequest("old"), default);
+        var second = await service.RefreshAsync(new RefreshTokenRequest("old"), default);
+
+        Assert.NotNull(first);
+        Assert.Null(second);
+        Assert.Single(repository.Stored);
+    }
+
+    [Fact]
     public async Task Impersonation_refuses_a_SuperAdmin()
     {
         var (service, _) = Create(User(roles: ["superadmin"]));
@@ -88,9 +102,21 @@ public sealed class IdentityServiceTests
             "FindByIdAsync" => Task.FromResult(User?.UserId == (long)args![0]! ? User : null),
             "FindRefreshTokenByHashAsync" => Task.FromResult(Token?.TokenHash == (string)args![0]! ? Token : null),
             "StoreRefreshTokenAsync" => Add(() => Stored.Add(((long)args![0]!, (string)args[1]!, (DateTime)args[2]!))),
-            "RevokeRefreshTokenAsync" => Add(() => Revoked.Add((string)args![0]!)),
+            "RevokeRefreshTokenAsync" => Revoke((string)args![0]!),
             _ => throw new NotSupportedException(method.Name),
         };
+
+        /// <summary>Like the repository's UPDATE ... WHERE RevokedAt IS NULL, only the first revocation of a hash counts.</summary>
+        private Task<bool> Revoke(string tokenHash)
+        {
+            if (Revoked.Contains(tokenHash))
+            {
+                return Task.FromResult(false);
+            }
+
+            Revoked.Add(tokenHash);
+            return Task.FromResult(true);
+        }
 
         private static Task<bool> Add(Action add)
         {

@@ -46,7 +46,11 @@ public sealed class IdentityService : IIdentityService, IIdentityAuthClient
         // The old refresh token is revoked before the new pair is issued, so each refresh token
         // works only once. If revocation succeeds but issuing fails, the caller is left without a
         // usable refresh token.
-        await _repository.RevokeRefreshTokenAsync(hashedToken, cancellationToken).ConfigureAwait(false);
+        if (!await _repository.RevokeRefreshTokenAsync(hashedToken, cancellationToken).ConfigureAwait(false))
+        {
+            return null;
+        }
+
         return await BuildAuthResponseAsync(user, cancellationToken).ConfigureAwait(false);
     }
 
