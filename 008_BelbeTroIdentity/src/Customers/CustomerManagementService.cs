@@ -526,7 +526,7 @@ public sealed class CustomerManagementService : ICustomerManagementService
               AND UserID IN (
                   SELECT appUser.UserID FROM security.AppUser appUser WHERE appUser.Username=@Username);
             """,
-            new { Enabled = enabled, account.RootUsername },
+            new { Enabled = enabled, Username = account.RootUsername },
             transaction,
             cancellationToken: cancellationToken)).ConfigureAwait(false);
     }
@@ -621,7 +621,7 @@ public sealed class CustomerManagementService : ICustomerManagementService
 
         // Leads and customers are unioned, then grouped by lower-cased email, so a lead and a
         // customer sharing an email become one account with both LeadID and CustomerID set. Rows
-        // with an empty email group alone under "id:<CustomerID>" or "id:<LeadID>". Each column is
+        // with an empty email group alone under "customer:<CustomerID>" or "lead:<LeadID>". Each column is
         // reduced with MAX independently, so values in one merged row can come from different
         // source rows; for example, OutstandingBalance 0 on the lead and 150 on the customer shows
         // as 150.
@@ -653,7 +653,7 @@ public sealed class CustomerManagementService : ICustomerManagementService
                     MIN(CreatedAt) AS CreatedAt,
                     MAX(TrialUserID) AS TrialUserID
                 FROM sources
-                GROUP BY LOWER(COALESCE(NULLIF(Email, N''), CONCAT(N'id:', COALESCE(CONVERT(nvarchar(30), CustomerID), CONVERT(nvarchar(30), LeadID)))))
+                GROUP BY LOWER(COALESCE(NULLIF(Email, N''), N'customer:' + CONVERT(nvarchar(30), CustomerID), N'lead:' + CONVERT(nvarchar(30), LeadID)))
             )
             SELECT
                 CASE WHEN merged.CustomerID IS NOT NULL THEN CONCAT(N'customer-', merged.CustomerID)
