@@ -57,6 +57,16 @@ public sealed class ServerHostTests(WebApplicationFactory<Program> factory) : IC
         Assert.False(forged.IsValid);
     }
 
+    [Fact]
+    public async Task Identity_internal_user_creation_refuses_an_anonymous_caller()
+    {
+        using var client = factory.CreateClient();
+
+        var response = await client.PostAsJsonAsync("/api/v1/identity-internal/users", new CreateUserRequest("intruder", "Secret123", null, false, true));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
     [Theory]
     [InlineData("not-an-email", "Secret123", "Enter a valid email address.")]
     [InlineData("Owner <owner@school.test>", "Secret123", "Enter a valid email address.")]

@@ -57,7 +57,8 @@ public static class IdentityAuthEndpointExtensions
                 : Results.NotFound();
         });
 
-        var identityInternalGroup = app.MapGroup(apiRoutePrefix + "/identity-internal");
+        var identityInternalGroup = app.MapGroup(apiRoutePrefix + "/identity-internal")
+            .RequireAuthorization(policy => policy.RequireRole("SuperAdmin"));
 
         identityInternalGroup.MapGet("/roles/options", async (
             [FromServices] IIdentityAuthClient authClient,

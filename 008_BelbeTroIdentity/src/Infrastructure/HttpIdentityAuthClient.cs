@@ -1,10 +1,13 @@
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using BelbeTro.Identity.Application;
 using BelbeTro.Identity.Contracts;
+using BelbeTro.Identity.Domain;
 using BelbeTro.Shared.Contracts;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Options;
 
 namespace BelbeTro.Identity.Infrastructure;
 
@@ -12,10 +15,12 @@ public sealed class HttpIdentityAuthClient : IIdentityAuthClient
 {
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
     private readonly HttpClient httpClient;
+    private readonly JwtOptions jwtOptions;
 
-    public HttpIdentityAuthClient(HttpClient httpClient)
+    public HttpIdentityAuthClient(HttpClient httpClient, IOptions<JwtOptions> jwtOptions)
     {
         this.httpClient = httpClient;
+        this.jwtOptions = jwtOptions.Value;
     }
 
     public Task<AuthResponse?> AuthenticateAsync(LoginRequest request, CancellationToken cancellationToken)
@@ -80,9 +85,21 @@ public sealed class HttpIdentityAuthClient : IIdentityAuthClient
         return envelope?.Data;
     }
 
+    /// <summary>
+    /// The identity-internal routes require SuperAdmin. Server code calls them on its own behalf
+    /// (installation bootstrap has no signed-in caller), so a short-lived service token signed
+    /// with the shared Jwt settings is sent.
+    /// </summary>
+    private AuthenticationHeaderValue ServiceAuthorization() => new("Bearer", JwtTokenFactory.CreateAccessToken(
+        new IdentityUserRecord(0, null, "identity-internal", "", "", "", "", null, null, null, ["SuperAdmin"], [], null),
+        jwtOptions,
+        DateTime.UtcNow.AddMinutes(5)));
+
     private async Task<T?> PostEnvelopeAsync<T>(string path, object body, CancellationToken cancellationToken)
     {
-        using var response = await httpClient.PostAsJsonAsync(path, body, JsonOptions, cancellationToken).ConfigureAwait(false);
+        using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body, options: JsonOptions) };
+        request.Headers.Authorization = ServiceAuthorization();
+        using var response = await httpClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         var envelope = await response.Content
             .ReadFromJsonAsync<ApiEnvelope<T>>(JsonOptions, cancellationToken)
@@ -92,7 +109,9 @@ public sealed class HttpIdentityAuthClient : IIdentityAuthClient
 
     private async Task<IReadOnlyCollection<T>> GetCollectionAsync<T>(string path, CancellationToken cancellationToken)
     {
-        using var response = await httpClient.GetAsync(path, cancellationToken).ConfigureAwait(false);
+        using var request = new HttpRequestMessage(HttpMethod.Get, path);
+        request.Headers.Authorization = ServiceAuthorization();
+        using var response = await httpClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         var envelope = await response.Content
             .ReadFromJsonAsync<ApiEnvelope<IReadOnlyCollection<T>>>(JsonOptions, cancellationToken)
