@@ -69,7 +69,7 @@ SELECT COUNT(*) FROM inventory.Product WHERE IsActive=1;
 SELECT COUNT(*) FROM (SELECT p.ProductID,w.WarehouseID FROM inventory.Product p CROSS JOIN inventory.Warehouse w
  INNER JOIN security.UserCampusAccess a ON a.CampusID=w.CampusID AND a.UserID=@UserId AND a.IsActive=1
  LEFT JOIN inventory.StockBatch b ON b.ProductID=p.ProductID AND b.WarehouseID=w.WarehouseID
- WHERE p.IsActive=1 GROUP BY p.ProductID,w.WarehouseID,p.ReorderLevel HAVING COALESCE(SUM(b.CurrentQty),0)<=p.ReorderLevel) x;
+ WHERE p.IsActive=1 AND w.IsActive=1 GROUP BY p.ProductID,w.WarehouseID,p.ReorderLevel HAVING COALESCE(SUM(b.CurrentQty),0)<=p.ReorderLevel) x;
 SELECT CASE @Module WHEN N'Purchase' THEN (SELECT COUNT(*) FROM inventory.PurchaseOrder po INNER JOIN security.UserCampusAccess a ON a.CampusID=po.CampusID AND a.UserID=@UserId AND a.IsActive=1 WHERE po.Status IN(N'Draft',N'Submitted',N'Approved',N'PartiallyReceived'))
  WHEN N'Shop' THEN (SELECT COUNT(*) FROM inventory.SaleInvoice si INNER JOIN security.UserCampusAccess a ON a.CampusID=si.CampusID AND a.UserID=@UserId AND a.IsActive=1 WHERE si.SaleDate>=CONVERT(date,GETDATE()))
  ELSE (SELECT COUNT(*) FROM inventory.StoreRequisition r INNER JOIN security.UserCampusAccess a ON a.CampusID=r.CampusID AND a.UserID=@UserId AND a.IsActive=1 WHERE r.Status<>N'Issued') END;
