@@ -89,14 +89,18 @@ ORDER BY OccurredOnUtc, OutboxMessageID;
         foreach (var row in rows)
         {
             // Claims the row only while it is still Pending, and counts the try before any handler
-            // runs, so a crash mid-handling still uses up an attempt. The affected row count is
-            // not checked, so the handlers run even when no row was updated.
+            // runs, so a crash mid-handling still uses up an attempt. When no row was updated,
+            // another worker has claimed it and the handlers are skipped.
             const string markProcessingSql = """
 UPDATE messaging.OutboxMessage
 SET Status = N'Processing', Attempts = Attempts + 1
 WHERE OutboxMessageID = @OutboxMessageId AND Status = N'Pending';
 """;
-            await connection.ExecuteAsync(new CommandDefinition(markProcessingSql, new { OutboxMessageId = row.OutboxMessageId }, cancellationToken: cancellationToken)).ConfigureAwait(false);
+            var claimed = await connection.ExecuteAsync(new CommandDefinition(markProcessingSql, new { OutboxMessageId = row.OutboxMessageId }, cancellationToken: cancellationToken)).ConfigureAwait(false);
+            if (claimed == 0)
+            {
+                continue;
+            }
 
             try
             {
