@@ -1042,6 +1042,15 @@ public sealed class StudentsRepository(IBelbeTroDbConnectionFactory connectionFa
                 CurrentGradeLevelID = @ToGradeLevelId,
                 CurrentSectionID = @ToSectionId
             WHERE StudentID = @StudentId;
+
+            UPDATE core.StudentEnrollment
+            SET CampusID = @ToCampusId,
+                GradeLevelID = @ToGradeLevelId,
+                SectionID = @ToSectionId
+            WHERE EnrollmentID = (
+                SELECT TOP (1) EnrollmentID FROM core.StudentEnrollment
+                WHERE StudentID = @StudentId AND Status = N'Active' ORDER BY EnrollmentID DESC
+            );
             """,
             request,
             transaction,
