@@ -223,12 +223,17 @@ public sealed partial class BelbeTroApiClient
     }
 
     /// <summary>
-    /// No status check. A failed response is still parsed as an envelope, so the caller gets null
-    /// without the server's message.
+    /// A failed response is not parsed as an envelope, so the caller gets null without the
+    /// server's message.
     /// </summary>
     private async Task<T?> GetAsync<T>(string requestUri) where T : class
     {
         var response = await SendAsync(HttpMethod.Get, requestUri);
+        if (!response.IsSuccessStatusCode)
+        {
+            return null;
+        }
+
         return await ReadEnvelopeAsync<T>(response);
     }
 
