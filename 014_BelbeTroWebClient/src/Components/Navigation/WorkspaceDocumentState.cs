@@ -153,6 +153,11 @@ public sealed class WorkspaceDocumentState
 
     private static void RestoreCollection(object? target, object? snapshot)
     {
+        if (ReferenceEquals(target, snapshot))
+        {
+            return;
+        }
+
         if (target is IDictionary dictionary && snapshot is IDictionary source)
         {
             dictionary.Clear();
