@@ -42,12 +42,14 @@ public sealed class WorkspaceTabState
                 return;
             }
 
+            var opened = _tabs.Where(tab => !snapshot.Tabs.Any(stored => RoutesEqual(stored.Route, tab.Route))).ToList();
             _tabs.Clear();
             _tabs.AddRange(snapshot.Tabs
                 .Where(tab => !string.IsNullOrWhiteSpace(tab.Route))
                 .Select(tab => tab with { Route = NormalizeRoute(tab.Route), IsDirty = false }));
+            _tabs.AddRange(opened);
 
-            ActiveRoute = snapshot.ActiveRoute is null ? null : NormalizeRoute(snapshot.ActiveRoute);
+            ActiveRoute ??= snapshot.ActiveRoute is null ? null : NormalizeRoute(snapshot.ActiveRoute);
             Changed?.Invoke();
         }
         catch (JSException)
