@@ -1,6 +1,8 @@
 using System.Net;
+using System.Text;
 using System.Text.Json;
 using BelbeTro.Shared.Contracts;
+using BelbeTro.Web.Client.Components;
 using BelbeTro.Web.Client.Layout;
 using BelbeTro.Web.Client.Pages;
 using Microsoft.AspNetCore.Components;
@@ -80,5 +82,47 @@ public sealed class ShellTests
         login.Find("form.login-form").Submit();
 
         login.WaitForAssertion(() => Assert.Equal("The login service failed. Check the API log and try again.", login.Find(".login-status").TextContent.Trim()));
+    }
+
+    [Fact]
+    public void Voice_dialog_drops_an_interpretation_that_finishes_after_it_was_closed_and_opened_again()
+    {
+        var reply = new TaskCompletionSource<string>();
+        using var context = new ClientTestContext((request, _) => request.RequestUri!.AbsolutePath == "/api/v1/voice-commands/interpret"
+            ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new PendingContent(reply.Task) }
+            : new HttpResponseMessage(HttpStatusCode.ServiceUnavailable));
+        context.JSInterop.Setup<string?>("belbeTroAuth.get", _ => true).SetResult(null);
+        var session = context.Services.GetRequiredService<VoiceCommandSession>();
+        session.SetContext(new VoiceFormContext("notice", "/notices/entry", "Notice", [], ["set_field"]));
+        var dialog = context.Render<VoiceCommandDialog>();
+        dialog.InvokeAsync(() => session.Open());
+
+        dialog.Find("textarea").Input("Set subject to Sports day");
+        dialog.FindAll("button").Single(b => b.TextContent.Contains("preview effects")).Click();
+        dialog.Find("button.voice-cmd-close").Click();
+        dialog.InvokeAsync(() => session.Open());
+        reply.SetResult(JsonSerializer.Serialize(new ApiEnvelope<object>(
+            new VoiceCommandInterpretResponse("p1", ["Set subject"], [new VoiceCommandAction("set_field", "subject", "Sports day")], 0.9, [], true), "OK"),
+            new JsonSerializerOptions(JsonSerializerDefaults.Web)));
+
+        dialog.WaitForAssertion(() => Assert.DoesNotContain("Understanding", dialog.Markup));
+        Assert.Null(session.LastPlan);
+        Assert.Empty(dialog.FindAll(".voice-cmd-preview"));
+        Assert.Equal(string.Empty, dialog.Find("textarea").GetAttribute("value") ?? string.Empty);
+    }
+
+    /// <summary>
+    /// A JSON body that arrives only when the test releases it, so a request stays pending.
+    /// </summary>
+    private sealed class PendingContent(Task<string> body) : HttpContent
+    {
+        protected override async Task SerializeToStreamAsync(Stream stream, TransportContext? context) =>
+            await stream.WriteAsync(Encoding.UTF8.GetBytes(await body));
+
+        protected override bool TryComputeLength(out long length)
+        {
+            length = 0;
+            return false;
+        }
     }
 }

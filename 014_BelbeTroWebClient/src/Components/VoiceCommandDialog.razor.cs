@@ -49,6 +49,7 @@ public class VoiceCommandDialog : ComponentBase, IAsyncDisposable, IDisposable
     private bool speechSupported = true;
     private DotNetObjectReference<VoiceCommandDialog>? dotNetRef;
     private bool subscribed;
+    private int closeCount;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -416,6 +417,7 @@ public class VoiceCommandDialog : ComponentBase, IAsyncDisposable, IDisposable
     {
         if (!VoiceSession.IsOpen)
         {
+            closeCount++;
             _ = StopListeningAsync();
             step = DialogStep.Capture;
             transcript = string.Empty;
@@ -559,7 +561,14 @@ public class VoiceCommandDialog : ComponentBase, IAsyncDisposable, IDisposable
                 context.AllowedActions,
                 roles);
 
+            var closesBefore = closeCount;
             var (ok, error, data) = await ApiClient.InterpretVoiceCommandAsync(request);
+            // A dialog closed while the request was pending, even if opened again since, has
+            // already been reset, so the result is dropped.
+            if (closeCount != closesBefore)
+            {
+                return;
+            }
             // On failure the dialog stays on Capture with the transcript intact, and the stored
             // plan is left as it was.
             if (!ok || data is null)
