@@ -1717,9 +1717,10 @@ public class MainLayout : LayoutComponentBase, IDisposable
         recentNotices = Array.Empty<NoticeboardPostResponse>();
         if (CanViewNotices)
         {
-            await RefreshNoticesAsync();
+            // The loop starts first, so a failed first refresh does not leave polling off.
             noticePollingCancellation = new CancellationTokenSource();
             noticePollingTask = PollNoticesAsync(noticePollingCancellation.Token);
+            await RefreshNoticesAsync();
         }
         StateHasChanged();
     }
@@ -1736,7 +1737,14 @@ public class MainLayout : LayoutComponentBase, IDisposable
         {
             while (await timer.WaitForNextTickAsync(cancellationToken))
             {
-                await InvokeAsync(RefreshNoticesAsync);
+                try
+                {
+                    await InvokeAsync(RefreshNoticesAsync);
+                }
+                catch (Exception) when (!cancellationToken.IsCancellationRequested)
+                {
+                    // A failed refresh is skipped; the next tick tries again.
+                }
             }
         }
         catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
