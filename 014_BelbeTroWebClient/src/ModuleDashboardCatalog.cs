@@ -14,8 +14,8 @@ public static class ModuleDashboardCatalog
 
     /// <summary>
     /// Keys must be in the form Normalize returns, because lookups use the normalised route;
-    /// matching ignores case. The last segment of each key also drives title matching in
-    /// ResolveDashboardRoute.
+    /// matching ignores case. The last segment of each key, other than a "dashboard" segment,
+    /// also drives title matching in ResolveDashboardRoute.
     /// </summary>
     private static readonly Dictionary<string, Enrichment> EnrichmentByRoute = new(StringComparer.OrdinalIgnoreCase)
     {
@@ -289,7 +289,7 @@ public static class ModuleDashboardCatalog
             return fallback;
         }
 
-        // Last resort: match the title against each table route's last segment.
+        // Last resort: match the title against each table route's last non-"dashboard" segment.
         // "/leave-management" gives "leave management", so "Staff Leave Management" resolves to
         // "/leave-management". The first match found is returned.
         var titled = module.MenuName.Trim();
@@ -345,7 +345,8 @@ public static class ModuleDashboardCatalog
 
     private static string TitleFromRoute(string route)
     {
-        var segment = route.Trim('/').Split('/').LastOrDefault() ?? route;
+        var segment = route.Trim('/').Split('/')
+            .LastOrDefault(s => !s.Equals("dashboard", StringComparison.OrdinalIgnoreCase)) ?? route;
         return segment.Replace('-', ' ');
     }
 
