@@ -295,6 +295,20 @@ public sealed class FinancePagesTests
         Assert.Equal("1", Metric(page, "Active accounts"));
     }
 
+    [Fact]
+    public void Finance_dashboards_show_a_status_when_their_summary_cannot_be_loaded()
+    {
+        using var context = SignedIn(new());
+
+        var accounting = context.Render<AccountingDashboard>();
+        var fees = context.Render<FeesDashboard>();
+
+        accounting.WaitForAssertion(() => Assert.Contains("The accounting summary could not be loaded.", accounting.Find(".status-panel").TextContent));
+        fees.WaitForAssertion(() => Assert.Contains("The finance summary could not be loaded.", fees.Find(".status-panel").TextContent));
+        Assert.Empty(accounting.FindAll(".metric-grid"));
+        Assert.Empty(fees.FindAll(".metric-grid"));
+    }
+
     private static AccountingReportJournalRowResponse Line(long entry, long line, DateTime date, long accountId, string code, string type, string normal, decimal debit, decimal credit) => new(
         entry, "JV-" + entry, date, "FeePayment", 100 + entry, 3, "Main Campus", "Receipt", "Posted", null, date, "admin",
         line, accountId, code, code + " account", type, normal, null, null, null, debit, credit, null);

@@ -18,6 +18,7 @@ public class AccountingDashboard : ComponentBase
     /// Starts true so the spinner shows until loading finishes or access is refused.
     /// </summary>
     private bool isLoading = true;
+    private bool loadFailed;
     private TrialBalanceResponse? trialBalance;
     private IReadOnlyCollection<ChartOfAccountResponse> accounts = [];
     private IReadOnlyCollection<JournalEntryResponse> journals = [];
@@ -80,6 +81,10 @@ public class AccountingDashboard : ComponentBase
         else if (isLoading)
         {
             RenderStatus(builder, 9, $"<span class=\"spinner\" {ScopeAttribute}></span><p {ScopeAttribute}>Loading accounting summary...</p>");
+        }
+        else if (loadFailed)
+        {
+            RenderStatus(builder, 12, $"<p {ScopeAttribute}>The accounting summary could not be loaded.</p>");
         }
         else
         {
@@ -234,7 +239,14 @@ public class AccountingDashboard : ComponentBase
         await ApiClient.InitializeAsync();
         if (IsReady && HasAccess)
         {
-            await LoadDashboardAsync();
+            try
+            {
+                await LoadDashboardAsync();
+            }
+            catch (Exception)
+            {
+                loadFailed = true;
+            }
         }
         else
         {
@@ -242,7 +254,7 @@ public class AccountingDashboard : ComponentBase
         }
 
         // Changes made after a render are not shown until this call. If LoadDashboardAsync throws,
-        // it is never reached and the exception leaves this method.
+        // the failure is recorded above and this is still reached.
         StateHasChanged();
     }
 

@@ -9,6 +9,7 @@ public partial class FeesDashboard
 
     private bool initialized;
     private bool isLoading = true;
+    private bool loadFailed;
     private IReadOnlyCollection<FeeInvoiceGridRowResponse> invoices = [];
     private int campusCount;
     private int academicYearCount;
@@ -56,7 +57,14 @@ public partial class FeesDashboard
         await ApiClient.InitializeAsync();
         if (IsReady && HasAccess)
         {
-            await LoadDashboardAsync();
+            try
+            {
+                await LoadDashboardAsync();
+            }
+            catch (Exception)
+            {
+                loadFailed = true;
+            }
         }
         else
         {
