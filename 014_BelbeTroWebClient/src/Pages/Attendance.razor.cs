@@ -15,6 +15,7 @@ public class Attendance : ComponentBase
     private bool initialized;
     private bool loading;
     private long selectedCampusId;
+    private long reportCampusId;
     private string? errorMessage;
     private DateTime startDate = DateTime.Today;
     private DateTime endDate = DateTime.Today;
@@ -233,7 +234,7 @@ public class Attendance : ComponentBase
     private void BuildMatrix(RenderTreeBuilder builder, AttendanceCrosstabResponse report)
     {
         // Id 0 is the "All campuses" option, and only then do rows carry a campus column.
-        var showCampus = selectedCampusId == 0;
+        var showCampus = reportCampusId == 0;
 
         builder.OpenElement(0, "section");
         builder.AddAttribute(1, "class", "matrix-panel");
@@ -404,10 +405,12 @@ public class Attendance : ComponentBase
         loading = true;
         try
         {
+            var campusId = selectedCampusId;
             report = await ApiClient.GetAttendanceCrosstabAsync(
-                selectedCampusId,
+                campusId,
                 DateOnly.FromDateTime(startDate),
                 DateOnly.FromDateTime(endDate));
+            reportCampusId = campusId;
 
             // A null response is reported as an error rather than as the empty state, because
             // BuildResults checks errorMessage before it looks at the report.
