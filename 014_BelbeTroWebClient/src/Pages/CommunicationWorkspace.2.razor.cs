@@ -566,7 +566,11 @@ public partial class CommunicationWorkspace : ComponentBase
         builder.OpenElement(491, "label");
         builder.AddContent(493, "Campus");
         builder.OpenElement(494, "select");
-        AddValueBinding(builder, 495, campusId, value => campusId = value);
+        AddValueBinding(builder, 495, campusId, value =>
+        {
+            campusId = value;
+            ResetInvalidGroupSection();
+        });
         AddOption(builder, 498, "", "All campuses");
         foreach (var campus in campuses)
             AddOption(builder, 502, campus.Id, campus.Name);
@@ -575,7 +579,11 @@ public partial class CommunicationWorkspace : ComponentBase
         builder.OpenElement(507, "label");
         builder.AddContent(509, "Grade");
         builder.OpenElement(510, "select");
-        AddValueBinding(builder, 511, gradeId, value => gradeId = value);
+        AddValueBinding(builder, 511, gradeId, value =>
+        {
+            gradeId = value;
+            ResetInvalidGroupSection();
+        });
         AddOption(builder, 514, "", "All grades");
         foreach (var grade in grades)
             AddOption(builder, 518, grade.Id, grade.Name);
