@@ -161,7 +161,7 @@ public partial class CommunicationWorkspace
     /// Rejecting takes two clicks when comments are empty. The first click remembers the recipient
     /// and asks for comments. A later click with comments sends the rejection.
     /// </summary>
-    private void BeginRejectAttachment(BroadcastRecipientResponse recipient)
+    private async Task BeginRejectAttachment(BroadcastRecipientResponse recipient)
     {
         rejectingRecipient = recipient;
         if (string.IsNullOrWhiteSpace(reviewComments))
@@ -169,9 +169,8 @@ public partial class CommunicationWorkspace
             feedback = "Enter Admin review comments, then select reject again.";
             return;
         }
-        // The returned task is not awaited, so this method returns before the decision and the
-        // list reload finish.
-        _ = DecideAttachmentAsync(recipient, "Reject");
+        // The decision and the list reload are awaited, so the click's re-render shows the result.
+        await DecideAttachmentAsync(recipient, "Reject");
     }
 
     private async Task DecideBroadcastAsync(string decision)
