@@ -343,6 +343,7 @@ public class CustomerDirectory : ComponentBase
         contactEmail = item.ContactEmail ?? "";
         contactPhone = item.ContactPhone ?? "";
         otherInfo = item.OtherInfo ?? "";
+        logoBase64 = logoContentType = null;
         showCustomerEditor = true;
     }
 
