@@ -270,16 +270,22 @@ public class Exams : ComponentBase
         if (IsReady)
         {
             // Prerequisites finish first, then terms and overview load in parallel. Failures from
-            // the terms and overview calls are not caught in this method.
+            // the terms and overview calls are caught here and leave the empty defaults.
             await LoadPrerequisitesAsync();
             var termsTask = ApiClient.GetExamTermsAsync(null);
             var overviewTask = ApiClient.GetExamOverviewAsync(null, null, null);
 
-            await Task.WhenAll(termsTask, overviewTask);
-            // Awaiting the finished tasks unwraps their results. If either call failed, the
-            // exception surfaces at WhenAll.
-            terms.AddRange(await termsTask);
-            overview = await overviewTask;
+            try
+            {
+                await Task.WhenAll(termsTask, overviewTask);
+                // Awaiting the finished tasks unwraps their results. If either call failed, the
+                // exception surfaces at WhenAll.
+                terms.AddRange(await termsTask);
+                overview = await overviewTask;
+            }
+            catch
+            {
+            }
         }
 
         // Runs whether or not the user is signed in, so the page redraws after InitializeAsync in
