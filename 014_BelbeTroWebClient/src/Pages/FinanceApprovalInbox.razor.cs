@@ -581,17 +581,18 @@ public class FinanceApprovalInbox : ComponentBase
         }
 
         isSaving = true;
+        var request = selected;
         var result = await ApiClient.DecideApprovalAsync(
             selected.ApprovalRequestId,
             new ApprovalDecisionRequest(
                 decision,
                 remarks));
         isError = result.Item1 is null;
-        // The success text reads selected before it is cleared below, so this must stay ahead of
-        // selected = null. It produces text such as "Request #42 is now Approved."
+        // The success text reads the request captured before the call, since Cancel may clear
+        // selected while it is awaited. It produces text such as "Request #42 is now Approved."
         message = result.Item1 is null
             ? result.Item2
-            : $"Request #{selected.ApprovalRequestId} is now {result.Item1.Status}.";
+            : $"Request #{request.ApprovalRequestId} is now {result.Item1.Status}.";
         // On failure the panel stays open with the decision and remarks intact, so the approver
         // can retry.
         if (result.Item1 is not null)
