@@ -70,10 +70,20 @@ public class ImplementerHub : ComponentBase
                 Navigation.NavigateTo(Tour.PickerRoute, replace: true);
                 return;
             }
-            var resp = await ApiClient.GetImplementerHubAsync();
-            // The server's suggestion wins. The role-based fallback applies only when the response
-            // or its key is null, so a blank key from the server shows the "no track" message.
-            trackKey = resp?.SuggestedTrackKey ?? ImplementerTrackCatalog.SuggestTrackKey(ApiClient.Session?.Roles);
+            string? suggested = null;
+            try
+            {
+                var resp = await ApiClient.GetImplementerHubAsync();
+                suggested = resp?.SuggestedTrackKey;
+            }
+            catch (Exception)
+            {
+                // A network or server failure leaves suggested null, so the role-based fallback applies.
+            }
+            // The server's suggestion wins. The role-based fallback applies only when the request
+            // fails or the response or its key is null, so a blank key from the server shows the
+            // "no track" message.
+            trackKey = suggested ?? ImplementerTrackCatalog.SuggestTrackKey(ApiClient.Session?.Roles);
             if (!string.IsNullOrWhiteSpace(trackKey))
             {
                 Navigation.NavigateTo("/implement/" + trackKey, replace: true);
