@@ -272,6 +272,33 @@ public sealed class AcademicsPagesTests
     }
 
     [Fact]
+    public void Lesson_plan_list_reports_a_failed_reload_after_a_filter_change()
+    {
+        var plan = new LessonPlanSummaryResponse(31, "Fractions", "Mathematics", "Grade 5", "A", "Sara Khan", new(2026, 10, 5), "P1", 45, "Draft", true, true, false, false);
+        using var context = new ClientTestContext((request, _) =>
+        {
+            var url = request.RequestUri!;
+            if (url.AbsolutePath == "/api/v1/lesson-plans" && url.Query.Contains("campusId=3"))
+                throw new HttpRequestException("Lesson plan service is unreachable.");
+            object data = url.AbsolutePath switch
+            {
+                "/api/v1/lesson-plans" => new[] { plan },
+                "/api/v1/master-data/lookups/campuses" => new[] { new MasterDataOptionResponse(3, "Main Campus") },
+                _ => Array.Empty<object>()
+            };
+            return ClientTestContext.Json(HttpStatusCode.OK, new ApiEnvelope<object>(data, "OK"));
+        });
+        context.JSInterop.Setup<string?>("belbeTroAuth.get", "belbetro.auth.session").SetResult(JsonSerializer.Serialize(ClientTestContext.Session("School Admin", "Admin"), Web));
+        var page = context.Render<LessonPlannerRecords>();
+        page.WaitForAssertion(() => Assert.Contains("Fractions", page.Find("tbody").TextContent));
+
+        page.Find("select.input").Change("3");
+
+        page.WaitForAssertion(() => Assert.Equal("Lesson plan service is unreachable.", page.Find("p.status").TextContent));
+        Assert.DoesNotContain("Fractions", page.Find("tbody").TextContent);
+    }
+
+    [Fact]
     public void Online_assessment_report_is_built_from_the_analytics_and_exported_encoded()
     {
         using var context = SignedIn(new Dictionary<string, object>

@@ -25,6 +25,7 @@ namespace BelbeTro.Web.Client.Pages
         private string search = "";
         private string statusMessage;
         private bool initialized;
+        private int loadVersion;
 
         private bool IsReady => ApiClient.IsAuthenticated;
         /// <summary>
@@ -357,20 +358,39 @@ namespace BelbeTro.Web.Client.Pages
 
         /// <summary>
         /// A filter id of 0 or less, or a blank status, is sent as null, which means no filter. The
-        /// "All ..." options post "0" or "", so picking one clears that filter. The list is emptied
-        /// before the await, so a render during the request shows the no-match row.
+        /// "All ..." options post "0" or "", so picking one clears that filter. The list is
+        /// replaced only after the latest request returns; older responses are discarded.
         /// </summary>
         private async Task LoadAsync()
         {
-            plans.Clear();
-            plans.AddRange(await ApiClient.GetLessonPlansAsync(
-                campusId <= 0 ? null : campusId,
-                gradeLevelId <= 0 ? null : gradeLevelId,
-                subjectId <= 0 ? null : subjectId,
-                string.IsNullOrWhiteSpace(status) ? null : status,
-                null,
-                null,
-                100));
+            var version = ++loadVersion;
+            try
+            {
+                var result = await ApiClient.GetLessonPlansAsync(
+                    campusId <= 0 ? null : campusId,
+                    gradeLevelId <= 0 ? null : gradeLevelId,
+                    subjectId <= 0 ? null : subjectId,
+                    string.IsNullOrWhiteSpace(status) ? null : status,
+                    null,
+                    null,
+                    100);
+                if (version != loadVersion)
+                {
+                    return;
+                }
+                plans.Clear();
+                plans.AddRange(result);
+            }
+            catch (System.Exception exception)
+            {
+                if (version != loadVersion)
+                {
+                    return;
+                }
+                // The rows of the earlier filters would no longer match the chosen ones.
+                plans.Clear();
+                statusMessage = string.IsNullOrWhiteSpace(exception.Message) ? "Lesson plans could not be loaded." : exception.Message;
+            }
             StateHasChanged();
         }
 
