@@ -159,6 +159,35 @@ public sealed class AcademicsPagesTests
     }
 
     [Fact]
+    public void Attempt_page_submits_the_chosen_option_when_the_question_time_runs_out()
+    {
+        var question = new OnlineAssessmentQuestionResponse(12, 301, 1, 1, "<p>2 + 2?</p>", 2, DateTime.UtcNow, DateTime.UtcNow.AddSeconds(2),
+            [new OnlineAssessmentOptionResponse(7001, 1, "3"), new OnlineAssessmentOptionResponse(7002, 2, "4")]);
+        var answered = false;
+        using var context = new ClientTestContext((request, _) =>
+        {
+            var path = request.RequestUri!.AbsolutePath;
+            if (path.EndsWith("/answer")) answered = true;
+            object? data = path switch
+            {
+                "/api/v1/online-assessments/attempts/12/current-question" => answered ? null : question,
+                "/api/v1/online-assessments/attempts/12/questions/301/answer" => new OnlineAssessmentAnswerResponse(true, false, null),
+                "/api/v1/online-assessments/attempts/12/submit" => new OnlineAssessmentResultResponse(12, 4, "Arithmetic", 1, 1, 100, true, DateTime.UtcNow, 1, 1),
+                _ => "unexpected"
+            };
+            return ClientTestContext.Json(HttpStatusCode.OK, new ApiEnvelope<object?>(data, "OK"));
+        });
+        context.JSInterop.Setup<string?>("belbeTroAuth.get", "belbetro.auth.session").SetResult(JsonSerializer.Serialize(ClientTestContext.Session("Student One", "Student"), Web));
+
+        var page = context.Render<OnlineAssessmentAttempt>(parameters => parameters.Add(p => p.AttemptId, 12L));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("button.choice").Count));
+        page.FindAll("button.choice")[1].Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Arithmetic", page.Find("section.result").TextContent), TimeSpan.FromSeconds(10));
+        Assert.Equal(7002, BodyOf(context, HttpMethod.Post, "/questions/301/answer").GetProperty("optionId").GetInt64());
+    }
+
+    [Fact]
     public void Exam_marks_workspace_loads_the_roster_and_saves_the_entered_marks()
     {
         var answers = new Dictionary<string, object>

@@ -55,7 +55,7 @@ public partial class OnlineAssessmentAttempt : IAsyncDisposable
     private async Task ExpireAsync()
     {
         if (question is null || submitting) return;
-        selected = question.Options.FirstOrDefault()?.OptionId;
+        selected ??= question.Options.FirstOrDefault()?.OptionId;
         if (selected is not null) await SubmitAnswerAsync();
         else await FinishAsync();
     }
