@@ -852,20 +852,27 @@ public class OnlineAssessmentIntelligence : ComponentBase
     private async Task LoadAsync()
     {
         loading = true; StateHasChanged();
-        await ApiClient.InitializeAsync();
-        if (ApiClient.IsAuthenticated && HasAccess)
+        try
         {
-            var intelligenceTask = ApiClient.GetOnlineAssessmentIntelligenceAsync();
-            var analyticsTask = ApiClient.GetOnlineAssessmentAnalyticsAsync();
-            var assessmentsTask = ApiClient.GetOnlineAssessmentsAsync();
-            var subjectTask = ApiClient.GetSubjectsAsync();
-            var gradeTask = ApiClient.GetGradeLevelsAsync();
-            var campusTask = ApiClient.GetCampusesAsync();
-            var termTask = ApiClient.GetExamTermsAsync();
-            await Task.WhenAll(intelligenceTask, analyticsTask, assessmentsTask, subjectTask, gradeTask, campusTask, termTask);
-            intelligence = intelligenceTask.Result; analytics = analyticsTask.Result; assessments = [.. assessmentsTask.Result]; subjects = subjectTask.Result; grades = gradeTask.Result; campuses = campusTask.Result; terms = termTask.Result;
+            await ApiClient.InitializeAsync();
+            if (ApiClient.IsAuthenticated && HasAccess)
+            {
+                var intelligenceTask = ApiClient.GetOnlineAssessmentIntelligenceAsync();
+                var analyticsTask = ApiClient.GetOnlineAssessmentAnalyticsAsync();
+                var assessmentsTask = ApiClient.GetOnlineAssessmentsAsync();
+                var subjectTask = ApiClient.GetSubjectsAsync();
+                var gradeTask = ApiClient.GetGradeLevelsAsync();
+                var campusTask = ApiClient.GetCampusesAsync();
+                var termTask = ApiClient.GetExamTermsAsync();
+                await Task.WhenAll(intelligenceTask, analyticsTask, assessmentsTask, subjectTask, gradeTask, campusTask, termTask);
+                intelligence = intelligenceTask.Result; analytics = analyticsTask.Result; assessments = [.. assessmentsTask.Result]; subjects = subjectTask.Result; grades = gradeTask.Result; campuses = campusTask.Result; terms = termTask.Result;
+            }
         }
-        loading = false; StateHasChanged();
+        catch (Exception exception)
+        {
+            message = string.IsNullOrWhiteSpace(exception.Message) ? "The operation could not be completed." : exception.Message; messageKind = "error";
+        }
+        finally { loading = false; StateHasChanged(); }
     }
 
     private async Task SaveBankAsync() => await RunAsync(async () =>
