@@ -156,6 +156,13 @@ public class OnlineAssessments : ComponentBase
             }
             builder.CloseElement();
         }
+        if (!string.IsNullOrWhiteSpace(message))
+        {
+            builder.OpenElement(739, "p");
+            builder.AddAttribute(740, "class", "oa-message");
+            builder.AddContent(741, message);
+            builder.CloseElement();
+        }
         builder.CloseElement();
     }
     private void RenderPreview(RenderTreeBuilder builder)
