@@ -106,4 +106,24 @@ public sealed class LicensingPagesTests
         using var body = JsonDocument.Parse(context.Handler.Requests.Single(r => r.Method == HttpMethod.Post).Body!);
         Assert.Equal(30, body.RootElement.GetProperty("extensionDays").GetInt32());
     }
+
+    [Fact]
+    public void Package_catalog_saves_a_new_package_with_the_core_components_preselected()
+    {
+        var core = new LicenseComponentResponse(1, "CORE", "Core", null, true, 1, []);
+        var fees = new LicenseComponentResponse(2, "FEES", "Fees", null, false, 2, []);
+        using var context = SuperAdmin((request, _) => (request.Method.Method, request.RequestUri!.AbsolutePath) switch
+        {
+            ("GET", "/api/v1/licensing/packages/catalog") => Ok(new PackageCatalogResponse([core, fees], [])),
+            ("POST", "/api/v1/licensing/packages") => Ok(8L),
+            _ => new HttpResponseMessage(HttpStatusCode.ServiceUnavailable)
+        });
+
+        var page = context.Render<PackageCatalog>();
+        page.WaitForElement("button.primary").Click();
+
+        page.WaitForAssertion(() => Assert.Contains(context.Handler.Requests, r => r.Url.EndsWith("/licensing/packages")));
+        using var body = JsonDocument.Parse(context.Handler.Requests.Single(r => r.Url.EndsWith("/licensing/packages")).Body!);
+        Assert.Equal(["CORE"], body.RootElement.GetProperty("componentKeys").EnumerateArray().Select(key => key.GetString()));
+    }
 }

@@ -205,7 +205,7 @@ public class PackageCatalog : ComponentBase
             foreach (var component in FilteredComponents)
             {
                 // Core components count as selected only while their keys are in selectedKeys.
-                // NewPackage and package detail put them there.
+                // The first load, NewPackage and package detail put them there.
                 var isSelected = selectedKeys.Contains(component.ComponentKey);
                 // Non-empty only for a selected row that lacks one of its dependencies. That flags
                 // the row with the warning class.
@@ -405,7 +405,7 @@ public class PackageCatalog : ComponentBase
     /// Validation runs once the catalog is loaded, because ValidateAsync skips the request while
     /// catalog is null.
     /// </summary>
-    private async Task LoadAsync() { catalog = await ApiClient.GetPackageCatalogAsync(); await ValidateAsync(); }
+    private async Task LoadAsync() { catalog = await ApiClient.GetPackageCatalogAsync(); SelectCoreComponents(); await ValidateAsync(); }
     /// <summary>
     /// Returns nothing for unselected components, so only selected rows can show a dependency
     /// warning.
@@ -437,7 +437,12 @@ public class PackageCatalog : ComponentBase
     /// disabled checkboxes cannot be ticked by hand. The method is synchronous, so validation
     /// starts without being awaited.
     /// </summary>
-    private void NewPackage() { editingPackageId = null; packageCode = packageName = packageDescription = ""; selectedKeys.Clear(); if (catalog is not null) foreach (var item in catalog.Components.Where(item => item.IsCore)) selectedKeys.Add(item.ComponentKey); _ = ValidateAsync(); }
+    private void NewPackage() { editingPackageId = null; packageCode = packageName = packageDescription = ""; selectedKeys.Clear(); SelectCoreComponents(); _ = ValidateAsync(); }
+    /// <summary>
+    /// Core components are added by the first load and NewPackage, because their disabled
+    /// checkboxes cannot be ticked by hand.
+    /// </summary>
+    private void SelectCoreComponents() { if (catalog is not null) foreach (var item in catalog.Components.Where(item => item.IsCore)) selectedKeys.Add(item.ComponentKey); }
     /// <summary>
     /// If the package cannot be fetched, the form and selection stay as they were. Otherwise the
     /// selection is replaced entirely by the stored keys, and a null description becomes an empty
