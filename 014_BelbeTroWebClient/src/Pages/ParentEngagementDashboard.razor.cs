@@ -892,10 +892,9 @@ public class ParentEngagementDashboard : ComponentBase
         builder.AddAttribute(327, "placeholder", "Write a respectful message about this subject");
         builder.AddAttribute(328, "aria-label", "Message");
         builder.AddAttribute(329, "value", BindConverter.FormatValue(messageText));
-        // The draft is committed on the change event, which browsers fire when the textarea loses
-        // focus. Until then, messageText and the Send button's disabled state lag behind what has
-        // been typed.
-        builder.AddAttribute(330, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => messageText = value, messageText));
+        // The draft is committed on every input event, so messageText and the Send button's
+        // disabled state follow what has been typed.
+        builder.AddAttribute(330, "oninput", EventCallback.Factory.CreateBinder(this, (string value) => messageText = value, messageText));
         builder.SetUpdatesAttributeName("value");
         builder.AddAttribute(331, CssScope);
         builder.CloseElement();
