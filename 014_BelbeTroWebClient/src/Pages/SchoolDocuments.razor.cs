@@ -688,9 +688,10 @@ namespace BelbeTro.Web.Client.Pages
 
             isSaving = true;
             message = null;
+            var requestedType = documentType;
             try
             {
-                (issuedDocument, message) = await ApiClient.IssueSchoolDocumentAsync(new IssueSchoolDocumentRequest(
+                var (document, resultMessage) = await ApiClient.IssueSchoolDocumentAsync(new IssueSchoolDocumentRequest(
                     documentType,
                     studentId > 0 ? studentId : null,
                     staffId > 0 ? staffId : null,
@@ -702,6 +703,12 @@ namespace BelbeTro.Web.Client.Pages
                     conduct,
                     signatoryName,
                     signatoryTitle));
+                if (documentType != requestedType)
+                {
+                    return;
+                }
+
+                (issuedDocument, message) = (document, resultMessage);
                 // Example: an issued experience letter produces "Teacher Experience Letter
                 // <certificate number> issued successfully."
                 message = issuedDocument is null
