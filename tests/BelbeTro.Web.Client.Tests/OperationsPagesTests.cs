@@ -178,4 +178,21 @@ public sealed class OperationsPagesTests
 
         page.WaitForAssertion(() => Assert.Contains("Accountant", page.Markup));
     }
+
+    [Fact]
+    public void Role_management_loads_the_permissions_of_a_role_opened_in_the_editor()
+    {
+        using var context = SignedIn(new()
+        {
+            ["/api/v1/security-admin/roles"] = new[] { new RoleDetailResponse(1, "Admin", "School admin", true, 9, 1), new RoleDetailResponse(4, "Accountant", "Fees desk", false, 6, 2) },
+            ["/api/v1/security-admin/roles/1/permissions"] = Array.Empty<object>(),
+            ["/api/v1/security-admin/roles/4/permissions"] = Array.Empty<object>()
+        }, "SuperAdmin");
+        var page = context.Render<SecurityRoleManagement>();
+        page.WaitForAssertion(() => Assert.Contains(context.Handler.Requests, r => r.Url.EndsWith("/security-admin/roles/1/permissions")));
+
+        page.FindAll(".role-list li").Single(li => li.TextContent.Contains("Accountant")).QuerySelector("button.icon-btn")!.Click();
+
+        page.WaitForAssertion(() => Assert.Contains(context.Handler.Requests, r => r.Url.EndsWith("/security-admin/roles/4/permissions")));
+    }
 }

@@ -185,7 +185,7 @@ public partial class SecurityRoleManagement
         editRoleDescription = string.Empty;
     }
 
-    private void BeginEditRole(RoleDetailResponse role)
+    private async Task BeginEditRoleAsync(RoleDetailResponse role)
     {
         editorOpen = true;
         editingRoleId = role.RoleId;
@@ -196,7 +196,10 @@ public partial class SecurityRoleManagement
         editRoleDescription = string.IsNullOrWhiteSpace(role.Description)
             ? RoleDisplayNames.Summary(role.RoleName)
             : role.Description;
-        selectedRoleId = role.RoleId;
+        if (selectedRoleId != role.RoleId)
+        {
+            await SelectRoleAsync(role.RoleId);
+        }
     }
 
     private void CancelEditor()
