@@ -81,7 +81,7 @@ public partial class TimetableReports : ComponentBase
                 var first = allocations.First();
                 var timetableNames = allocations.Select(row => row.TimetableName).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
                 return new ReportRow([
-                    Text(target == ConflictTarget.Section ? first.GradeName + "-" + first.SectionName : first.StaffName ?? first.RoomName ?? timetableNames.First()),
+                    Text(target == ConflictTarget.Section ? first.GradeName + "-" + first.SectionName : target == ConflictTarget.Room ? first.RoomName ?? timetableNames.First() : first.StaffName ?? first.RoomName ?? timetableNames.First()),
                     Text(DayName(first.DayOfWeek)),
                     Text("Periods " + string.Join(", ", allocations.Select(row => row.PeriodNumber).Order())),
                     Number(allocations.Count()),
