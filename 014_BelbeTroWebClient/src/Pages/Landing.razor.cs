@@ -82,7 +82,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.OpenComponent<BelbeTro.Web.Client.SeoHead>(4);
         __builder.AddComponentParameter(5, "Title", "BelbeTros365 | School & College Management Software");
         __builder.AddComponentParameter(6, "Description", "How to choose the right SIS system for your school. BelbeTros365 connects admissions, attendance, fees, exams, payroll, and parent portals so staff stop retyping the same student record.");
-        __builder.AddComponentParameter(7, "Keywords", (string)("SIS systems for schools, school management software, school management software Pakistan, school ERP, college management system, student information system, BelbeTros365"));
+        __builder.AddComponentParameter(7, "Keywords", "SIS systems for schools, school management software, school management software Pakistan, school ERP, college management system, student information system, BelbeTros365");
         __builder.AddComponentParameter(8, "CanonicalPath", "/");
         __builder.AddComponentParameter(9, "ImagePath", "/product-media/hero-workspace.jpg");
         __builder.CloseComponent();
@@ -117,7 +117,7 @@ public class Landing : ComponentBase, IDisposable
             __builder.AddAttribute(22, "role", "group");
             __builder.AddAttribute(23, "aria-roledescription", "slide");
             // Positions are counted from one, so index 0 is labelled "1 of 3".
-            __builder.AddAttribute(24, "aria-label", (string)($"{index + 1} of {HeroSlides.Length}"));
+            __builder.AddAttribute(24, "aria-label", $"{index + 1} of {HeroSlides.Length}");
             // Inactive slides stay in the markup but are hidden from assistive technology, so only
             // the active slide is announced.
             __builder.AddAttribute(25, "aria-hidden", !isActive);
@@ -154,7 +154,7 @@ public class Landing : ComponentBase, IDisposable
             // href.
             __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(49);
             __builder.AddComponentParameter(50, "class", "primary-action");
-            __builder.AddComponentParameter(51, "href", (string)(slide.PrimaryHref));
+            __builder.AddComponentParameter(51, "href", slide.PrimaryHref);
             __builder.AddAttribute(52, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {
                 __builder2.AddContent(53, slide.PrimaryLabel);
@@ -165,7 +165,7 @@ public class Landing : ComponentBase, IDisposable
             __builder.AddMarkupContent(55, "\n                        ");
             __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(56);
             __builder.AddComponentParameter(57, "class", "secondary-action");
-            __builder.AddComponentParameter(58, "href", (string)(slide.SecondaryHref));
+            __builder.AddComponentParameter(58, "href", slide.SecondaryHref);
             __builder.AddAttribute(59, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {
                 __builder2.AddContent(60, slide.SecondaryLabel);
@@ -223,7 +223,7 @@ public class Landing : ComponentBase, IDisposable
             __builder.AddAttribute(84, "class", (i == activeSlide ? "is-active" : null));
             __builder.AddAttribute(85, "role", "tab");
             __builder.AddAttribute(86, "aria-selected", i == activeSlide);
-            __builder.AddAttribute(87, "aria-label", (string)($"Show slide {i + 1}"));
+            __builder.AddAttribute(87, "aria-label", $"Show slide {i + 1}");
             __builder.AddAttribute(88, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
                                 () => GoToSlide(i)
             ));
@@ -262,7 +262,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.AddAttribute(111, "aria-label", "Hero shortcuts");
         __builder.AddAttribute(112, "b-f9xy3c7nxy");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(113);
-        __builder.AddComponentParameter(114, "href", (string)("/school-management-software"));
+        __builder.AddComponentParameter(114, "href", "/school-management-software");
         __builder.AddAttribute(115, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddMarkupContent(116, "Solution tour <i class=\"bi bi-arrow-right\" aria-hidden=\"true\" b-f9xy3c7nxy></i>");
@@ -271,7 +271,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.CloseComponent();
         __builder.AddMarkupContent(117, "\n                ");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(118);
-        __builder.AddComponentParameter(119, "href", (string)("/sis-systems-for-schools"));
+        __builder.AddComponentParameter(119, "href", "/sis-systems-for-schools");
         __builder.AddAttribute(120, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddMarkupContent(121, "SIS systems for schools <i class=\"bi bi-arrow-right\" aria-hidden=\"true\" b-f9xy3c7nxy></i>");
@@ -280,7 +280,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.CloseComponent();
         __builder.AddMarkupContent(122, "\n                ");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(123);
-        __builder.AddComponentParameter(124, "href", (string)("/guide"));
+        __builder.AddComponentParameter(124, "href", "/guide");
         __builder.AddAttribute(125, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddMarkupContent(126, "User Guide <i class=\"bi bi-arrow-right\" aria-hidden=\"true\" b-f9xy3c7nxy></i>");
@@ -315,7 +315,7 @@ public class Landing : ComponentBase, IDisposable
         {
             __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(146);
             __builder.AddComponentParameter(147, "class", "solution-item");
-            __builder.AddComponentParameter(148, "href", (string)(module.TourPath));
+            __builder.AddComponentParameter(148, "href", module.TourPath);
             __builder.AddAttribute(149, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {
                 __builder2.OpenElement(150, "span");
@@ -372,7 +372,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.AddAttribute(183, "b-f9xy3c7nxy");
         __builder.AddContent(184, "Use this checklist, walk the ");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(185);
-        __builder.AddComponentParameter(186, "href", (string)("/school-management-software"));
+        __builder.AddComponentParameter(186, "href", "/school-management-software");
         __builder.AddAttribute(187, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddContent(188, "solution tour");
@@ -381,7 +381,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.CloseComponent();
         __builder.AddContent(189, ", or read the dedicated ");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(190);
-        __builder.AddComponentParameter(191, "href", (string)("/sis-systems-for-schools"));
+        __builder.AddComponentParameter(191, "href", "/sis-systems-for-schools");
         __builder.AddAttribute(192, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddContent(193, "SIS systems for schools");
@@ -407,7 +407,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.OpenElement(206, "div");
         __builder.AddAttribute(207, "b-f9xy3c7nxy");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(208);
-        __builder.AddComponentParameter(209, "href", (string)("/contact-us"));
+        __builder.AddComponentParameter(209, "href", "/contact-us");
         __builder.AddAttribute(210, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddMarkupContent(211, "Book a free demo <i class=\"bi bi-arrow-right\" b-f9xy3c7nxy></i>");
@@ -416,7 +416,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.CloseComponent();
         __builder.AddMarkupContent(212, "\n                ");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(213);
-        __builder.AddComponentParameter(214, "href", (string)("/trial-implementer"));
+        __builder.AddComponentParameter(214, "href", "/trial-implementer");
         __builder.AddAttribute(215, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddContent(216, "Start Trial Journey");
@@ -425,7 +425,7 @@ public class Landing : ComponentBase, IDisposable
         __builder.CloseComponent();
         __builder.AddMarkupContent(217, "\n                ");
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Routing.NavLink>(218);
-        __builder.AddComponentParameter(219, "href", (string)("/pricing"));
+        __builder.AddComponentParameter(219, "href", "/pricing");
         __builder.AddAttribute(220, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
         {
             __builder2.AddContent(221, "Compare pricing");
