@@ -75,8 +75,8 @@ public static partial class OnlineAssessmentDocumentImporter
                 current.Options.Add(new OptionBuilder(optionMatch.Groups[1].Value.ToUpperInvariant()[0], optionMatch.Groups[2].Value.Trim()));
                 continue;
             }
-            var answerMatch2 = InlineAnswer().Match(line);
-            if (answerMatch2.Success) { current.Answer = answerMatch2.Groups[1].Value.ToUpperInvariant()[0]; continue; }
+            var inlineAnswerMatch = InlineAnswer().Match(line);
+            if (inlineAnswerMatch.Success) { current.Answer = inlineAnswerMatch.Groups[1].Value.ToUpperInvariant()[0]; continue; }
             // Unmatched lines continue the question text until the first option, then the last
             // option.
             if (current.Options.Count == 0) current.Content += " " + line;

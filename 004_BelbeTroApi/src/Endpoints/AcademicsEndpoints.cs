@@ -4,110 +4,110 @@ public static partial class AcademicsEndpoints
 {
     public static IEndpointRouteBuilder MapAcademicsEndpoints(this IEndpointRouteBuilder app, string apiRoutePrefix)
     {
-        var h = ExamEndpointHandlers.Instance;
+        var handlers = ExamEndpointHandlers.Instance;
         var group = app.MapGroup($"{apiRoutePrefix}/exams")
             .RequireAuthorization("Roles.Academics");
 
-        group.MapGet("/terms", h.GetExamTerms);
+        group.MapGet("/terms", handlers.GetExamTerms);
         MapExamSetupRoutes(group);
         MapExaminationWorkflowRoutes(group);
-        var generateReportCards = group.MapPost("/terms/{examTermId:long}/report-cards/generate", h.GenerateReportCards);
+        var generateReportCards = group.MapPost("/terms/{examTermId:long}/report-cards/generate", handlers.GenerateReportCards);
         generateReportCards.RequireAuthorization("Roles.Admin");
-        var publishReportCards = group.MapPost("/terms/{examTermId:long}/report-cards/publish", h.PublishReportCards);
+        var publishReportCards = group.MapPost("/terms/{examTermId:long}/report-cards/publish", handlers.PublishReportCards);
         publishReportCards.RequireAuthorization("Roles.Admin");
-        group.MapGet("/terms/{examTermId:long}/analytics", h.GetExamAnalytics);
+        group.MapGet("/terms/{examTermId:long}/analytics", handlers.GetExamAnalytics);
 
         var onlineGroup = app.MapGroup($"{apiRoutePrefix}/online-assessments")
             .RequireAuthorization("OnlineAssessment.View");
-        onlineGroup.MapGet("/", h.GetOnlineAssessments);
-        var assessmentAnalytics = onlineGroup.MapGet("/analytics", h.GetOnlineAssessmentAnalytics);
+        onlineGroup.MapGet("/", handlers.GetOnlineAssessments);
+        var assessmentAnalytics = onlineGroup.MapGet("/analytics", handlers.GetOnlineAssessmentAnalytics);
         assessmentAnalytics.RequireAuthorization("OnlineAssessment.Manage");
-        var intelligence = onlineGroup.MapGet("/intelligence", h.GetAssessmentIntelligence);
+        var intelligence = onlineGroup.MapGet("/intelligence", handlers.GetAssessmentIntelligence);
         intelligence.RequireAuthorization("OnlineAssessment.Manage");
-        var upsertQuestionBank = onlineGroup.MapPost("/question-bank", h.SaveQuestionBankQuestion);
+        var upsertQuestionBank = onlineGroup.MapPost("/question-bank", handlers.SaveQuestionBankQuestion);
         upsertQuestionBank.RequireAuthorization("OnlineAssessment.Manage");
-        var upsertBlueprint = onlineGroup.MapPost("/blueprints", h.SaveAssessmentBlueprint);
+        var upsertBlueprint = onlineGroup.MapPost("/blueprints", handlers.SaveAssessmentBlueprint);
         upsertBlueprint.RequireAuthorization("OnlineAssessment.Manage");
-        var generateBlueprint = onlineGroup.MapPost("/blueprints/generate", h.GenerateBlueprintAssessment);
+        var generateBlueprint = onlineGroup.MapPost("/blueprints/generate", handlers.GenerateBlueprintAssessment);
         generateBlueprint.RequireAuthorization("OnlineAssessment.Manage");
-        var submitModeration = onlineGroup.MapPost("/{assessmentId:long}/moderation", h.SubmitAssessmentModeration);
+        var submitModeration = onlineGroup.MapPost("/{assessmentId:long}/moderation", handlers.SubmitAssessmentModeration);
         submitModeration.RequireAuthorization("OnlineAssessment.Manage");
-        var decideModeration = onlineGroup.MapPost("/moderation/{revisionId:long}/decision", h.DecideAssessmentModeration);
+        var decideModeration = onlineGroup.MapPost("/moderation/{revisionId:long}/decision", handlers.DecideAssessmentModeration);
         decideModeration.RequireAuthorization("Academics.OnlineAssessment.Moderate");
-        var generateRemediation = onlineGroup.MapPost("/attempts/{attemptId:long}/remediation", h.GenerateAssessmentRemediation);
+        var generateRemediation = onlineGroup.MapPost("/attempts/{attemptId:long}/remediation", handlers.GenerateAssessmentRemediation);
         generateRemediation.RequireAuthorization("OnlineAssessment.Manage");
-        var scheduleNotification = onlineGroup.MapPost("/{assessmentId:long}/notifications", h.ScheduleAssessmentNotification);
+        var scheduleNotification = onlineGroup.MapPost("/{assessmentId:long}/notifications", handlers.ScheduleAssessmentNotification);
         scheduleNotification.RequireAuthorization("OnlineAssessment.Manage");
-        var getAssessment = onlineGroup.MapGet("/{assessmentId:long}", h.GetOnlineAssessmentPaper);
+        var getAssessment = onlineGroup.MapGet("/{assessmentId:long}", handlers.GetOnlineAssessmentPaper);
         getAssessment.RequireAuthorization("OnlineAssessment.Manage");
-        onlineGroup.MapGet("/{assessmentId:long}/preview-page", h.GetAssessmentPreviewPage);
-        var upsertAssessment = onlineGroup.MapPost("/", h.SaveOnlineAssessment);
+        onlineGroup.MapGet("/{assessmentId:long}/preview-page", handlers.GetAssessmentPreviewPage);
+        var upsertAssessment = onlineGroup.MapPost("/", handlers.SaveOnlineAssessment);
         upsertAssessment.RequireAuthorization("OnlineAssessment.Manage");
-        var importDocument = onlineGroup.MapPost("/import-question-paper", h.ImportOnlineAssessmentDocument);
+        var importDocument = onlineGroup.MapPost("/import-question-paper", handlers.ImportOnlineAssessmentDocument);
         importDocument.RequireAuthorization("OnlineAssessment.Manage");
-        var publishAssessment = onlineGroup.MapPost("/{assessmentId:long}/publish", h.PublishOnlineAssessment);
+        var publishAssessment = onlineGroup.MapPost("/{assessmentId:long}/publish", handlers.PublishOnlineAssessment);
         publishAssessment.RequireAuthorization("Academics.OnlineAssessment.Publish");
-        var startAttempt = onlineGroup.MapPost("/{assessmentId:long}/attempts", h.StartAssessmentAttempt);
+        var startAttempt = onlineGroup.MapPost("/{assessmentId:long}/attempts", handlers.StartAssessmentAttempt);
         startAttempt.RequireAuthorization(new Microsoft.AspNetCore.Authorization.AuthorizeAttribute { Roles = "Student" });
-        var currentQuestion = onlineGroup.MapGet("/attempts/{attemptId:long}/current-question", h.GetCurrentQuestion);
+        var currentQuestion = onlineGroup.MapGet("/attempts/{attemptId:long}/current-question", handlers.GetCurrentQuestion);
         currentQuestion.RequireAuthorization(new Microsoft.AspNetCore.Authorization.AuthorizeAttribute { Roles = "Student" });
-        var submitAnswer = onlineGroup.MapPost("/attempts/{attemptId:long}/questions/{attemptQuestionId:long}/answer", h.SubmitOnlineAssessmentAnswer);
+        var submitAnswer = onlineGroup.MapPost("/attempts/{attemptId:long}/questions/{attemptQuestionId:long}/answer", handlers.SubmitOnlineAssessmentAnswer);
         submitAnswer.RequireAuthorization(new Microsoft.AspNetCore.Authorization.AuthorizeAttribute { Roles = "Student" });
-        var submitAttempt = onlineGroup.MapPost("/attempts/{attemptId:long}/submit", h.SubmitAssessmentAttempt);
+        var submitAttempt = onlineGroup.MapPost("/attempts/{attemptId:long}/submit", handlers.SubmitAssessmentAttempt);
         submitAttempt.RequireAuthorization(new Microsoft.AspNetCore.Authorization.AuthorizeAttribute { Roles = "Student" });
-        onlineGroup.MapGet("/attempts/{attemptId:long}/result", h.GetOnlineAssessmentResult);
+        onlineGroup.MapGet("/attempts/{attemptId:long}/result", handlers.GetOnlineAssessmentResult);
 
         var identityCards = app.MapGroup($"{apiRoutePrefix}/identity-cards")
             .RequireAuthorization("Roles.Admin");
-        identityCards.MapGet("/templates", h.GetIdentityCardTemplates);
-        identityCards.MapPost("/templates", h.SaveIdentityCardTemplate);
-        identityCards.MapDelete("/templates/{templateId:long}", h.DeleteIdentityCardTemplate);
-        identityCards.MapGet("/students", h.GetPrintableIdentityCardStudents);
+        identityCards.MapGet("/templates", handlers.GetIdentityCardTemplates);
+        identityCards.MapPost("/templates", handlers.SaveIdentityCardTemplate);
+        identityCards.MapDelete("/templates/{templateId:long}", handlers.DeleteIdentityCardTemplate);
+        identityCards.MapGet("/students", handlers.GetPrintableIdentityCardStudents);
 
         var schoolDocuments = app.MapGroup($"{apiRoutePrefix}/school-documents")
             .RequireAuthorization("Roles.Admin");
-        schoolDocuments.MapPost("/issue", h.IssueSchoolDocument);
+        schoolDocuments.MapPost("/issue", handlers.IssueSchoolDocument);
 
         var timetables = app.MapGroup($"{apiRoutePrefix}/timetables")
             .RequireAuthorization("Roles.TimetableView");
-        timetables.MapGet("/current", h.GetTimetable);
-        timetables.MapGet("/reports/data", h.GetTimetableReportRows);
-        timetables.MapGet("/teacher-subject-crosstab", h.GetTeacherSubjectCrosstab);
-        timetables.MapGet("/teacher-period-crossover", h.GetTeacherPeriodCrossover);
-        timetables.MapGet("/free-period-matching", h.GetFreePeriodMatching);
-        timetables.MapPut("/free-period-matching/assign", h.AssignFreePeriodSlot)
+        timetables.MapGet("/current", handlers.GetTimetable);
+        timetables.MapGet("/reports/data", handlers.GetTimetableReportRows);
+        timetables.MapGet("/teacher-subject-crosstab", handlers.GetTeacherSubjectCrosstab);
+        timetables.MapGet("/teacher-period-crossover", handlers.GetTeacherPeriodCrossover);
+        timetables.MapGet("/free-period-matching", handlers.GetFreePeriodMatching);
+        timetables.MapPut("/free-period-matching/assign", handlers.AssignFreePeriodSlot)
             .RequireAuthorization("Roles.Admin");
-        timetables.MapGet("/campus-working-days", h.GetCampusWorkingDays);
-        timetables.MapPut("/campus-working-days", h.SaveCampusWorkingDays);
-        timetables.MapPut("/teacher-subject-crosstab/allocation", h.ReplaceTeacherSubjectAllocation)
+        timetables.MapGet("/campus-working-days", handlers.GetCampusWorkingDays);
+        timetables.MapPut("/campus-working-days", handlers.SaveCampusWorkingDays);
+        timetables.MapPut("/teacher-subject-crosstab/allocation", handlers.ReplaceTeacherSubjectAllocation)
             .RequireAuthorization("Roles.Admin");
-        timetables.MapPost("/teacher-subject-crosstab/auto-generate", h.AutoGenerateTimetable)
+        timetables.MapPost("/teacher-subject-crosstab/auto-generate", handlers.AutoGenerateTimetable)
             .RequireAuthorization("Roles.Admin");
-        timetables.MapPost("/", h.CreateTimetable);
-        timetables.MapPost("/slots", h.CreateTimetableSlot);
-        timetables.MapPost("/{timetableId:long}/generate-slots", h.GenerateTimetableSlots);
-        timetables.MapPut("/slots/{slotId:long}", h.UpdateTimetableSlot);
+        timetables.MapPost("/", handlers.CreateTimetable);
+        timetables.MapPost("/slots", handlers.CreateTimetableSlot);
+        timetables.MapPost("/{timetableId:long}/generate-slots", handlers.GenerateTimetableSlots);
+        timetables.MapPut("/slots/{slotId:long}", handlers.UpdateTimetableSlot);
 
         var studyMaterials = app.MapGroup($"{apiRoutePrefix}/study-materials")
             .RequireAuthorization("Roles.StudyView");
-        studyMaterials.MapGet("/", h.GetStudyMaterials);
-        studyMaterials.MapGet("/recipient-groups", h.ListRecipientGroups).RequireAuthorization("Roles.StudyManage");
-        studyMaterials.MapGet("/{materialId:long}/document", h.GetStudyMaterialDocument);
-        studyMaterials.MapPost("/", h.CreateStudyMaterial).RequireAuthorization("Roles.StudyManage");
+        studyMaterials.MapGet("/", handlers.GetStudyMaterials);
+        studyMaterials.MapGet("/recipient-groups", handlers.ListRecipientGroups).RequireAuthorization("Roles.StudyManage");
+        studyMaterials.MapGet("/{materialId:long}/document", handlers.GetStudyMaterialDocument);
+        studyMaterials.MapPost("/", handlers.CreateStudyMaterial).RequireAuthorization("Roles.StudyManage");
 
         var lessonPlans = app.MapGroup($"{apiRoutePrefix}/lesson-plans")
             .RequireAuthorization("Roles.Academics");
-        lessonPlans.MapGet("/dashboard", h.GetLessonPlannerDashboard);
-        lessonPlans.MapGet("/standards", h.GetCurriculumStandards);
-        lessonPlans.MapPost("/standards", h.CreateCurriculumStandard)
+        lessonPlans.MapGet("/dashboard", handlers.GetLessonPlannerDashboard);
+        lessonPlans.MapGet("/standards", handlers.GetCurriculumStandards);
+        lessonPlans.MapPost("/standards", handlers.CreateCurriculumStandard)
             .RequireAuthorization("Roles.Admin");
-        lessonPlans.MapGet("/", h.GetLessonPlans);
-        lessonPlans.MapGet("/{lessonPlanId:long}", h.GetLessonPlan);
-        lessonPlans.MapPost("/", h.SaveLessonPlan);
-        lessonPlans.MapPost("/{lessonPlanId:long}/duplicate", h.DuplicateLessonPlan);
-        lessonPlans.MapPost("/{lessonPlanId:long}/submit", h.SubmitLessonPlan);
-        lessonPlans.MapPost("/{lessonPlanId:long}/review", h.ReviewLessonPlan);
-        lessonPlans.MapDelete("/{lessonPlanId:long}", h.DeleteLessonPlan);
+        lessonPlans.MapGet("/", handlers.GetLessonPlans);
+        lessonPlans.MapGet("/{lessonPlanId:long}", handlers.GetLessonPlan);
+        lessonPlans.MapPost("/", handlers.SaveLessonPlan);
+        lessonPlans.MapPost("/{lessonPlanId:long}/duplicate", handlers.DuplicateLessonPlan);
+        lessonPlans.MapPost("/{lessonPlanId:long}/submit", handlers.SubmitLessonPlan);
+        lessonPlans.MapPost("/{lessonPlanId:long}/review", handlers.ReviewLessonPlan);
+        lessonPlans.MapDelete("/{lessonPlanId:long}", handlers.DeleteLessonPlan);
 
         return app;
     }

@@ -10,7 +10,7 @@ public partial class FinanceExpenseReports
         /// Compiler-generated record equality compares all ten fields. Columns is compared by
         /// reference, so two definitions that share one column array match on that field.
         /// </summary>
-        private readonly string key2; private readonly string name; private readonly string category; private readonly string description; private readonly string hint; private readonly string icon;
+        private readonly string key; private readonly string name; private readonly string category; private readonly string description; private readonly string hint; private readonly string icon;
         private readonly ReportMode mode; private readonly IReadOnlyCollection<string> columns; private readonly ParameterKind parameters; private readonly decimal defaultThreshold;
         /// <summary>
         /// Every argument is required, and none is checked, so a null is stored as given. The
@@ -18,14 +18,14 @@ public partial class FinanceExpenseReports
         /// </summary>
         public ReportDefinition(string Key, string Name, string Category, string Description, string Hint, string Icon, ReportMode Mode, IReadOnlyCollection<string> Columns, ParameterKind Parameters, decimal DefaultThreshold)
         {
-            key2 = Key; name = Name; category = Category; description = Description; hint = Hint; icon = Icon;
+            key = Key; name = Name; category = Category; description = Description; hint = Hint; icon = Icon;
             mode = Mode; columns = Columns; parameters = Parameters; defaultThreshold = DefaultThreshold;
         }
         /// <summary>
         /// init lets an object initializer or a with-expression replace the value after
         /// construction. The new value lands in the same readonly field the constructor set.
         /// </summary>
-        public string Key { get => key2; init => key2 = value; }
+        public string Key { get => key; init => key = value; }
         public string Name { get => name; init => name = value; }
         public string Category { get => category; init => category = value; }
     }
