@@ -216,10 +216,11 @@ public static class ContextualHelpCatalog
             new[] { F("Report parameters", "LOVs, dates, year and thresholds", "Input", "Define the authorized leave population and reporting period.", "Child LOVs depend on parent selections and required values are marked.", "Controls detail or grouped report output."), F("Export to Excel", "Command", "Output", "Download the generated result with metadata and parameters.", "Run a report before exporting.", "Creates an Excel-compatible .xls workbook.") },
             new[] { Link("Staff balances", "/staff-leave/balances", "Review workforce entitlement details."), Link("Student balances", "/student-leave/balances", "Review learner leave usage.") });
         // Any path still unmatched that contains "leave" anywhere, not only as a leading segment,
-        // is answered here. That is why the "/leave-management" dashboard and its reports are
-        // tested above this line. No branch added below can ever see a path containing that
-        // substring, so such a route has to be placed above this test.
-        if (path.Contains("leave")) return Leave(path);
+        // is answered here, except document routes such as "/documents/student-leave-certificate",
+        // which get document help below. That is why the "/leave-management" dashboard and its
+        // reports are tested above this line. No other branch added below can see a path
+        // containing that substring, so such a route has to be placed above this test.
+        if (path.Contains("leave") && !path.StartsWith("/documents/")) return Leave(path);
         if (path == "/exams") return DashboardTopic("Exams", "Exam management", "Monitor terms, scheduled exams, marks workflow, cards, and published results.", new[] { Link("Exam setup", "/exams/entry", "Create terms and papers."), Link("Marks grading", "/exams/grading", "Set pass and fail percentage bands."), Link("Marks", "/exams/manage/marks", "Enter and submit marks."), Link("Result cards", "/exams/result-cards", "Generate printable results."), Link("Exam reports", "/exams/reports", "Run printable and Excel-exportable exam reports.") });
         if (path == "/exams/reports") return Topic("Exams", "Exam reports", "Select, parameterize, run, print, and export operational, workflow, performance, grading, eligibility, seating, control, and trend reports.",
             new[] { "Search or browse the report catalog.", "Open a report and choose term, campus, class, subject, exam, status, or threshold parameters.", "Run the report and verify its input and execution metadata.", "Print the branded result or export the same data to Excel." },

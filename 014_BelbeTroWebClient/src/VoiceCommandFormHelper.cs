@@ -61,9 +61,9 @@ public static class VoiceCommandFormHelper
     }
 
     /// <summary>
-    /// A number counts as an id only if some option has it; otherwise the first label that equals
-    /// or contains the value wins. With (1, "Class 10A") listed before (2, "Class 10"), "class 10"
-    /// gives 1.
+    /// A number counts as an id only if some option has it; otherwise a label that equals the value
+    /// wins, then the first label that contains it. With (1, "Class 10A") listed before
+    /// (2, "Class 10"), "class 10" gives 2 and "class" gives 1.
     /// </summary>
     public static long ResolveOptionId(IEnumerable<(long Id, string Label)> options, string? value, long fallback = 0)
     {
@@ -80,7 +80,7 @@ public static class VoiceCommandFormHelper
             return asId;
         }
 
-        foreach (var option in materialized)
+        foreach (var option in materialized.OrderByDescending(option => option.Label.Equals(trimmed, StringComparison.OrdinalIgnoreCase)))
         {
             if (option.Label.Equals(trimmed, StringComparison.OrdinalIgnoreCase) ||
                 option.Label.Contains(trimmed, StringComparison.OrdinalIgnoreCase))

@@ -473,7 +473,7 @@ public sealed class AcademicsPagesTests
         using var context = SignedIn(new Dictionary<string, object>
         {
             ["GET /api/v1/online-assessments"] = new[] { new OnlineAssessmentSummaryResponse(5, "Fractions quiz", "Mid Term", "Main Campus", "Grade 5", "A", "Mathematics", "Draft", null, null, 10, 20, 0, true) },
-            ["/api/v1/online-assessments/5/preview-page"] = new OnlineAssessmentPreviewPageResponse(5, 4, 3, 5, null, 9, "Fractions quiz", "<p>Answer all.</p>", 40, 1, "Draft", 0, 0, []),
+            ["/api/v1/online-assessments/5/preview-page"] = new OnlineAssessmentPreviewPageResponse(5, 4, 3, 5, null, 9, "Fractions quiz", "<p>Answer all.</p>", 40, 1, "Draft", 30, 45, [new OnlineAssessmentQuestionInput(1, "1/2 + 1/2?", null, null, null, 2, 0, 0, 1, [new OnlineAssessmentOptionInput(1, "1", true, 1)])]),
             ["POST /api/v1/online-assessments/5/publish"] = new OnlineAssessmentPublishResponse(5, 90, 11, "Published")
         }, "SuperAdmin");
         var page = context.Render<OnlineAssessments>();
@@ -481,6 +481,7 @@ public sealed class AcademicsPagesTests
 
         page.Find(".oa-list button[title='View paper and answer key']").Click();
         page.WaitForAssertion(() => Assert.Contains(page.FindAll(".preview-toolbar button"), b => b.TextContent.Contains("Publish paper")));
+        Assert.Contains("45 Assessable marks", page.Find(".paper-meta").TextContent);
         page.FindAll(".preview-toolbar button").First(b => b.TextContent.Contains("Publish paper")).Click();
 
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".paper-preview")));

@@ -48,6 +48,14 @@ public sealed class ClientRulesTests
     }
 
     [Fact]
+    public void Contextual_help_answers_leave_routes_as_leave_and_a_leave_certificate_as_a_document()
+    {
+        Assert.Equal("Student leave requests", ContextualHelpCatalog.Resolve("student-leave/records").Title);
+        var certificate = ContextualHelpCatalog.Resolve("documents/student-leave-certificate");
+        Assert.Equal(("Documents", "Student Leave Certificate"), (certificate.Module, certificate.Title));
+    }
+
+    [Fact]
     public void Voice_command_plan_sets_clears_and_requests_save_in_order()
     {
         var values = new Dictionary<string, string> { ["subject"] = "old", ["body"] = "old" };
@@ -63,7 +71,8 @@ public sealed class ClientRulesTests
         Assert.True(saveRequested);
         Assert.Equal(("Sports day", "Friday"), (values["subject"], values["body"]));
         Assert.Equal(2, VoiceCommandFormHelper.ResolveOptionId([(1, "Grade 10A"), (2, "Grade 9")], "2"));
-        Assert.Equal(1, VoiceCommandFormHelper.ResolveOptionId([(1, "Grade 10A"), (2, "Grade 10")], "grade 10"));
+        Assert.Equal(2, VoiceCommandFormHelper.ResolveOptionId([(1, "Grade 10A"), (2, "Grade 10")], "grade 10"));
+        Assert.Equal(1, VoiceCommandFormHelper.ResolveOptionId([(1, "Grade 10A"), (2, "Grade 10")], "grade"));
         Assert.Equal(7, VoiceCommandFormHelper.ResolveOptionId([(1, "Grade 10A")], "12", fallback: 7));
     }
 }

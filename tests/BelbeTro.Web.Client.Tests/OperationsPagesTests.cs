@@ -1,8 +1,11 @@
+using System.Net;
 using System.Text.Json;
 using BelbeTro.AdminSettings.Contracts;
 using BelbeTro.Attendance.Contracts;
 using BelbeTro.Identity.Contracts;
 using BelbeTro.Inventory.Contracts;
+using BelbeTro.Reporting.Contracts;
+using BelbeTro.Shared.Contracts;
 using BelbeTro.Web.Client.Components;
 using BelbeTro.Web.Client.Layout;
 using BelbeTro.Web.Client.Pages;
@@ -43,6 +46,31 @@ public sealed class OperationsPagesTests
         var home = context.Render<Home>();
 
         home.WaitForAssertion(() => Assert.Contains(context.Handler.Requests, r => r.Url.EndsWith("/api/v1/students/self/dashboard")));
+    }
+
+    [Fact]
+    public void Student_home_drops_the_signed_out_students_dashboard_before_the_next_student_loads()
+    {
+        var dashboardReads = 0;
+        var first = new StudentDashboardResponse(1, "First Student", "S-1", "1", "Main Campus", "Grade 5", "A", 0, 0, null, null, [], [], [], [], []);
+        using var context = new ClientTestContext((request, _) => request.RequestUri!.AbsolutePath switch
+        {
+            "/api/v1/students/self/dashboard" when dashboardReads++ == 0 => ClientTestContext.Json(HttpStatusCode.OK, new ApiEnvelope<StudentDashboardResponse>(first, "OK")),
+            "/api/v1/students/self/dashboard" => throw new HttpRequestException("offline"),
+            "/api/v1/auth/login" => ClientTestContext.Json(HttpStatusCode.OK, new ApiEnvelope<AuthResponse>(ClientTestContext.Session("Second Student", "Student") with { UserId = 8 }, "OK")),
+            _ => new HttpResponseMessage(HttpStatusCode.ServiceUnavailable)
+        });
+        context.JSInterop.Setup<string?>("belbeTroAuth.get", "belbetro.auth.session").SetResult(JsonSerializer.Serialize(ClientTestContext.Session("First Student", "Student"), new JsonSerializerOptions(JsonSerializerDefaults.Web)));
+        var home = context.Render<Home>();
+        home.WaitForAssertion(() => Assert.Contains("ID S-1", home.Markup));
+
+        home.FindAll("button").First(b => b.TextContent.Contains("Log out")).Click();
+        home.WaitForAssertion(() => home.Find("#login-username").Change("second"));
+        home.Find("#login-password").Change("secret");
+        home.Find("form").Submit();
+
+        home.WaitForAssertion(() => Assert.Contains("could not be refreshed", home.Markup));
+        Assert.DoesNotContain("S-1", home.Markup);
     }
 
     [Fact]

@@ -241,14 +241,15 @@ WHERE e.CampusID=@CampusId
                     }
                 }
                 // With no applicable teacher the pair is reported as a missing assignment rather
-                // than as an issue, so the caller can ask for the teacher to be assigned.
-                if (selectedAssignment is null)
+                // than as an issue, so the caller can ask for the teacher to be assigned. When no
+                // date is left on or after the earliest one, the pair is reported as having no date.
+                if (selectedAssignment is null && dates.Any(candidate => candidate >= earliest))
                 {
                     missingAssignments.Add(new MissingTeacherAssignmentResponse(section.SectionId, section.SectionName,
                         subject.SubjectId, subject.SubjectName));
                     continue;
                 }
-                if (selectedDate is null)
+                if (selectedAssignment is null || selectedDate is null)
                 {
                     issues.Add($"No conflict-free date is available for {section.SectionName} - {subject.SubjectName}.");
                     continue;

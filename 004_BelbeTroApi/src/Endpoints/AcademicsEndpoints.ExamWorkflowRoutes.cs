@@ -142,6 +142,7 @@ public static partial class AcademicsEndpoints
                 return Results.Ok(new ApiEnvelope<ExamWorkflowResponse>(result, result.Message));
             }
             catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number == 51002) { return Results.Conflict(new ApiEnvelope<string>("exam_not_completed", exception.Message, false)); }
+            catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number == 51005) { return Results.Conflict(new ApiEnvelope<string>("no_draft_marks", exception.Message, false)); }
             catch (Microsoft.Data.SqlClient.SqlException exception) when (exception.Number == 51020) { return Results.Forbid(); }
         })
       .RequirePermission("academics", "examinations", "publish")

@@ -382,8 +382,8 @@ public sealed class MobileShellService : IMobileShellService
         }
 
         // Only Cancelled invoices are hidden, so Bad Debt ones appear in this list. The totals
-        // at the end therefore count any positive balance they carry. The home screen's
-        // OutstandingFees excludes them. Open invoices come first, then the most recent due date;
+        // at the end leave out any balance they carry, as the home screen's OutstandingFees
+        // does. Open invoices come first, then the most recent due date;
         // invoices without a due date sort last within each group.
         const string invoicesSql = """
             SELECT invoice.InvoiceID, invoice.InvoiceNumber, invoice.InvoiceDate, invoice.DueDate, invoice.Status,
@@ -412,9 +412,9 @@ public sealed class MobileShellService : IMobileShellService
             row.BatchNumber,
             row.InvoiceMonth)).ToArray();
 
-        // The outstanding total and count come from the same filtered list. Fully paid invoices
-        // stay in the full list but add nothing here.
-        var outstandingCards = invoiceCards.Where(card => card.OutstandingAmount > 0).ToArray();
+        // The outstanding total and count come from the same filtered list. Fully paid and Bad
+        // Debt invoices stay in the full list but add nothing here.
+        var outstandingCards = invoiceCards.Where(card => card.OutstandingAmount > 0 && card.Status != "Bad Debt").ToArray();
 
         return new MobileParentFeesResponse(
             child.StudentId,

@@ -1177,6 +1177,7 @@ public class Home : ComponentBase, IDisposable
     private async Task LogoutAsync()
     {
         await ApiClient.LogoutAsync();
+        studentDashboard = null;
         statusMessage = "Logged out.";
     }
 

@@ -222,7 +222,7 @@ public class OnlineAssessments : ComponentBase
         builder.CloseElement();
         builder.OpenElement(77, "span");
         builder.OpenElement(78, "strong");
-        builder.AddContent(79, paper.Questions.Where(HasAnswer).Sum(x => x.Marks).ToString("0.##"));
+        builder.AddContent(79, paper.AssessableMarks.ToString("0.##"));
         builder.CloseElement();
         builder.AddContent(80, " Assessable marks");
         builder.CloseElement();

@@ -23,7 +23,7 @@ public interface IFeeInvoiceRepository
 
 public interface IFeePaymentAllocationRepository
 {
-    Task<long> CreateAsync(CreateFeePaymentAllocationRequest request, long tenantId, CancellationToken cancellationToken);
+    Task<long> CreateAsync(CreateFeePaymentAllocationRequest request, long paymentId, long tenantId, CancellationToken cancellationToken);
     Task<IReadOnlyList<FeePaymentAllocationSummaryDto>> ListByInvoiceAsync(long tenantId, long invoiceId, CancellationToken cancellationToken);
 }
 
@@ -229,20 +229,21 @@ public sealed class FeePaymentAllocationRepository(IDbConnectionFactory dbConnec
     /// This insert writes only the allocation row. It does not change paid_amount or balance_amount
     /// on the invoice.
     /// </summary>
-    public async Task<long> CreateAsync(CreateFeePaymentAllocationRequest request, long tenantId, CancellationToken cancellationToken)
+    public async Task<long> CreateAsync(CreateFeePaymentAllocationRequest request, long paymentId, long tenantId, CancellationToken cancellationToken)
     {
         await using var connection = await _dbConnectionFactory.CreateOpenConnectionAsync(cancellationToken);
         const string sql = """
             INSERT INTO finance.fee_payment_allocations
             (tenant_id, payment_id, invoice_id, invoice_line_id, amount_applied, created_by, updated_by)
             VALUES
-            (@TenantId, 1, @InvoiceId, @InvoiceLineId, @AmountApplied, 0, 0)
+            (@TenantId, @PaymentId, @InvoiceId, @InvoiceLineId, @AmountApplied, 0, 0)
             RETURNING allocation_id;
             """;
 
         return await connection.ExecuteScalarAsync<long>(new CommandDefinition(sql, new
         {
             TenantId = tenantId,
+            PaymentId = paymentId,
             request.InvoiceId,
             request.InvoiceLineId,
             request.AmountApplied
